@@ -125,6 +125,7 @@ namespace MacMBoxExport
 							NodeObj.State = (int)ChekedState.UNCHECKED;
 						}
 						ShowAllNodes(NodeObj, (int)NodeObj.State);
+						ShowAllParent(NodeObj.Parent, (int)NodeObj.State);
 						outlineView.ReloadData();
 					};
 				}

@@ -479,43 +479,57 @@ namespace MacMBoxExport
                     {
                         ActLic.Hidden = true;                        
                         strProductType = ReadEntryFromConfigFile(Constants.CONFIGFILE, "PType:");
-                        if (strProductType == "2")
-                        {
-                            ActLic.Enabled = false;
-                            ActLic.Hidden = true;
-                            SetWindowTitle(Constants.STANDARD_PRODUCTNAME);
-                            PopupExportType.RemoveItem("Gmail");
-                            PopupExportType.RemoveItem("Outlook");
-                            PopupExportType.RemoveItem("Hotmail");
-                            PopupExportType.RemoveItem("Yahoo");
-                            PopupExportType.RemoveItem("PDF");
-                            PopupExportType.RemoveItem("Thunderbird");
-                            PopupExportType.RemoveItem("Office365");
-                            PopupExportType.RemoveItem("Exchange Server");
-                            PopupExportType.RemoveItem("IMAP");
-                            PopupExportType.RemoveItem("DOC");
-                            PopupExportType.RemoveItem("TXT");
-                            PopupExportType.SelectItem(0);
-                        }
-                        else if (strProductType == "3")
-                        {
-                            ActLic.Enabled = false;
-                            ActLic.Hidden = true;
-                            SetWindowTitle(Constants.PRO_PRODUCTNAME);
-                        }
-                        else
-                        {
-                            ActLic.Enabled = true;
-                            ActLic.Hidden = false;
-                            SetWindowTitle(Constants.PRODUCTNAMEDEMO);
-                        }                        
+                        ShowProductType();
                     };
 
                     LicDlg.Presentor = this;
                     break;
                 case "AbtModalSegue":
-                    (segue.DestinationController as AboutUsDlg).Presentor = this;
+                    (segue.DestinationController as CustomDialogController).Presentor = this;
                     break;
+            }
+        }
+
+        // Title and export list by product type: 1 trial, 2 standard, 3 pro.
+        public void ShowProductType()
+        {
+            try
+            {
+                if (strProductType == "2")
+                {
+                    ActLic.Enabled = false;
+                    ActLic.Hidden = true;
+                    SetWindowTitle(Constants.STANDARD_PRODUCTNAME);
+                    PopupExportType.RemoveItem("Gmail");
+                    PopupExportType.RemoveItem("Outlook");
+                    PopupExportType.RemoveItem("Hotmail");
+                    PopupExportType.RemoveItem("Yahoo");
+                    PopupExportType.RemoveItem("PDF");
+                    PopupExportType.RemoveItem("Thunderbird");
+                    PopupExportType.RemoveItem("Office365");
+                    PopupExportType.RemoveItem("Exchange Server");
+                    PopupExportType.RemoveItem("IMAP");
+                    PopupExportType.RemoveItem("DOC");
+                    PopupExportType.RemoveItem("TXT");
+                    PopupExportType.SelectItem(0);
+                }
+                else if (strProductType == "3")
+                {
+                    ActLic.Enabled = false;
+                    ActLic.Hidden = true;
+                    SetWindowTitle(Constants.PRO_PRODUCTNAME);
+                }
+                else
+                {
+                    ActLic.Enabled = true;
+                    ActLic.Hidden = false;
+                    SetWindowTitle(Constants.PRODUCTNAMEDEMO);
+                }                        
+            }
+            catch (Exception error)
+            {
+                string strMessage = string.Format("{0} exception caught", error);
+                Log.WriteErrorLog(" " + strMessage + " in VC.SPT01");
             }
         }
     }

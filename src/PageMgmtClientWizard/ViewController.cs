@@ -4,7 +4,6 @@ using System.IO;
 using System.Resources;
 using AppKit;
 using Foundation;
-using MacWindow;
 using System.Xml.Serialization;
 using ObjCRuntime;
 using System.Security.Cryptography;

@@ -7,16 +7,10 @@ using Microsoft.Identity.Client;
 using Aspose.Email;
 using Aspose.Email.Clients;
 using Aspose.Email.Clients.Exchange;
-using Aspose.Email.Clients.Graph;
 using Aspose.Email.Clients.Imap;
-using Aspose.Email.Clients.Office365;
-using Aspose.Email.Clients.Pop3;
-using Aspose.Email.Clients.Smtp;
-using Aspose.Email.Live.Demos.UI;
 using Aspose.Email.Mapi;
 using Aspose.Email.Storage.Mbox;
 using Aspose.Email.Storage.Pst;
-using Aspose.Email.Tools.Search;
 using System.Diagnostics;
 
 namespace MacMBoxExport

@@ -4,16 +4,10 @@ using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using Aspose.Email.Mapi;
 using System.Xml.Schema;
-using Aspose.Email.Outlook;
-using Aspose.Email.Clients.Smtp;
-using Aspose.Email.Mime;
-using Aspose.Email.Exchange;
 using Aspose.Email;
 using Aspose.Email.Clients.Imap;
-using Aspose.Email.IO;
 using Aspose.Email.Clients;
 
-using NSTestTask;
 using CoreGraphics;
 using System;
 
@@ -348,6 +342,7 @@ namespace MacMBoxExport
 				nodeTree.State = 2;
 
 				base.ViewDidLoad();
+				initFunc();
 
 
 			}
