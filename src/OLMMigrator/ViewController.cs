@@ -214,6 +214,8 @@ namespace MacMBoxExport
                     iTotXMLFilesInOLM = 0;
                     iTotFoldersCountInOLM = 0;
                     string txtOLM = OlamFolderExtraction(ipItem); 
+                    if (txtOLM == "stop")
+                        return 3;
                     TotXMLFilesInOLMCountList.Add(iTotXMLFilesInOLM);
                     TotFolderCountList.Add(iTotFoldersCountInOLM);
                     

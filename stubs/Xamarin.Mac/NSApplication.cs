@@ -17,14 +17,15 @@ namespace AppKit
 		static XDocument storyboard;
 		static NSViewController windowController;
 		static readonly List<NSViewController> presented = new List<NSViewController>();
+		// Pool threads busy before the window opened (a test runner's own) are not the program's workers.
+		static int hostWorkers;
 
 		public static NSViewController FrontController => presented.Count > 0 ? presented[presented.Count - 1] : windowController;
 
 		// macOS always has a Desktop folder; .NET answers "" for a missing one.
 		public static void Init()
 		{
-			string home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-			Directory.CreateDirectory(Path.Combine(home, "Desktop"));
+			Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.DoNotVerify));
 		}
 
 		public static void Main(string[] args)
@@ -37,6 +38,7 @@ namespace AppKit
 		public static NSViewController Load()
 		{
 			presented.Clear();
+			hostWorkers = BusyWorkers();
 			storyboard = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Main.storyboard"));
 			XElement initial = Element(storyboard.Root.Attribute("initialViewController").Value);
 			XElement content = initial;
@@ -68,17 +70,17 @@ namespace AppKit
 		// Runs what is posted to the main thread until nothing is queued and no worker is busy.
 		public static void WaitIdle()
 		{
-			while (true)
+			int idleChecks = 0;
+			while (idleChecks < 2)
 			{
 				if (DispatchQueue.MainQueue.TryTake(out Action action, 20))
 				{
 					action();
+					idleChecks = 0;
 					continue;
 				}
-				if (DispatchQueue.MainQueue.Count == 0 && BusyWorkers() == 0)
-				{
-					return;
-				}
+				bool idle = DispatchQueue.MainQueue.Count == 0 && ThreadPool.PendingWorkItemCount == 0 && BusyWorkers() <= hostWorkers;
+				idleChecks = idle ? idleChecks + 1 : 0;
 			}
 		}
 

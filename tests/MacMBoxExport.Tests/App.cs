@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using AppKit;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MacMBoxExport.Tests
+{
+	// Drives the program as Main does: a HOME of its own, the storyboard's window, the typed commands
+	// of the macOS stand-in, each once the program is idle.
+	public sealed class App : IDisposable
+	{
+		readonly StringWriter output = new StringWriter();
+		readonly TextWriter console = Console.Out;
+
+		static App()
+		{
+			// The mail hosts of Gmail and Yahoo point at this machine's IMAP server.
+			Environment.SetEnvironmentVariable("GMAIL_HOST", Environment.GetEnvironmentVariable("GMAIL_HOST") ?? "localhost");
+			Environment.SetEnvironmentVariable("YAHOO_HOST", Environment.GetEnvironmentVariable("YAHOO_HOST") ?? "localhost");
+		}
+
+		public App()
+		{
+			Home = Directory.CreateTempSubdirectory("olmhome").FullName;
+			Environment.SetEnvironmentVariable("HOME", Home);
+			Console.SetOut(output);
+			NSApplication.Init();
+			Controller = (ViewController)NSApplication.Load();
+			NSApplication.WaitIdle();
+		}
+
+		public string Home { get; }
+		public ViewController Controller { get; }
+		public string Desktop => Path.Combine(Home, "Desktop");
+		public string Output => output.ToString();
+		public string ErrorLog => File.ReadAllText(Path.Combine(Desktop, Constants.PRODUCTROOTDIR, Constants.PRODUCTNAMEDIR, Constants.PRODUCTNAMEDIR + "ErrorLog.txt"));
+
+		// Types the lines, each once the program is idle, and answers what they printed.
+		public string Type(params string[] lines)
+		{
+			int start = output.GetStringBuilder().Length;
+			foreach (string line in lines)
+			{
+				NSApplication.Execute(line);
+				NSApplication.WaitIdle();
+			}
+			return output.ToString().Substring(start);
+		}
+
+		public string Show() => Type("show");
+
+		// Adds the OLM files and scans them: the wizard is on its second page.
+		public void Scan(params string[] olmFiles)
+		{
+			Type("send Tab1AddFilesClick: " + string.Join(";", olmFiles), "send NextButtonClick:");
+		}
+
+		public void Dispose()
+		{
+			Console.SetOut(console);
+		}
+	}
+
+	// Writes .olm archives: zip files whose folders are directory entries, one message an XML file.
+	public static class Olm
+	{
+		public const string Account = "Accounts/me@example.com/";
+		public const string Messages = Account + "com.microsoft.__Messages/";
+
+		public static string Message(string subject, string from, string date, string body, bool html = false, string attachment = null)
+		{
+			string attachments = attachment == null ? "" : "<OPFMessageCopyAttachmentList><messageAttachment OPFAttachmentContentID=\"" + attachment + "\" OPFAttachmentContentType=\"text/plain\" OPFAttachmentName=\"" + attachment + "\" OPFAttachmentURL=\"" + Account + "com.microsoft.__Attachments/" + attachment + "\"></messageAttachment></OPFMessageCopyAttachmentList>";
+			return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<emails><email><OPFMessageCopySubject>" + subject + "</OPFMessageCopySubject>"
+				+ "<OPFMessageCopyFromAddresses><emailAddress OPFContactEmailAddressAddress=\"" + from + "\" OPFContactEmailAddressName=\"Sender\" OPFContactEmailAddressType=\"0\"/></OPFMessageCopyFromAddresses>"
+				+ "<OPFMessageCopyToAddresses><emailAddress OPFContactEmailAddressAddress=\"me@example.com\" OPFContactEmailAddressName=\"Me\" OPFContactEmailAddressType=\"0\"/></OPFMessageCopyToAddresses>"
+				+ "<OPFMessageCopySentTime>" + date + "</OPFMessageCopySentTime><OPFMessageCopyReceivedTime>" + date + "</OPFMessageCopyReceivedTime><OPFMessageCopyModDate>" + date + "</OPFMessageCopyModDate>"
+				+ "<OPFMessageCopyBody>" + System.Net.WebUtility.HtmlEncode(body) + "</OPFMessageCopyBody><OPFMessageGetHasHTML>" + (html ? 1 : 0) + "</OPFMessageGetHasHTML><OPFMessageGetIsRead>1</OPFMessageGetIsRead>"
+				+ attachments + "</email></emails>";
+		}
+
+		// An archive with the given files; every folder above them is a directory entry.
+		public static string Write(string path, IEnumerable<KeyValuePair<string, string>> files)
+		{
+			using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
+			{
+				var folders = new HashSet<string>();
+				foreach (var file in files)
+				{
+					string[] parts = file.Key.Split('/');
+					for (int i = 1; i < parts.Length; i++)
+					{
+						string folder = string.Join("/", parts.Take(i)) + "/";
+						if (folders.Add(folder)) zip.CreateEntry(folder);
+					}
+					using (var writer = new StreamWriter(zip.CreateEntry(file.Key).Open(), new UTF8Encoding(false)))
+					{
+						writer.Write(file.Value);
+					}
+				}
+			}
+			return path;
+		}
+
+		// Inbox with two messages (one with an attachment, one from 2020), Inbox/Projects with the given
+		// number of messages, Sent Items with one, contacts, a calendar, and Categories.xml.
+		public static string Sample(string folder, string name = "archive.olm", int projects = 2)
+		{
+			var files = new List<KeyValuePair<string, string>>
+			{
+				Pair(Account + "com.microsoft.__Attachments/notes.txt", "attachment text"),
+				Pair(Messages + "Inbox/message_00001.xml", Message("Hello Inbox", "alice@example.com", "2024-01-15T10:00:00", "Inbox body", attachment: "notes.txt")),
+				Pair(Messages + "Inbox/message_00002.xml", Message("Old news", "bob@example.com", "2020-06-01T08:30:00", "<html><body><p>Old html body</p></body></html>", html: true)),
+				Pair(Messages + "Sent Items/message_00001.xml", Message("Sent one", "me@example.com", "2024-03-01T12:00:00", "Sent body")),
+				Pair(Account + "Contacts/Contacts.xml", Contacts),
+				Pair(Account + "Calendar/Calendar.xml", Calendar),
+				Pair("Categories.xml", "<categories/>")
+			};
+			for (int i = 1; i <= projects; i++)
+			{
+				files.Add(Pair(Messages + "Inbox/Projects/message_" + i.ToString("00000") + ".xml", Message("Project " + i, "dave@example.com", "2024-02-0" + (1 + i % 9) + "T09:00:00", "Project body " + i)));
+			}
+			Directory.CreateDirectory(folder);
+			return Write(Path.Combine(folder, name), files);
+		}
+
+		static KeyValuePair<string, string> Pair(string key, string value) => new KeyValuePair<string, string>(key, value);
+
+		const string Contacts = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<contacts>"
+			+ "<contact><OPFContactCopyDisplayName>Ann Able</OPFContactCopyDisplayName><OPFContactCopyFirstName>Ann</OPFContactCopyFirstName><OPFContactCopyLastName>Able</OPFContactCopyLastName><OPFContactCopyBusinessCompany>Acme</OPFContactCopyBusinessCompany><OPFContactCopyCellPhone>555-0101</OPFContactCopyCellPhone><OPFContactCopyEmailAddressList><contactEmailAddress OPFContactEmailAddressAddress=\"ann@example.com\"/></OPFContactCopyEmailAddressList></contact>"
+			+ "<contact><OPFContactCopyDisplayName>Ben Baker</OPFContactCopyDisplayName><OPFContactCopyFirstName>Ben</OPFContactCopyFirstName><OPFContactCopyLastName>Baker</OPFContactCopyLastName><OPFContactCopyHomeStreetAddress>1 Main St</OPFContactCopyHomeStreetAddress><OPFContactCopyHomeCity>Springfield</OPFContactCopyHomeCity><OPFContactCopyEmailAddressList><contactEmailAddress OPFContactEmailAddressAddress=\"ben@example.com\"/></OPFContactCopyEmailAddressList></contact>"
+			+ "</contacts>";
+
+		const string Calendar = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<appointments>"
+			+ "<appointment><OPFCalendarEventCopySummary>Team meeting</OPFCalendarEventCopySummary><OPFCalendarEventCopyStartTime>2024-01-20T09:00:00</OPFCalendarEventCopyStartTime><OPFCalendarEventCopyEndTime>2024-01-20T10:00:00</OPFCalendarEventCopyEndTime><OPFCalendarEventCopyStartTimeZone>UTC</OPFCalendarEventCopyStartTimeZone><OPFCalendarEventCopyLocation>Room 1</OPFCalendarEventCopyLocation><OPFCalendarEventCopyDescriptionPlain>Weekly sync</OPFCalendarEventCopyDescriptionPlain><OPFCalendarEventGetIsAllDayEvent>0</OPFCalendarEventGetIsAllDayEvent><OPFCalendarEventCopyUUID>uuid-1</OPFCalendarEventCopyUUID></appointment>"
+			+ "<appointment><OPFCalendarEventCopySummary>Old party</OPFCalendarEventCopySummary><OPFCalendarEventCopyStartTime>2019-05-05T18:00:00</OPFCalendarEventCopyStartTime><OPFCalendarEventCopyEndTime>2019-05-05T22:00:00</OPFCalendarEventCopyEndTime><OPFCalendarEventCopyStartTimeZone>UTC</OPFCalendarEventCopyStartTimeZone><OPFCalendarEventCopyLocation>Hall</OPFCalendarEventCopyLocation><OPFCalendarEventGetIsAllDayEvent>0</OPFCalendarEventGetIsAllDayEvent><OPFCalendarEventCopyUUID>uuid-2</OPFCalendarEventCopyUUID></appointment>"
+			+ "</appointments>";
+	}
+}
