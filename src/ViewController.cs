@@ -177,11 +177,6 @@ namespace MacMBoxExport
 			}
 		}
 
-		void ReadFolderStructure(int iSavingType, ref FolderInfo folderInfo, ref PersonalStorage pst, string strDestPath, string strOLMFile, string strFolderPath, List<string> listOfFolders, ref Aspose.Email.Storage.Mbox.MboxrdStorageWriter mboxWriter)
-		{
-			throw new NotSupportedException();
-		}
-
 		void ReadFolderStructureEWS(int iSavingType, IEWSClient ewsClient, string strDestFolder, string strBaseUri, string strOLMFile, List<string> listOfFolders, string strRootFolder, string strOLMFileName, string strFolderPath)
 		{
 			throw new NotSupportedException();

@@ -1279,7 +1279,8 @@ namespace MacMBoxExport
 
                         if (File.Exists(strAttachPath))
                         {
-                            File.Copy(strAttachPath, strModPath, true);
+                            if (strAttachPath != strModPath)
+                                File.Copy(strAttachPath, strModPath, true);
 
                             if (blRemoveString == true)
                             {
