@@ -1,0 +1,291 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using MimeKit;
+using Xunit;
+
+namespace MacMBoxExport.Tests
+{
+	public class ExportTests
+	{
+		// Scans the sample archive, takes every folder to Tab3, picks the export and runs it.
+		static string Export(App app, string type, params string[] options)
+		{
+			app.Scan(Olm.Sample(Path.Combine(app.Home, "olms")));
+			app.Type("send NextButtonClick:", "set PopupExportType " + type, "send PopupExportTypeClick:");
+			app.Type(options);
+			return app.Type("send NextButtonClick:", "show");
+		}
+
+		// The sample archive's message folders as the export wrote them.
+		static string Messages(App app) => Path.Combine(Directory.GetDirectories(app.Desktop, "TalsaTix_*").Single(), "archive", Olm.Messages);
+
+		[Fact]
+		public void EmlHoldsEachMessageWithItsHeadersBodyAndAttachment()
+		{
+			using (var app = new App())
+			{
+				string show = Export(app, "EML");
+				Assert.Contains("ALERT Informational: Conversion Complete", app.Output);
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 2 | Complete", show);
+				MimeMessage hello = MimeMessage.Load(Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.eml"));
+				Assert.Equal("alice@example.com", hello.From.Mailboxes.Single().Address);
+				Assert.Equal("me@example.com", hello.To.Mailboxes.Single().Address);
+				Assert.Equal(new DateTime(2024, 1, 15, 10, 0, 0, DateTimeKind.Utc), hello.Date.UtcDateTime);
+				Assert.Equal("Inbox body", hello.TextBody.Trim());
+				MimePart attachment = hello.Attachments.OfType<MimePart>().Single();
+				Assert.Equal("notes.txt", attachment.FileName);
+				Assert.Equal("attachment text", ((TextPart)attachment).Text);
+				Assert.Contains("Old html body", MimeMessage.Load(Path.Combine(Messages(app), "Inbox", "Old news_01-06-2020.eml")).HtmlBody);
+				Assert.Equal(2, Directory.GetFiles(Path.Combine(Messages(app), "Inbox", "Projects")).Length);
+			}
+		}
+
+		[Fact]
+		public void MsgIsAnOutlookMessage()
+		{
+			using (var app = new App())
+			{
+				Export(app, "MSG");
+				string msg = Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.msg");
+				Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, File.ReadAllBytes(msg).Take(4));
+				using (var eml = new MemoryStream())
+				{
+					using (var input = File.OpenRead(msg)) MsgKit.Converter.ConvertMsgToEml(input, eml);
+					eml.Position = 0;
+					MimeMessage message = MimeMessage.Load(eml);
+					Assert.Equal("Hello Inbox", message.Subject);
+					Assert.Equal("alice@example.com", message.From.Mailboxes.Single().Address);
+				}
+			}
+		}
+
+		[Fact]
+		public void EmlxStartsWithTheMessageLength()
+		{
+			using (var app = new App())
+			{
+				Export(app, "EMLX");
+				byte[] emlx = File.ReadAllBytes(Path.Combine(Messages(app), "Sent Items", "Sent one_01-03-2024.emlx"));
+				int newline = Array.IndexOf(emlx, (byte)'\n');
+				int length = int.Parse(System.Text.Encoding.ASCII.GetString(emlx, 0, newline));
+				MimeMessage message = MimeMessage.Load(new MemoryStream(emlx, newline + 1, length));
+				Assert.Equal("Sent one", message.Subject);
+				Assert.StartsWith("<?xml", System.Text.Encoding.UTF8.GetString(emlx, newline + 1 + length, emlx.Length - newline - 1 - length));
+			}
+		}
+
+		[Fact]
+		public void MboxIsOneFilePerFolder()
+		{
+			using (var app = new App())
+			{
+				Export(app, "MBOX");
+				string[] inbox = File.ReadAllLines(Path.Combine(Messages(app), "Inbox.mbox"));
+				Assert.Equal(2, inbox.Count(line => line.StartsWith("From ")));
+				Assert.Contains("Subject: Hello Inbox", inbox);
+				Assert.Contains("Subject: Old news", inbox);
+				Assert.Equal(2, File.ReadAllLines(Path.Combine(Messages(app), "Inbox", "Projects.mbox")).Count(line => line.StartsWith("From ")));
+			}
+		}
+
+		[Fact]
+		public void HtmlShowsTheHeadersAndBody()
+		{
+			using (var app = new App())
+			{
+				Export(app, "HTML");
+				string html = File.ReadAllText(Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.html"));
+				Assert.Contains("Sender &lt;alice@example.com&gt;", html);
+				Assert.Contains("Hello Inbox", html);
+				Assert.Contains("Inbox body", html);
+			}
+		}
+
+		[Fact]
+		public void MhtAndDocHoldThePageAndTheAttachment()
+		{
+			foreach (var export in new[] { ("MHT", ".mht"), ("DOC", ".doc") })
+			{
+				using (var app = new App())
+				{
+					Export(app, export.Item1);
+					MimeMessage page = MimeMessage.Load(Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024" + export.Item2));
+					var related = Assert.IsType<MultipartRelated>(page.Body);
+					Assert.Contains("Inbox body", ((TextPart)related[0]).Text);
+					Assert.Equal("notes.txt", ((MimePart)related[1]).FileName);
+				}
+			}
+		}
+
+		[Fact]
+		public void CsvIsOneFilePerFolderWithItsAttachmentsBeside()
+		{
+			using (var app = new App())
+			{
+				Export(app, "CSV");
+				string[] rows = File.ReadAllLines(Path.Combine(Messages(app), "Inbox.csv"));
+				Assert.Equal(3, rows.Length);
+				Assert.StartsWith("\"Date\",\"Subject\"", rows[0]);
+				string hello = rows.Single(row => row.Contains("\"Hello Inbox\""));
+				Assert.Contains("\"alice@example.com\"", hello);
+				Assert.Contains("\"notes.txt; \"", hello);
+				Assert.Equal("attachment text", File.ReadAllText(Path.Combine(Messages(app), "Inbox", "notes.txt")));
+			}
+		}
+
+		[Fact]
+		public void PdfLaysTheMessageOutWithTheTrialWatermark()
+		{
+			using (var app = new App())
+			{
+				Export(app, "PDF");
+				string pdf = Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.pdf");
+				PdfSharp.Pdf.PdfDocument document = PdfSharp.Pdf.IO.PdfReader.Open(pdf, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import);
+				Assert.Equal(1, document.PageCount);
+				Assert.Equal(2, document.Pages[0].Contents.Elements.Count);
+				Assert.False(File.Exists(pdf.Replace(".pdf", "1.pdf")));
+			}
+		}
+
+		[Fact]
+		public void TxtHoldsTheHeadersAndText()
+		{
+			using (var app = new App())
+			{
+				Export(app, "TXT");
+				string text = File.ReadAllText(Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.txt"));
+				Assert.Contains("From: Sender <alice@example.com>", text);
+				Assert.Contains("Subject: Hello Inbox", text);
+				Assert.Contains("Attachments: notes.txt", text);
+				Assert.EndsWith("Inbox body", text);
+			}
+		}
+
+		[Fact]
+		public void ThunderbirdGetsAnMboxPerFolderInTheProfile()
+		{
+			using (var app = new App())
+			{
+				string profile = Path.Combine(app.Home, "Library", "Thunderbird", "Profiles", "x1.default");
+				Directory.CreateDirectory(Path.Combine(profile, "Mail", "Local Folders"));
+				File.WriteAllText(Path.Combine(app.Home, "Library", "Thunderbird", "profiles.ini"), "[General]\nDefault=Profiles/x1.default\n");
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 2 | Complete", Export(app, "Thunderbird"));
+				string root = Directory.GetDirectories(Path.Combine(profile, "Mail", "Local Folders"), "TalsaTix_*.sbd").Single();
+				Assert.True(File.Exists(root.Remove(root.Length - 4)));
+				string messages = Path.Combine(root, "archive.sbd", "Accounts.sbd", "me@example.com.sbd", "com.microsoft.__Messages.sbd");
+				Assert.Equal(2, File.ReadAllLines(Path.Combine(messages, "Inbox")).Count(line => line.StartsWith("From ")));
+				Assert.Contains("Subject: Project 1", File.ReadAllLines(Path.Combine(messages, "Inbox.sbd", "Projects")));
+			}
+		}
+
+		[Fact]
+		public void PstKeepsTheFolderTree()
+		{
+			using (var app = new App())
+			{
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 2 | Complete", Export(app, "PST"));
+				string pst = File.ReadAllText(Path.Combine(Directory.GetDirectories(app.Desktop, "TalsaTix_*").Single(), "archive.pst"));
+				Assert.Contains("STORE archive\n", pst);
+				Assert.Contains("FOLDER /" + Olm.Messages + "Inbox/Projects\n", pst);
+				Assert.Contains("Subject: Hello Inbox", pst);
+				Assert.Equal(5, pst.Split('\n').Count(line => line.StartsWith("ITEM ")));
+			}
+		}
+
+		[Fact]
+		public void OnePstForAllOlmFilesHasAFolderPerFile()
+		{
+			using (var app = new App())
+			{
+				Export(app, "PST", "set CheckPST1 off");
+				string pst = File.ReadAllText(Path.Combine(Directory.GetDirectories(app.Desktop, "TalsaTix_*").Single(), "TalsaTix.pst"));
+				Assert.Contains("FOLDER /archive.olm/" + Olm.Messages + "Inbox\n", pst);
+			}
+		}
+
+		[Fact]
+		public void ASplitPstGoesOnInANewFile()
+		{
+			using (var app = new App())
+			{
+				string olm = Olm.Sample(Path.Combine(app.Home, "olms"));
+				string pst = Path.Combine(app.Home, "archive.pst");
+				var storage = Aspose.Email.Storage.Pst.PersonalStorage.Create(pst, Aspose.Email.Storage.Pst.FileFormatVersion.Unicode);
+				Set(app.Controller, "strDestFile", pst);
+				Set(app.Controller, "strDestFileG", pst);
+				Set(app.Controller, "bSelectedChcekBox1Val", true);
+				Set(app.Controller, "bSelectedChcekBox2Val", true);
+				Set(app.Controller, "lPSTFileSplitSize", 600L);
+				object[] args = { 0, storage.RootFolder, storage, app.Home, olm, "", new List<string> { Olm.Messages + "Inbox" }, null };
+				typeof(ViewController).GetMethod("ReadFolderStructure", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(app.Controller, args);
+				AppKit.NSApplication.WaitIdle();
+				Assert.Contains("Subject: Hello Inbox", File.ReadAllText(pst));
+				Assert.Contains("Subject: Old news", File.ReadAllText(Path.Combine(app.Home, "archive_1.pst")));
+				Assert.Contains("FOLDER /" + Olm.Messages + "Inbox\n", File.ReadAllText(Path.Combine(app.Home, "archive_1.pst")));
+			}
+		}
+
+		static void Set(object target, string field, object value) => typeof(ViewController).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+
+		[Fact]
+		public void ADateRangeLeavesOutTheMessagesOutsideIt()
+		{
+			using (var app = new App())
+			{
+				string show = Export(app, "EML", "set DateRange on", "send DateRangeClick:", "set SYear 2024", "set EYear 2025");
+				Assert.Contains("archive.olm | 4 | 0 | 0 | 2 | Complete", show);
+				Assert.False(File.Exists(Path.Combine(Messages(app), "Inbox", "Old news_01-06-2020.eml")));
+				Assert.True(File.Exists(Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.eml")));
+			}
+		}
+
+		[Fact]
+		public void TheTrialConvertsTheFirst25ItemsOfAFolder()
+		{
+			using (var app = new App())
+			{
+				app.Scan(Olm.Sample(Path.Combine(app.Home, "olms"), projects: 30));
+				app.Type("send NextButtonClick:", "set PopupExportType EML", "send PopupExportTypeClick:", "send NextButtonClick:");
+				Assert.Contains("ALERT Informational: Trial version", app.Output);
+				Assert.Equal(25, Directory.GetFiles(Path.Combine(Messages(app), "Inbox", "Projects")).Length);
+				Assert.Equal(2, Directory.GetFiles(Path.Combine(Messages(app), "Inbox")).Length);
+			}
+		}
+
+		[Fact]
+		public void ANameThatIsTakenGetsANumber()
+		{
+			using (var app = new App())
+			{
+				string message = Olm.Message("Same", "alice@example.com", "2024-01-15T10:00:00", "body");
+				string olm = Olm.Write(Path.Combine(app.Home, "archive.olm"), new[] { new KeyValuePair<string, string>(Olm.Messages + "Inbox/message_00001.xml", message), new KeyValuePair<string, string>(Olm.Messages + "Inbox/message_00002.xml", message) });
+				app.Scan(olm);
+				app.Type("send NextButtonClick:", "set PopupExportType EML", "send PopupExportTypeClick:", "set PopupNameCon Date(yyyy-mm-dd) + From + Subject", "send NextButtonClick:");
+				Assert.Equal(new[] { "2024-01-15_Sender _alice@example.com__Same.eml", "2024-01-15_Sender _alice@example.com__Same_1.eml" }, Directory.GetFiles(Path.Combine(Messages(app), "Inbox")).Select(Path.GetFileName).OrderBy(n => n.Length));
+			}
+		}
+
+		[Fact]
+		public void StopAbortsTheExportAndBackReturnsToTab3()
+		{
+			using (var app = new App())
+			{
+				var files = Enumerable.Range(1, 3000).Select(i => new KeyValuePair<string, string>(Olm.Messages + "F" + (i % 150) + "/message_" + i + ".xml", Olm.Message("M" + i, "a@example.com", "2024-01-15T10:00:00", "body")));
+				app.Scan(Olm.Write(Path.Combine(app.Home, "archive.olm"), files));
+				app.Type("send NextButtonClick:", "set PopupExportType EML", "send PopupExportTypeClick:");
+				AppKit.NSApplication.Execute("send NextButtonClick:");
+				for (int i = 0; i < 3000 && Directory.GetDirectories(app.Desktop, "TalsaTix_*").All(d => !Directory.Exists(Path.Combine(d, "archive", Olm.Messages))); i++) System.Threading.Thread.Sleep(10);
+				AppKit.NSApplication.Execute("send StopButtonClick:");
+				AppKit.NSApplication.WaitIdle();
+				Assert.Contains("ALERT Informational: Conversion Aborted", app.Output);
+				Assert.Contains("| aborted", app.Show());
+				Assert.True(Directory.GetDirectories(Messages(app)).Length < 150);
+				app.Type("send BackButtonClick:");
+				Assert.Contains("Tab: Tab3", app.Show());
+			}
+		}
+	}
+}
