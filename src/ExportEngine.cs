@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Xml.Linq;
+using SaveOptions = Aspose.Email.SaveOptions;
 using AppKit;
 using Foundation;
 using ICSharpCode.SharpZipLib.Zip;
@@ -94,6 +97,16 @@ namespace MacMBoxExport
 							break;
 						}
 						string strEntryName = Path.GetFileName(entry.Name);
+						if (strEntryName.Equals("Contacts.xml", StringComparison.OrdinalIgnoreCase))
+						{
+							iContactCount += SaveContacts(iSavingType, zipFile, entry, strDestPath, strFolder, ref folderInfo, ref pst);
+							continue;
+						}
+						if (strEntryName.Equals("Calendar.xml", StringComparison.OrdinalIgnoreCase))
+						{
+							iCalendarCount += SaveCalendars(iSavingType, zipFile, entry, strDestPath, strFolder, ref folderInfo, ref pst);
+							continue;
+						}
 						if (!strEntryName.StartsWith("message_", StringComparison.OrdinalIgnoreCase))
 						{
 							iOtherCount++;
@@ -102,7 +115,7 @@ namespace MacMBoxExport
 						iItemCount++;
 						IntermediateProgress += IntermediateProgressValue;
 						BeginInvokeOnMainThread(() => { UpdateIntermediateProgressBar(); });
-						if (strProductType == "1" && iFolderEmails >= TRIAL_ITEMS_PER_FOLDER)
+						if ((strProductType == "1" && iFolderEmails >= TRIAL_ITEMS_PER_FOLDER) || iSavingType == (int)Constants.msgType.VCARD || iSavingType == (int)Constants.msgType.ICALENDER)
 						{
 							continue;
 						}
@@ -182,7 +195,11 @@ namespace MacMBoxExport
 		// A free file name in the folder: the naming convention's name, with a number when it is taken.
 		string GetFreeFileName(string strDir, MapiMessage mapiMessage, MailMessage mailMessage, int iFileNo, string strExtension)
 		{
-			string strName = GetSavingName(mapiMessage, mailMessage, iFileNo);
+			return GetFreeFileName(strDir, GetSavingName(mapiMessage, mailMessage, iFileNo), strExtension);
+		}
+
+		string GetFreeFileName(string strDir, string strName, string strExtension)
+		{
 			string strFile = strDir + "/" + strName + strExtension;
 			int num = 1;
 			while (File.Exists(strFile))
@@ -224,7 +241,7 @@ namespace MacMBoxExport
 				switch (iSavingType)
 				{
 					case (int)Constants.msgType.PST:
-						AddToPST(mapiMessage, strFolder, ref folderInfo, ref pst);
+						GetPSTFolder(strFolder, ref folderInfo, ref pst).AddMessage(mapiMessage);
 						break;
 					case (int)Constants.msgType.MSG:
 						Directory.CreateDirectory(strDir);
@@ -280,11 +297,7 @@ namespace MacMBoxExport
 						break;
 					case (int)Constants.msgType.CSV:
 						Directory.CreateDirectory(strDir);
-						if (!File.Exists(strDir + ".csv"))
-						{
-							File.WriteAllText(strDir + ".csv", "\"Date\",\"Subject\",\"Body\",\"From\",\"To\",\"CC\",\"Attachments\",\"Attachment Folder\"\n");
-						}
-						File.AppendAllText(strDir + ".csv", GetCSVStringFromEmail(mapiMessage, mailMessage, strDir) + "\n");
+						AppendCSVRow(strDir + ".csv", "\"Date\",\"Subject\",\"Body\",\"From\",\"To\",\"CC\",\"Attachments\",\"Attachment Folder\"", GetCSVStringFromEmail(mapiMessage, mailMessage, strDir));
 						break;
 					case (int)Constants.MailServerType.GSUITE:
 					case (int)Constants.MailServerType.YANDEX:
@@ -304,7 +317,7 @@ namespace MacMBoxExport
 		}
 
 		// The PST folder of the archive folder; a PST that reached the split size goes on in a new file.
-		void AddToPST(MapiMessage mapiMessage, string strFolder, ref FolderInfo folderInfo, ref PersonalStorage pst)
+		FolderInfo GetPSTFolder(string strFolder, ref FolderInfo folderInfo, ref PersonalStorage pst)
 		{
 			if (bSelectedChcekBox2Val && new FileInfo(strDestFile).Length >= lPSTFileSplitSize)
 			{
@@ -325,7 +338,201 @@ namespace MacMBoxExport
 			{
 				folder = folder.GetSubFolder(strName, true) ?? folder.AddSubFolder(strName);
 			}
-			folder.AddMessage(mapiMessage);
+			return folder;
+		}
+
+		static string GetXMLValue(XElement element, string strName)
+		{
+			return (string)element.Element(strName);
+		}
+
+		XDocument ReadZipXML(ZipFile zipFile, ZipEntry entry)
+		{
+			using (Stream input = zipFile.GetInputStream(entry))
+			{
+				return XDocument.Load(input);
+			}
+		}
+
+		// A CSV file of the folder, begun with its header row.
+		void AppendCSVRow(string strFile, string strHeader, string strRow)
+		{
+			if (!File.Exists(strFile))
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(strFile));
+				File.WriteAllText(strFile, strHeader + "\n");
+			}
+			File.AppendAllText(strFile, strRow + "\n");
+		}
+
+		const string CONTACT_CSV_HEADER = "\"Title\",\"First Name\",\"Middle Name\",\"Last Name\",\"Suffix\",\"Company\",\"Department\",\"Job Title\",\"Business Street\",\"Business Street 2\",\"Business Street 3\",\"Business City\",\"Business State\",\"Business Postal Code\",\"Business Country/Region\",\"Home Street\",\"Home Street 2\",\"Home Street 3\",\"Home City\",\"Home State\",\"Home Postal Code\",\"Home Country/Region\",\"Other Street\",\"Other Street 2\",\"Other Street 3\",\"Other City\",\"Other State\",\"Other Postal Code\",\"Other Country/Region\",\"Assistant's Phone\",\"Business Fax\",\"Business Phone\",\"Business Phone 2\",\"Callback\",\"Car Phone\",\"Company Main Phone\",\"Home Fax\",\"Home Phone\",\"Home Phone 2\",\"ISDN\",\"Mobile Phone\",\"Other Fax\",\"Other Phone\",\"Pager\",\"Primary Phone\",\"Radio Phone\",\"TTY/TDD Phone\",\"Telex\",\"Account\",\"Anniversary\",\"Assistant's Name\",\"Billing Information\",\"Birthday\",\"Business Address PO Box\",\"Categories\",\"Categories 2\",\"Categories 3\",\"Categories 4\",\"Children\",\"Directory Server\",\"E-mail Address\",\"E-mail Type\",\"E-mail Display Name\",\"E-mail 2 Address\",\"E-mail 2 Type\",\"E-mail 2 Display Name\",\"E-mail 3 Address\",\"E-mail 3 Type\",\"E-mail 3 Display Name\",\"Gender\",\"Government ID Number\",\"Hobby\",\"Home Address PO Box\",\"Initials\",\"Internet Free Busy\",\"Keywords\",\"Language\",\"Location\",\"Manager's Name\",\"Mileage\",\"Notes\",\"Office Location\",\"Organizational ID Number\",\"Other Address PO Box\",\"Priority\",\"Private\",\"Profession\",\"Referred By\",\"Sensitivity\",\"Spouse\",\"User 1\",\"User 2\",\"User 3\",\"User 4\"";
+		const string CALENDAR_CSV_HEADER = "\"Subject\",\"Start\",\"End\",\"All day event\",\"Reminder on/off\",\"Reminder Sound\",\"Meeting Organizer\",\"Required Attendees\",\"Billing Information\",\"Categories\",\"Location\",\"Mileage\"";
+
+		MapiContact ReadContact(XElement element)
+		{
+			MapiContact contact = new MapiContact();
+			contact.NameInfo.DisplayName = GetXMLValue(element, "OPFContactCopyDisplayName");
+			contact.NameInfo.GivenName = GetXMLValue(element, "OPFContactCopyFirstName");
+			contact.NameInfo.MiddleName = GetXMLValue(element, "OPFContactCopyMiddleName");
+			contact.NameInfo.Surname = GetXMLValue(element, "OPFContactCopyLastName");
+			contact.ProfessionalInfo.CompanyName = GetXMLValue(element, "OPFContactCopyBusinessCompany");
+			contact.ProfessionalInfo.DepartmentName = GetXMLValue(element, "OPFContactCopyBusinessDepartment");
+			contact.ProfessionalInfo.Title = GetXMLValue(element, "OPFContactCopyBusinessTitle");
+			contact.Telephones.BusinessTelephoneNumber = GetXMLValue(element, "OPFContactCopyBusinessPhone");
+			contact.Telephones.HomeTelephoneNumber = GetXMLValue(element, "OPFContactCopyHomePhone");
+			contact.Telephones.MobileTelephoneNumber = GetXMLValue(element, "OPFContactCopyCellPhone");
+			contact.ElectronicAddresses.BusinessFax.FaxNumber = GetXMLValue(element, "OPFContactCopyBusinessFax");
+			contact.PhysicalAddresses.WorkAddress.Street = GetXMLValue(element, "OPFContactCopyBusinessStreetAddress");
+			contact.PhysicalAddresses.WorkAddress.City = GetXMLValue(element, "OPFContactCopyBusinessCity");
+			contact.PhysicalAddresses.WorkAddress.StateOrProvince = GetXMLValue(element, "OPFContactCopyBusinessState");
+			contact.PhysicalAddresses.WorkAddress.PostalCode = GetXMLValue(element, "OPFContactCopyBusinessZip");
+			contact.PhysicalAddresses.WorkAddress.Country = GetXMLValue(element, "OPFContactCopyBusinessCountry");
+			contact.PhysicalAddresses.HomeAddress.Street = GetXMLValue(element, "OPFContactCopyHomeStreetAddress");
+			contact.PhysicalAddresses.HomeAddress.City = GetXMLValue(element, "OPFContactCopyHomeCity");
+			contact.PhysicalAddresses.HomeAddress.StateOrProvince = GetXMLValue(element, "OPFContactCopyHomeState");
+			contact.PhysicalAddresses.HomeAddress.PostalCode = GetXMLValue(element, "OPFContactCopyHomeZip");
+			contact.PhysicalAddresses.HomeAddress.Country = GetXMLValue(element, "OPFContactCopyHomeCountry");
+			contact.PersonalInfo.Notes = GetXMLValue(element, "OPFContactCopyNotesPlain");
+			List<string> listEmails = new List<string>();
+			foreach (XElement email in element.Descendants("contactEmailAddress"))
+			{
+				listEmails.Add((string)email.Attribute("OPFContactEmailAddressAddress"));
+			}
+			contact.ElectronicAddresses.Email1.EmailAddress = listEmails.Count > 0 ? listEmails[0] : null;
+			contact.ElectronicAddresses.Email2.EmailAddress = listEmails.Count > 1 ? listEmails[1] : null;
+			contact.ElectronicAddresses.Email3.EmailAddress = listEmails.Count > 2 ? listEmails[2] : null;
+			return contact;
+		}
+
+		// An event, its times taken from its time zone by GetTimeZoneOffset.
+		MapiCalendar ReadCalendar(XElement element)
+		{
+			MapiCalendar calendar = new MapiCalendar();
+			calendar.Subject = GetXMLValue(element, "OPFCalendarEventCopySummary") ?? "";
+			calendar.Location = GetXMLValue(element, "OPFCalendarEventCopyLocation");
+			calendar.Body = GetXMLValue(element, "OPFCalendarEventCopyDescriptionPlain");
+			calendar.IsAllDay = GetXMLValue(element, "OPFCalendarEventGetIsAllDayEvent") == "1";
+			calendar.Uid = GetXMLValue(element, "OPFCalendarEventCopyUUID") ?? calendar.Uid;
+			string sTime = GetXMLValue(element, "OPFCalendarEventCopyStartTime");
+			string eTime = GetXMLValue(element, "OPFCalendarEventCopyEndTime") ?? sTime;
+			string strTimeZone = GetXMLValue(element, "OPFCalendarEventCopyStartTimeZone");
+			if (!string.IsNullOrEmpty(strTimeZone))
+			{
+				GetTimeZoneOffset(strTimeZone, ref sTime, ref eTime, 2);
+			}
+			calendar.StartDate = DateTime.SpecifyKind(DateTime.Parse(sTime, CultureInfo.InvariantCulture), DateTimeKind.Utc);
+			calendar.EndDate = DateTime.SpecifyKind(DateTime.Parse(eTime, CultureInfo.InvariantCulture), DateTimeKind.Utc);
+			return calendar;
+		}
+
+		// The contacts of a Contacts.xml: vCard, CSV or PST. Answers how many it saved.
+		int SaveContacts(int iSavingType, ZipFile zipFile, ZipEntry entry, string strDestPath, string strFolder, ref FolderInfo folderInfo, ref PersonalStorage pst)
+		{
+			int iCount = 0;
+			try
+			{
+				string strDir = strDestPath + "/" + strFolder;
+				foreach (XElement element in ReadZipXML(zipFile, entry).Root.Elements("contact"))
+				{
+					if (StopFlag || (strProductType == "1" && iCount >= TRIAL_ITEMS_PER_FOLDER))
+					{
+						break;
+					}
+					MapiContact contact = ReadContact(element);
+					Tab4ContactStatusUpdateStr = contact.NameInfo.DisplayName;
+					BeginInvokeOnMainThread(() => { Tab4ContactsStatusUpdate(); });
+					if (iSavingType == (int)Constants.msgType.VCARD && singleVCFFlag)
+					{
+						Directory.CreateDirectory(Path.GetDirectoryName(strDir));
+						using (FileStream stream = new FileStream(strDir + ".vcf", FileMode.Append, FileAccess.Write))
+						{
+							contact.Save(stream, ContactSaveFormat.VCard);
+						}
+					}
+					else if (iSavingType == (int)Constants.msgType.VCARD)
+					{
+						Directory.CreateDirectory(strDir);
+						contact.Save(GetFreeFileName(strDir, (contact.NameInfo.DisplayName ?? "Contact").Replace('/', '_'), ".vcf"), ContactSaveFormat.VCard);
+					}
+					else if (iSavingType == (int)Constants.msgType.CSV)
+					{
+						AppendCSVRow(strDir + ".csv", CONTACT_CSV_HEADER, GetCSVString(contact));
+					}
+					else if (iSavingType == (int)Constants.msgType.PST)
+					{
+						GetPSTFolder(strFolder, ref folderInfo, ref pst).AddMapiMessageItem(contact);
+					}
+					else
+					{
+						break;
+					}
+					iCount++;
+				}
+			}
+			catch (Exception ex)
+			{
+				string str = string.Format("{0} exception caught", ex);
+				Log.WriteErrorLog(" " + str + " in VC.SCT01");
+			}
+			Log.WriteLog("Folder : " + strFolder + " , Contacts : " + iCount);
+			return iCount;
+		}
+
+		// The events of a Calendar.xml that fall in the date range: ICS, CSV or PST. Answers how many it saved.
+		int SaveCalendars(int iSavingType, ZipFile zipFile, ZipEntry entry, string strDestPath, string strFolder, ref FolderInfo folderInfo, ref PersonalStorage pst)
+		{
+			int iCount = 0;
+			try
+			{
+				string strDir = strDestPath + "/" + strFolder;
+				foreach (XElement element in ReadZipXML(zipFile, entry).Root.Elements("appointment"))
+				{
+					if (StopFlag || (strProductType == "1" && iCount >= TRIAL_ITEMS_PER_FOLDER))
+					{
+						break;
+					}
+					MapiCalendar calendar = ReadCalendar(element);
+					if (bDateFlag && !CheckICSMessageSave(calendar.StartDate, calendar.EndDate))
+					{
+						continue;
+					}
+					Tab4CalendarStatusUpdateStr = calendar.Subject;
+					BeginInvokeOnMainThread(() => { Tab4CalendarStatusUpdate(); });
+					if (iSavingType == (int)Constants.msgType.ICALENDER && singleICSFlag)
+					{
+						Directory.CreateDirectory(Path.GetDirectoryName(strDir));
+						using (FileStream stream = new FileStream(strDir + ".ics", FileMode.Append, FileAccess.Write))
+						{
+							calendar.Save(stream, AppointmentSaveFormat.Ics);
+						}
+					}
+					else if (iSavingType == (int)Constants.msgType.ICALENDER)
+					{
+						Directory.CreateDirectory(strDir);
+						calendar.Save(GetFreeFileName(strDir, calendar.Subject.Replace('/', '_'), ".ics"), AppointmentSaveFormat.Ics);
+					}
+					else if (iSavingType == (int)Constants.msgType.CSV)
+					{
+						AppendCSVRow(strDir + ".csv", CALENDAR_CSV_HEADER, GetCalendarCSVString(calendar));
+					}
+					else if (iSavingType == (int)Constants.msgType.PST)
+					{
+						GetPSTFolder(strFolder, ref folderInfo, ref pst).AddMapiMessageItem(calendar);
+					}
+					else
+					{
+						break;
+					}
+					iCount++;
+				}
+			}
+			catch (Exception ex)
+			{
+				string str = string.Format("{0} exception caught", ex);
+				Log.WriteErrorLog(" " + str + " in VC.SCL01");
+			}
+			Log.WriteLog("Folder : " + strFolder + " , Calendars : " + iCount);
+			return iCount;
 		}
 
 		// Thunderbird: an mbox file per folder, named as the folder, its sub folders in "<name>.sbd".

@@ -47,6 +47,12 @@ namespace Aspose.Email.Storage.Pst
 			return folder;
 		}
 
+		public string AddMapiMessageItem(MapiMessageItemBase item)
+		{
+			storage.Append("ITEM " + FolderPath, Encoding.UTF8.GetBytes(item.ToText()));
+			return FolderPath + "/" + subFolders.Count;
+		}
+
 		public string AddMessage(MapiMessage message)
 		{
 			using (var data = new MemoryStream())

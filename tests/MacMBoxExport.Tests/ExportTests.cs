@@ -29,7 +29,7 @@ namespace MacMBoxExport.Tests
 			{
 				string show = Export(app, "EML");
 				Assert.Contains("ALERT Informational: Conversion Complete", app.Output);
-				Assert.Contains("archive.olm | 5 | 0 | 0 | 2 | Complete", show);
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", show);
 				MimeMessage hello = MimeMessage.Load(Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.eml"));
 				Assert.Equal("alice@example.com", hello.From.Mailboxes.Single().Address);
 				Assert.Equal("me@example.com", hello.To.Mailboxes.Single().Address);
@@ -172,7 +172,7 @@ namespace MacMBoxExport.Tests
 				string profile = Path.Combine(app.Home, "Library", "Thunderbird", "Profiles", "x1.default");
 				Directory.CreateDirectory(Path.Combine(profile, "Mail", "Local Folders"));
 				File.WriteAllText(Path.Combine(app.Home, "Library", "Thunderbird", "profiles.ini"), "[General]\nDefault=Profiles/x1.default\n");
-				Assert.Contains("archive.olm | 5 | 0 | 0 | 2 | Complete", Export(app, "Thunderbird"));
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "Thunderbird"));
 				string root = Directory.GetDirectories(Path.Combine(profile, "Mail", "Local Folders"), "TalsaTix_*.sbd").Single();
 				Assert.True(File.Exists(root.Remove(root.Length - 4)));
 				string messages = Path.Combine(root, "archive.sbd", "Accounts.sbd", "me@example.com.sbd", "com.microsoft.__Messages.sbd");
@@ -186,12 +186,16 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Assert.Contains("archive.olm | 5 | 0 | 0 | 2 | Complete", Export(app, "PST"));
+				Assert.Contains("archive.olm | 5 | 2 | 2 | 0 | Complete", Export(app, "PST"));
 				string pst = File.ReadAllText(Path.Combine(Directory.GetDirectories(app.Desktop, "TalsaTix_*").Single(), "archive.pst"));
 				Assert.Contains("STORE archive\n", pst);
 				Assert.Contains("FOLDER /" + Olm.Messages + "Inbox/Projects\n", pst);
 				Assert.Contains("Subject: Hello Inbox", pst);
-				Assert.Equal(5, pst.Split('\n').Count(line => line.StartsWith("ITEM ")));
+				Assert.Equal(5, pst.Split('\n').Count(line => line.StartsWith("ITEM /" + Olm.Messages)));
+				Assert.Equal(2, pst.Split('\n').Count(line => line.StartsWith("ITEM /" + Olm.Account + "Contacts ")));
+				Assert.Equal(2, pst.Split('\n').Count(line => line.StartsWith("ITEM /" + Olm.Account + "Calendar ")));
+				Assert.Contains("FN:Ann Able", pst);
+				Assert.Contains("SUMMARY:Team meeting", pst);
 			}
 		}
 
@@ -236,7 +240,7 @@ namespace MacMBoxExport.Tests
 			using (var app = new App())
 			{
 				string show = Export(app, "EML", "set DateRange on", "send DateRangeClick:", "set SYear 2024", "set EYear 2025");
-				Assert.Contains("archive.olm | 4 | 0 | 0 | 2 | Complete", show);
+				Assert.Contains("archive.olm | 4 | 0 | 0 | 0 | Complete", show);
 				Assert.False(File.Exists(Path.Combine(Messages(app), "Inbox", "Old news_01-06-2020.eml")));
 				Assert.True(File.Exists(Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.eml")));
 			}

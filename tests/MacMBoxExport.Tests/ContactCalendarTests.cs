@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace MacMBoxExport.Tests
+{
+	public class ContactCalendarTests
+	{
+		static string Export(App app, string type, params string[] options)
+		{
+			app.Scan(Olm.Sample(Path.Combine(app.Home, "olms")));
+			app.Type("send NextButtonClick:", "set PopupExportType " + type, "send PopupExportTypeClick:");
+			app.Type(options);
+			return app.Type("send NextButtonClick:", "show");
+		}
+
+		static string Account(App app) => Path.Combine(Directory.GetDirectories(app.Desktop, "TalsaTix_*").Single(), "archive", Olm.Account);
+
+		[Fact]
+		public void VCardIsAFilePerContact()
+		{
+			using (var app = new App())
+			{
+				Assert.Contains("archive.olm | 0 | 2 | 0 | 0 | Complete", Export(app, "vCard"));
+				string ann = File.ReadAllText(Path.Combine(Account(app), "Contacts", "Ann Able.vcf"));
+				Assert.StartsWith("BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Ann Able\r\nN:Able;Ann;;;\r\n", ann);
+				Assert.Contains("ORG:Acme;\r\n", ann);
+				Assert.Contains("TEL;TYPE=CELL:555-0101\r\n", ann);
+				Assert.Contains("EMAIL;TYPE=INTERNET:ann@example.com\r\n", ann);
+				Assert.Contains("ADR;TYPE=HOME:;;1 Main St;Springfield;;;\r\n", File.ReadAllText(Path.Combine(Account(app), "Contacts", "Ben Baker.vcf")));
+			}
+		}
+
+		[Fact]
+		public void SingleVCardHoldsEveryContact()
+		{
+			using (var app = new App())
+			{
+				Export(app, "vCard", "set Tab3SingleVCF on");
+				string vcf = File.ReadAllText(Path.Combine(Account(app), "Contacts.vcf"));
+				Assert.Equal(2, vcf.Split("BEGIN:VCARD").Length - 1);
+				Assert.Contains("FN:Ben Baker", vcf);
+				Assert.False(Directory.Exists(Path.Combine(Account(app), "Contacts")));
+			}
+		}
+
+		[Fact]
+		public void IcsIsAFilePerEvent()
+		{
+			using (var app = new App())
+			{
+				Assert.Contains("archive.olm | 0 | 0 | 2 | 0 | Complete", Export(app, "ICS"));
+				string meeting = File.ReadAllText(Path.Combine(Account(app), "Calendar", "Team meeting.ics"));
+				Assert.Contains("BEGIN:VEVENT\r\nUID:uuid-1\r\n", meeting);
+				Assert.Contains("DTSTART:20240120T090000Z\r\nDTEND:20240120T100000Z\r\nSUMMARY:Team meeting\r\nLOCATION:Room 1\r\nDESCRIPTION:Weekly sync\r\n", meeting);
+				Assert.True(File.Exists(Path.Combine(Account(app), "Calendar", "Old party.ics")));
+			}
+		}
+
+		[Fact]
+		public void SingleIcsKeepsTheDateRange()
+		{
+			using (var app = new App())
+			{
+				string show = Export(app, "ICS", "set Tab3SingleICS on", "set DateRange on", "send DateRangeClick:", "set SYear 2024", "set EYear 2025");
+				Assert.Contains("archive.olm | 0 | 0 | 1 | 0 | Complete", show);
+				string ics = File.ReadAllText(Path.Combine(Account(app), "Calendar.ics"));
+				Assert.Contains("SUMMARY:Team meeting", ics);
+				Assert.DoesNotContain("Old party", ics);
+			}
+		}
+
+		[Fact]
+		public void CsvHoldsTheContactsAndEventsBesideTheMail()
+		{
+			using (var app = new App())
+			{
+				Assert.Contains("archive.olm | 5 | 2 | 2 | 0 | Complete", Export(app, "CSV"));
+				string[] contacts = File.ReadAllLines(Path.Combine(Account(app), "Contacts.csv"));
+				Assert.Equal(3, contacts.Length);
+				Assert.StartsWith("\"Title\",\"First Name\",\"Middle Name\",\"Last Name\"", contacts[0]);
+				Assert.StartsWith("\"\",\"Ann\",\"\",\"Able\",\"\",\"Acme\"", contacts[1]);
+				Assert.Contains("\"ann@example.com\",\"SMTP\"", contacts[1]);
+				string[] events = File.ReadAllLines(Path.Combine(Account(app), "Calendar.csv"));
+				Assert.Equal(3, events.Length);
+				Assert.StartsWith("\"Team meeting\",\"" + new DateTime(2024, 1, 20, 9, 0, 0) + "\"", events[1]);
+				Assert.Contains("\"Room 1\"", events[1]);
+				Assert.True(File.Exists(Path.Combine(Account(app), "com.microsoft.__Messages", "Inbox.csv")));
+			}
+		}
+	}
+}
