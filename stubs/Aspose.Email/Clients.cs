@@ -32,6 +32,7 @@ namespace Aspose.Email.Clients.Imap
 			this.port = port;
 			this.username = username;
 			this.password = password;
+			client.CheckCertificateRevocation = false;
 		}
 
 		// The connection is made once the security options are known, or on first use.

@@ -1,0 +1,120 @@
+using System.IO;
+using System.Linq;
+using MailKit;
+using MailKit.Net.Imap;
+using MailKit.Security;
+using Xunit;
+
+namespace MacMBoxExport.Tests
+{
+	// Against the IMAP server of this machine that .ci/imap-server starts (dovecot, user tester@example.com).
+	public class ImapTests
+	{
+		const string Email = "tester@example.com";
+		const string Password = "secret";
+
+		// Empties the account, then exports the sample archive to it.
+		static string Export(App app, string type, string olmName, params string[] options)
+		{
+			using (ImapClient client = Connect())
+			{
+				foreach (IMailFolder folder in client.GetFolders(client.PersonalNamespaces[0]).Where(f => f.FullName != "INBOX").OrderByDescending(f => f.FullName.Length))
+				{
+					folder.Delete();
+				}
+			}
+			app.Scan(Olm.Sample(Path.Combine(app.Home, "olms"), olmName + ".olm"));
+			app.Type("send NextButtonClick:", "set PopupExportType " + type, "send PopupExportTypeClick:", "set Tab3Box4EditEmail " + Email, "set Tab3Box4EditPassword " + Password);
+			app.Type(options);
+			return app.Type("send NextButtonClick:", "show");
+		}
+
+		static ImapClient Connect()
+		{
+			var client = new ImapClient { CheckCertificateRevocation = false };
+			client.Connect("localhost", 993, SecureSocketOptions.SslOnConnect);
+			client.Authenticate(Email, Password);
+			return client;
+		}
+
+		static string[] Folders()
+		{
+			using (ImapClient client = Connect())
+			{
+				return client.GetFolders(client.PersonalNamespaces[0]).Select(f => f.FullName).ToArray();
+			}
+		}
+
+		// The subjects in the account's folder whose name ends with the path.
+		static string[] Subjects(string pathEnd)
+		{
+			using (ImapClient client = Connect())
+			{
+				IMailFolder folder = client.GetFolders(client.PersonalNamespaces[0]).Single(f => f.FullName.EndsWith(pathEnd));
+				folder.Open(FolderAccess.ReadOnly);
+				return folder.Fetch(0, -1, MessageSummaryItems.Envelope).Select(m => m.Envelope.Subject).OrderBy(s => s).ToArray();
+			}
+		}
+
+		[Fact]
+		public void ImapGetsTheFoldersAndMessages()
+		{
+			using (var app = new App())
+			{
+				Assert.Contains("imap.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "IMAP", "imap", "set Tab3Box4EditHost localhost", "set Tab3Box4EditPort 993"));
+				Assert.Equal(new[] { "Hello Inbox", "Old news" }, Subjects("/imap/" + Olm.Messages + "Inbox"));
+				Assert.Equal(new[] { "Project 1", "Project 2" }, Subjects("/imap/" + Olm.Messages + "Inbox/Projects"));
+			}
+		}
+
+		[Fact]
+		public void GmailGetsTheFoldersUnderTheExportFolder()
+		{
+			using (var app = new App())
+			{
+				Assert.Contains("gmail.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "Gmail", "gmail"));
+				Assert.Equal(new[] { "Sent one" }, Subjects("/gmail/" + Olm.Messages + "Sent Items"));
+				Assert.Contains(Folders(), f => f.StartsWith(Constants.PRODUCTROOTDIR + " ") && f.EndsWith("/gmail"));
+			}
+		}
+
+		[Fact]
+		public void YahooWithDefaultFoldersPutsThemAtTheTopOfTheAccount()
+		{
+			using (var app = new App())
+			{
+				Assert.Contains("yahoo.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "Yahoo", "yahoo", "set Tab3DefaultFolder on"));
+				Assert.Equal(new[] { "Sent one" }, Subjects("yahoo/" + Olm.Messages + "Sent Items"));
+				Assert.Contains("yahoo", Folders());
+			}
+		}
+
+		[Fact]
+		public void AWrongPasswordShowsAuthenticationFailedAndEndsTheExport()
+		{
+			using (var app = new App())
+			{
+				string show = Export(app, "IMAP", "wrong", "set Tab3Box4EditHost localhost", "set Tab3Box4EditPassword wrong");
+				Assert.Contains("ALERT Warning: Authentication failed | Email or password is wrong.", app.Output);
+				Assert.DoesNotContain("Conversion Complete", app.Output);
+				Assert.Contains("Tab: Tab3", show);
+			}
+		}
+
+		[Fact]
+		public void AnEmptyEmailOrPasswordIsRefused()
+		{
+			using (var app = new App())
+			{
+				app.Scan(Olm.Sample(Path.Combine(app.Home, "olms")));
+				app.Type("send NextButtonClick:", "set PopupExportType IMAP", "send PopupExportTypeClick:");
+				Assert.Contains("ALERT Informational: Details Missing | You have not entered IMAP email address.", app.Type("send NextButtonClick:"));
+				Assert.Contains("ALERT Informational: Details Missing | You have not entered IMAP password.", app.Type("set Tab3Box4EditEmail " + Email, "send NextButtonClick:"));
+				Assert.Contains("ALERT Informational: Details Missing | You have not entered IMAP host.", app.Type("set Tab3Box4EditPassword " + Password, "send NextButtonClick:"));
+				app.Type("set PopupExportType Yahoo", "send PopupExportTypeClick:", "set Tab3Box4EditPassword ");
+				Assert.Contains("ALERT Informational: Details Missing | You have not entered Yahoo password.", app.Type("send NextButtonClick:"));
+				Assert.Contains("Tab: Tab3", app.Show());
+			}
+		}
+	}
+}
