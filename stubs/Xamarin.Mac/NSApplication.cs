@@ -38,7 +38,12 @@ namespace AppKit
 		public static NSViewController Load()
 		{
 			presented.Clear();
-			hostWorkers = BusyWorkers();
+			hostWorkers = int.MaxValue;
+			for (int i = 0; i < 10; i++)
+			{
+				hostWorkers = Math.Min(hostWorkers, BusyWorkers());
+				Thread.Sleep(10);
+			}
 			storyboard = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Main.storyboard"));
 			XElement initial = Element(storyboard.Root.Attribute("initialViewController").Value);
 			XElement content = initial;
