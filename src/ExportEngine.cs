@@ -8,6 +8,8 @@ using AppKit;
 using Foundation;
 using ICSharpCode.SharpZipLib.Zip;
 using Aspose.Email;
+using Aspose.Email.Clients.Exchange;
+using Aspose.Email.Clients.Exchange.WebService;
 using Aspose.Email.Mapi;
 using Aspose.Email.Storage.Mbox;
 using Aspose.Email.Storage.Pst;
@@ -22,7 +24,7 @@ namespace MacMBoxExport
 		const int TRIAL_ITEMS_PER_FOLDER = 25;
 
 		// Converts the checked folders (listOfFolders: their paths inside the archive) of one OLM file
-		// into the export iSavingType, under strDestPath, and counts what it converted.
+		// into the export iSavingType, under strDestPath (and strFolderPath below it), and counts what it converted.
 		void ReadFolderStructure(int iSavingType, ref FolderInfo folderInfo, ref PersonalStorage pst, string strDestPath, string strOLMFile, string strFolderPath, List<string> listOfFolders, ref MboxrdStorageWriter mboxWriter)
 		{
 			int iEmailCount = 0;
@@ -89,7 +91,8 @@ namespace MacMBoxExport
 					BeginInvokeOnMainThread(() => { Tab4FolderStatusUpdate(); });
 
 					int iFolderEmails = 0;
-					string strIMAPFolder = null;
+					string strMailboxFolder = null;
+					string strOutFolder = strFolderPath.Length > 0 ? strFolderPath + "/" + strFolder : strFolder;
 					foreach (ZipEntry entry in dictFolderItems[strFolder])
 					{
 						if (StopFlag)
@@ -99,12 +102,12 @@ namespace MacMBoxExport
 						string strEntryName = Path.GetFileName(entry.Name);
 						if (strEntryName.Equals("Contacts.xml", StringComparison.OrdinalIgnoreCase))
 						{
-							iContactCount += SaveContacts(iSavingType, zipFile, entry, strDestPath, strFolder, ref folderInfo, ref pst);
+							iContactCount += SaveContacts(iSavingType, zipFile, entry, strDestPath, strOutFolder, ref folderInfo, ref pst);
 							continue;
 						}
 						if (strEntryName.Equals("Calendar.xml", StringComparison.OrdinalIgnoreCase))
 						{
-							iCalendarCount += SaveCalendars(iSavingType, zipFile, entry, strDestPath, strFolder, ref folderInfo, ref pst);
+							iCalendarCount += SaveCalendars(iSavingType, zipFile, entry, strDestPath, strOutFolder, ref folderInfo, ref pst);
 							continue;
 						}
 						if (!strEntryName.StartsWith("message_", StringComparison.OrdinalIgnoreCase))
@@ -131,7 +134,7 @@ namespace MacMBoxExport
 						iFolderEmails++;
 						Tab4EmailStatusUpdateStr = mailMessage.Subject;
 						BeginInvokeOnMainThread(() => { Tab4EmailStatusUpdate(); });
-						if (SaveMailMessage(iSavingType, mailMessage, strDestPath, strFolder, iFolderEmails, ref folderInfo, ref pst, ref strIMAPFolder))
+						if (SaveMailMessage(iSavingType, mailMessage, strDestPath, strOutFolder, iFolderEmails, ref folderInfo, ref pst, ref strMailboxFolder))
 						{
 							iEmailCount++;
 						}
@@ -232,7 +235,7 @@ namespace MacMBoxExport
 			return strText + "\n" + mailMessage.Body;
 		}
 
-		bool SaveMailMessage(int iSavingType, MailMessage mailMessage, string strDestPath, string strFolder, int iFileNo, ref FolderInfo folderInfo, ref PersonalStorage pst, ref string strIMAPFolder)
+		bool SaveMailMessage(int iSavingType, MailMessage mailMessage, string strDestPath, string strFolder, int iFileNo, ref FolderInfo folderInfo, ref PersonalStorage pst, ref string strMailboxFolder)
 		{
 			try
 			{
@@ -302,7 +305,12 @@ namespace MacMBoxExport
 					case (int)Constants.MailServerType.GSUITE:
 					case (int)Constants.MailServerType.YANDEX:
 					case (int)Constants.MailServerType.IMAP:
-						return AppendToIMAP(mailMessage, strDestPath, strFolder, ref strIMAPFolder);
+						return AppendToIMAP(mailMessage, strDestPath, strFolder, ref strMailboxFolder);
+					case (int)Constants.MailServerType.OUTLOOK:
+					case (int)Constants.MailServerType.OFFICE365:
+					case (int)Constants.MailServerType.HOTMAIL:
+					case (int)Constants.MailServerType.EXCHANGE:
+						return AppendToEWS(iSavingType, mailMessage, strDestPath, strFolder, ref strMailboxFolder);
 					default:
 						return false;
 				}
@@ -555,14 +563,14 @@ namespace MacMBoxExport
 
 		// IMAP: the folder is made under the destination folder once, then each message appended; a failed
 		// append logs in again (IMAPAppendAlert) and is tried again, then asks the user (IMAPAppendAlert1).
-		bool AppendToIMAP(MailMessage mailMessage, string strDestPath, string strFolder, ref string strIMAPFolder)
+		bool AppendToIMAP(MailMessage mailMessage, string strDestPath, string strFolder, ref string strMailboxFolder)
 		{
-			if (strIMAPFolder == null)
+			if (strMailboxFolder == null)
 			{
-				strIMAPFolder = strDestPath + imapClient.Delimiter + strFolder.Replace("/", imapClient.Delimiter);
-				if (CreateIMAPFolder(ref strIMAPFolder, imapClient) == 1)
+				strMailboxFolder = strDestPath + imapClient.Delimiter + strFolder.Replace("/", imapClient.Delimiter);
+				if (CreateIMAPFolder(ref strMailboxFolder, imapClient) == 1)
 				{
-					Log.WriteErrorLog(" Unable to create IMAP folder " + strIMAPFolder + " in VC.AIM01");
+					Log.WriteErrorLog(" Unable to create IMAP folder " + strMailboxFolder + " in VC.AIM01");
 				}
 			}
 			int iTry = 0;
@@ -570,7 +578,7 @@ namespace MacMBoxExport
 			{
 				try
 				{
-					imapClient.AppendMessage(strIMAPFolder, mailMessage);
+					imapClient.AppendMessage(strMailboxFolder, mailMessage);
 					return true;
 				}
 				catch (Exception ex)
@@ -593,6 +601,66 @@ namespace MacMBoxExport
 					}
 				}
 			}
+		}
+
+		// Outlook.com, Hotmail, Office 365 and Exchange: the checked folders of the OLM file go under the
+		// export folder (RootFolderEWS), or the mailbox root with the default folders, in a folder named as the file.
+		void ReadFolderStructureEWS(int iSavingType, IEWSClient ewsClient, string strDestFolder, string strBaseUri, string strOLMFile, List<string> listOfFolders, string strRootFolder, string strOLMFileName, string strFolderPath)
+		{
+			try
+			{
+				FolderInfo folderInfo = null;
+				PersonalStorage pst = null;
+				MboxrdStorageWriter mboxWriter = null;
+				string strParentUri = bDefaultFolder ? strBaseUri : RootFolderEWS.Uri;
+				string strOLMName = Path.GetFileNameWithoutExtension(strOLMFileName);
+				ReadFolderStructure(iSavingType, ref folderInfo, ref pst, strParentUri, strOLMFile, strFolderPath.Length > 0 ? strFolderPath + "/" + strOLMName : strOLMName, listOfFolders, ref mboxWriter);
+			}
+			catch (Exception ex)
+			{
+				string str = string.Format("{0} exception caught", ex);
+				Log.WriteErrorLog(" " + str + " in VC.RFSE01");
+			}
+		}
+
+		// The folder is made once with CreateEWSFolder, then each message appended; when Office 365 answers
+		// 401 the token is renewed (RefreshOfficeToken) and the call made again.
+		bool AppendToEWS(int iSavingType, MailMessage mailMessage, string strParentUri, string strFolder, ref string strMailboxFolder)
+		{
+			for (int iTry = 0; iTry < 2; iTry++)
+			{
+				try
+				{
+					if (strMailboxFolder == null)
+					{
+						ExchangeFolderInfo exchangeFolderInfo = null;
+						int iRet = CreateEWSFolder(ref Client, strFolder, strParentUri, ref exchangeFolderInfo);
+						if (iRet == 2 && iSavingType == (int)Constants.MailServerType.OFFICE365 && iTry == 0)
+						{
+							RefreshOfficeToken(iSavingType, IMAPEmail, ref RootFolderEWS, IMAPDestPath, strFolder, strFolder, false, false);
+							continue;
+						}
+						if (iRet != 0)
+						{
+							return false;
+						}
+						strMailboxFolder = exchangeFolderInfo.Uri;
+					}
+					Client.AppendMessage(strMailboxFolder, mailMessage);
+					return true;
+				}
+				catch (Exception ex)
+				{
+					string str = string.Format("{0} exception caught", ex);
+					Log.WriteErrorLog(" " + str + " in VC.ATE01");
+					if (str.IndexOf("401") == -1 || iSavingType != (int)Constants.MailServerType.OFFICE365)
+					{
+						return false;
+					}
+					RefreshOfficeToken(iSavingType, IMAPEmail, ref RootFolderEWS, IMAPDestPath, strFolder, strFolder, false, false);
+				}
+			}
+			return false;
 		}
 	}
 }

@@ -176,10 +176,5 @@ namespace MacMBoxExport
 				Log.WriteErrorLog(" " + str + " in VC.VWA01");
 			}
 		}
-
-		void ReadFolderStructureEWS(int iSavingType, IEWSClient ewsClient, string strDestFolder, string strBaseUri, string strOLMFile, List<string> listOfFolders, string strRootFolder, string strOLMFileName, string strFolderPath)
-		{
-			throw new NotSupportedException();
-		}
 	}
 }

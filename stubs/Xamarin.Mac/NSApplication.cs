@@ -132,19 +132,14 @@ namespace AppKit
 			}
 		}
 
-		static object Outlet(NSViewController controller, string name)
-		{
-			foreach (var outlet in controller.Outlets)
-			{
-				if (outlet.Key == name) return outlet.Value;
-			}
-			throw new ArgumentException("no outlet " + name);
-		}
-
 		static void Set(NSViewController controller, string name, string value)
 		{
-			object element = Outlet(controller, name);
-			if (element is NSOutlineView outline)
+			object element = controller.Outlets.FirstOrDefault(o => o.Key == name).Value;
+			if (element == null)
+			{
+				Console.Out.WriteLine("no outlet " + name);
+			}
+			else if (element is NSOutlineView outline)
 			{
 				foreach (var row in OutlineRows(outline, null, 0))
 				{

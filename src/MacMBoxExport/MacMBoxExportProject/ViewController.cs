@@ -36,10 +36,10 @@ namespace MacMBoxExport
                 }
                 else
                 {
-                    Client = EWSClient.GetEWSClient(strOffice365URINameTarget, EWSEmail, EWSPass);
+                    Client = EWSClient.GetEWSClient(strOffice365URINameTarget, IMAPEmail, IMAPPass);
                 }
                 Client.UseSlashAsFolderSeparator = true;
-                mailboxInfo = Client.GetMailboxInfo(EWSEmail);
+                mailboxInfo = Client.GetMailboxInfo(IMAPEmail);
                 string strRootFolderPath = string.Empty;
                 if (bPMailBox == true)
                 {

@@ -1,0 +1,90 @@
+using System.IO;
+using System.Linq;
+using MimeKit;
+using Xunit;
+
+namespace MacMBoxExport.Tests
+{
+	// Against the Exchange stand-in: each mailbox a folder under $HOME/Exchange, each message an .eml file.
+	public class ExchangeTests
+	{
+		static string Export(App app, string type, string email, params string[] options)
+		{
+			app.Scan(Olm.Sample(Path.Combine(app.Home, "olms")));
+			app.Type("send NextButtonClick:", "set PopupExportType " + type, "send PopupExportTypeClick:", "set Tab3Box4EditEmail " + email, "set Tab3Box4EditPassword secret");
+			app.Type(options);
+			return app.Type("send NextButtonClick:", "show");
+		}
+
+		// The subjects of the messages in the mailbox folder below the export folder.
+		static string[] Subjects(App app, string mailboxRoot, string folder)
+		{
+			string root = Path.Combine(app.Home, "Exchange", mailboxRoot);
+			string export = Directory.GetDirectories(root, Constants.PRODUCTROOTDIR + " *").Single();
+			return Directory.GetFiles(Path.Combine(export, "archive", folder), "*.eml").Select(f => MimeMessage.Load(f).Subject).OrderBy(s => s).ToArray();
+		}
+
+		[Fact]
+		public void OutlookComGetsTheFoldersAndMessages()
+		{
+			using (var app = new App())
+			{
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "Outlook", "user@outlook.com"));
+				Assert.Equal(new[] { "Hello Inbox", "Old news" }, Subjects(app, "user@outlook.com/root", Olm.Messages + "Inbox"));
+				Assert.Equal(new[] { "Project 1", "Project 2" }, Subjects(app, "user@outlook.com/root", Olm.Messages + "Inbox/Projects"));
+			}
+		}
+
+		[Fact]
+		public void HotmailWithDefaultFoldersPutsThemAtTheMailboxRoot()
+		{
+			using (var app = new App())
+			{
+				Export(app, "Hotmail", "user@hotmail.com", "set Tab3DefaultFolder on");
+				string sent = Path.Combine(app.Home, "Exchange", "user@hotmail.com", "root", "archive", Olm.Messages, "Sent Items");
+				Assert.Equal("Sent one", MimeMessage.Load(Directory.GetFiles(sent).Single()).Subject);
+			}
+		}
+
+		[Fact]
+		public void Office365GoesToThePrimaryOrTheArchiveMailbox()
+		{
+			using (var app = new App())
+			{
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "Office365", "user@contoso.com"));
+				Assert.Equal(new[] { "Sent one" }, Subjects(app, "user@contoso.com/root", Olm.Messages + "Sent Items"));
+				app.Type("send BackButtonClick:", "set Tab3Box4ACheck on", "send Tab3Box4ACheckClick:", "send NextButtonClick:");
+				Assert.Equal(new[] { "Sent one" }, Subjects(app, "user@contoso.com/archivemsgfolderroot", Olm.Messages + "Sent Items"));
+			}
+		}
+
+		[Fact]
+		public void ExchangeServerUsesTheUserOfDomainUser()
+		{
+			using (var app = new App())
+			{
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "Exchange Server", "CORP\\jdoe", "set Tab3Box4EditHost mail.corp.example"));
+				Assert.Equal(new[] { "Hello Inbox", "Old news" }, Subjects(app, "jdoe/root", Olm.Messages + "Inbox"));
+			}
+		}
+
+		[Fact]
+		public void EmptyFieldsAreRefused()
+		{
+			using (var app = new App())
+			{
+				app.Scan(Olm.Sample(Path.Combine(app.Home, "olms")));
+				app.Type("send NextButtonClick:", "set PopupExportType Exchange Server", "send PopupExportTypeClick:");
+				Assert.Contains("ALERT Informational: Data Missing | You have not entered  Exchange Server Domain\\User Name", app.Type("send NextButtonClick:"));
+				Assert.Contains("ALERT Informational: Data Missing | You have not entered Exchange Server password.", app.Type("set Tab3Box4EditEmail CORP\\jdoe", "send NextButtonClick:"));
+				Assert.Contains("ALERT Informational: Data Missing | You have not entered Server Name", app.Type("set Tab3Box4EditPassword secret", "send NextButtonClick:"));
+				app.Type("set PopupExportType Office365", "send PopupExportTypeClick:", "set Tab3Box4EditEmail ");
+				Assert.Contains("ALERT Informational: Details Missing | You have not entered Office 365 id", app.Type("send NextButtonClick:"));
+				app.Type("set PopupExportType Hotmail", "send PopupExportTypeClick:", "set Tab3Box4EditEmail user@hotmail.com", "set Tab3Box4EditPassword ");
+				Assert.Contains("ALERT Informational: Data Missing | You have not entered hotmail password.", app.Type("send NextButtonClick:"));
+				Assert.Contains("Tab: Tab3", app.Show());
+				Assert.False(Directory.Exists(Path.Combine(app.Home, "Exchange")));
+			}
+		}
+	}
+}
