@@ -447,8 +447,6 @@ namespace MacMBoxExport
 						break;
 					}
 					MapiContact contact = ReadContact(element);
-					Tab4ContactStatusUpdateStr = contact.NameInfo.DisplayName;
-					BeginInvokeOnMainThread(() => { Tab4ContactsStatusUpdate(); });
 					if (iSavingType == (int)Constants.msgType.VCARD && singleVCFFlag)
 					{
 						Directory.CreateDirectory(Path.GetDirectoryName(strDir));
@@ -474,6 +472,8 @@ namespace MacMBoxExport
 					{
 						break;
 					}
+					Tab4ContactStatusUpdateStr = contact.NameInfo.DisplayName;
+					BeginInvokeOnMainThread(() => { Tab4ContactsStatusUpdate(); });
 					iCount++;
 				}
 			}
@@ -504,8 +504,6 @@ namespace MacMBoxExport
 					{
 						continue;
 					}
-					Tab4CalendarStatusUpdateStr = calendar.Subject;
-					BeginInvokeOnMainThread(() => { Tab4CalendarStatusUpdate(); });
 					if (iSavingType == (int)Constants.msgType.ICALENDER && singleICSFlag)
 					{
 						Directory.CreateDirectory(Path.GetDirectoryName(strDir));
@@ -531,6 +529,8 @@ namespace MacMBoxExport
 					{
 						break;
 					}
+					Tab4CalendarStatusUpdateStr = calendar.Subject;
+					BeginInvokeOnMainThread(() => { Tab4CalendarStatusUpdate(); });
 					iCount++;
 				}
 			}

@@ -61,6 +61,15 @@ namespace MacMBoxExport.Tests
 			Type("send Tab1AddFilesClick: " + string.Join(";", olmFiles), "send NextButtonClick:");
 		}
 
+		// Scans the sample archive, takes every folder to Tab3, picks the export, sets the options and runs it.
+		public string Export(string type, params string[] options)
+		{
+			Scan(Olm.Sample(Path.Combine(Home, "olms")));
+			Type("send NextButtonClick:", "set PopupExportType " + type, "send PopupExportTypeClick:");
+			Type(options);
+			return Type("send NextButtonClick:", "show");
+		}
+
 		public void Dispose()
 		{
 			Console.SetOut(console);

@@ -7,14 +7,6 @@ namespace MacMBoxExport.Tests
 {
 	public class ContactCalendarTests
 	{
-		static string Export(App app, string type, params string[] options)
-		{
-			app.Scan(Olm.Sample(Path.Combine(app.Home, "olms")));
-			app.Type("send NextButtonClick:", "set PopupExportType " + type, "send PopupExportTypeClick:");
-			app.Type(options);
-			return app.Type("send NextButtonClick:", "show");
-		}
-
 		static string Account(App app) => Path.Combine(Directory.GetDirectories(app.Desktop, "TalsaTix_*").Single(), "archive", Olm.Account);
 
 		[Fact]
@@ -22,7 +14,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Assert.Contains("archive.olm | 0 | 2 | 0 | 0 | Complete", Export(app, "vCard"));
+				Assert.Contains("archive.olm | 0 | 2 | 0 | 0 | Complete", app.Export("vCard"));
 				string ann = File.ReadAllText(Path.Combine(Account(app), "Contacts", "Ann Able.vcf"));
 				Assert.StartsWith("BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Ann Able\r\nN:Able;Ann;;;\r\n", ann);
 				Assert.Contains("ORG:Acme;\r\n", ann);
@@ -37,7 +29,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Export(app, "vCard", "set Tab3SingleVCF on");
+				app.Export("vCard", "set Tab3SingleVCF on");
 				string vcf = File.ReadAllText(Path.Combine(Account(app), "Contacts.vcf"));
 				Assert.Equal(2, vcf.Split("BEGIN:VCARD").Length - 1);
 				Assert.Contains("FN:Ben Baker", vcf);
@@ -50,7 +42,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Assert.Contains("archive.olm | 0 | 0 | 2 | 0 | Complete", Export(app, "ICS"));
+				Assert.Contains("archive.olm | 0 | 0 | 2 | 0 | Complete", app.Export("ICS"));
 				string meeting = File.ReadAllText(Path.Combine(Account(app), "Calendar", "Team meeting.ics"));
 				Assert.Contains("BEGIN:VEVENT\r\nUID:uuid-1\r\n", meeting);
 				Assert.Contains("DTSTART:20240120T090000Z\r\nDTEND:20240120T100000Z\r\nSUMMARY:Team meeting\r\nLOCATION:Room 1\r\nDESCRIPTION:Weekly sync\r\n", meeting);
@@ -63,7 +55,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				string show = Export(app, "ICS", "set Tab3SingleICS on", "set DateRange on", "send DateRangeClick:", "set SYear 2024", "set EYear 2025");
+				string show = app.Export("ICS", "set Tab3SingleICS on", "set DateRange on", "send DateRangeClick:", "set SYear 2024", "set EYear 2025");
 				Assert.Contains("archive.olm | 0 | 0 | 1 | 0 | Complete", show);
 				string ics = File.ReadAllText(Path.Combine(Account(app), "Calendar.ics"));
 				Assert.Contains("SUMMARY:Team meeting", ics);
@@ -76,7 +68,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Assert.Contains("archive.olm | 5 | 2 | 2 | 0 | Complete", Export(app, "CSV"));
+				Assert.Contains("archive.olm | 5 | 2 | 2 | 0 | Complete", app.Export("CSV"));
 				string[] contacts = File.ReadAllLines(Path.Combine(Account(app), "Contacts.csv"));
 				Assert.Equal(3, contacts.Length);
 				Assert.StartsWith("\"Title\",\"First Name\",\"Middle Name\",\"Last Name\"", contacts[0]);

@@ -8,14 +8,6 @@ namespace MacMBoxExport.Tests
 	// Against the Exchange stand-in: each mailbox a folder under $HOME/Exchange, each message an .eml file.
 	public class ExchangeTests
 	{
-		static string Export(App app, string type, string email, params string[] options)
-		{
-			app.Scan(Olm.Sample(Path.Combine(app.Home, "olms")));
-			app.Type("send NextButtonClick:", "set PopupExportType " + type, "send PopupExportTypeClick:", "set Tab3Box4EditEmail " + email, "set Tab3Box4EditPassword secret");
-			app.Type(options);
-			return app.Type("send NextButtonClick:", "show");
-		}
-
 		// The subjects of the messages in the mailbox folder below the export folder.
 		static string[] Subjects(App app, string mailboxRoot, string folder)
 		{
@@ -29,7 +21,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "Outlook", "user@outlook.com"));
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", app.Export("Outlook", "set Tab3Box4EditEmail user@outlook.com", "set Tab3Box4EditPassword secret"));
 				Assert.Equal(new[] { "Hello Inbox", "Old news" }, Subjects(app, "user@outlook.com/root", Olm.Messages + "Inbox"));
 				Assert.Equal(new[] { "Project 1", "Project 2" }, Subjects(app, "user@outlook.com/root", Olm.Messages + "Inbox/Projects"));
 			}
@@ -40,7 +32,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Export(app, "Hotmail", "user@hotmail.com", "set Tab3DefaultFolder on");
+				app.Export("Hotmail", "set Tab3Box4EditEmail user@hotmail.com", "set Tab3Box4EditPassword secret", "set Tab3DefaultFolder on");
 				string sent = Path.Combine(app.Home, "Exchange", "user@hotmail.com", "root", "archive", Olm.Messages, "Sent Items");
 				Assert.Equal("Sent one", MimeMessage.Load(Directory.GetFiles(sent).Single()).Subject);
 			}
@@ -51,7 +43,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "Office365", "user@contoso.com"));
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", app.Export("Office365", "set Tab3Box4EditEmail user@contoso.com", "set Tab3Box4EditPassword secret"));
 				Assert.Equal(new[] { "Sent one" }, Subjects(app, "user@contoso.com/root", Olm.Messages + "Sent Items"));
 				app.Type("send BackButtonClick:", "set Tab3Box4ACheck on", "send Tab3Box4ACheckClick:", "send NextButtonClick:");
 				Assert.Equal(new[] { "Sent one" }, Subjects(app, "user@contoso.com/archivemsgfolderroot", Olm.Messages + "Sent Items"));
@@ -63,7 +55,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "Exchange Server", "CORP\\jdoe", "set Tab3Box4EditHost mail.corp.example"));
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", app.Export("Exchange Server", "set Tab3Box4EditEmail CORP\\jdoe", "set Tab3Box4EditPassword secret", "set Tab3Box4EditHost mail.corp.example"));
 				Assert.Equal(new[] { "Hello Inbox", "Old news" }, Subjects(app, "jdoe/root", Olm.Messages + "Inbox"));
 			}
 		}

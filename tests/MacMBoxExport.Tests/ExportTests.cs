@@ -10,15 +10,6 @@ namespace MacMBoxExport.Tests
 {
 	public class ExportTests
 	{
-		// Scans the sample archive, takes every folder to Tab3, picks the export and runs it.
-		static string Export(App app, string type, params string[] options)
-		{
-			app.Scan(Olm.Sample(Path.Combine(app.Home, "olms")));
-			app.Type("send NextButtonClick:", "set PopupExportType " + type, "send PopupExportTypeClick:");
-			app.Type(options);
-			return app.Type("send NextButtonClick:", "show");
-		}
-
 		// The sample archive's message folders as the export wrote them.
 		static string Messages(App app) => Path.Combine(Directory.GetDirectories(app.Desktop, "TalsaTix_*").Single(), "archive", Olm.Messages);
 
@@ -27,7 +18,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				string show = Export(app, "EML");
+				string show = app.Export("EML");
 				Assert.Contains("ALERT Informational: Conversion Complete", app.Output);
 				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", show);
 				MimeMessage hello = MimeMessage.Load(Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.eml"));
@@ -48,7 +39,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Export(app, "MSG");
+				app.Export("MSG");
 				string msg = Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.msg");
 				Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, File.ReadAllBytes(msg).Take(4));
 				using (var eml = new MemoryStream())
@@ -67,7 +58,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Export(app, "EMLX");
+				app.Export("EMLX");
 				byte[] emlx = File.ReadAllBytes(Path.Combine(Messages(app), "Sent Items", "Sent one_01-03-2024.emlx"));
 				int newline = Array.IndexOf(emlx, (byte)'\n');
 				int length = int.Parse(System.Text.Encoding.ASCII.GetString(emlx, 0, newline));
@@ -82,7 +73,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Export(app, "MBOX");
+				app.Export("MBOX");
 				string[] inbox = File.ReadAllLines(Path.Combine(Messages(app), "Inbox.mbox"));
 				Assert.Equal(2, inbox.Count(line => line.StartsWith("From ")));
 				Assert.Contains("Subject: Hello Inbox", inbox);
@@ -96,7 +87,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Export(app, "HTML");
+				app.Export("HTML");
 				string html = File.ReadAllText(Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.html"));
 				Assert.Contains("Sender &lt;alice@example.com&gt;", html);
 				Assert.Contains("Hello Inbox", html);
@@ -111,7 +102,7 @@ namespace MacMBoxExport.Tests
 			{
 				using (var app = new App())
 				{
-					Export(app, export.Item1);
+					app.Export(export.Item1);
 					MimeMessage page = MimeMessage.Load(Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024" + export.Item2));
 					var related = Assert.IsType<MultipartRelated>(page.Body);
 					Assert.Contains("Inbox body", ((TextPart)related[0]).Text);
@@ -125,7 +116,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Export(app, "CSV");
+				app.Export("CSV");
 				string[] rows = File.ReadAllLines(Path.Combine(Messages(app), "Inbox.csv"));
 				Assert.Equal(3, rows.Length);
 				Assert.StartsWith("\"Date\",\"Subject\"", rows[0]);
@@ -141,7 +132,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Export(app, "PDF");
+				app.Export("PDF");
 				string pdf = Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.pdf");
 				PdfSharp.Pdf.PdfDocument document = PdfSharp.Pdf.IO.PdfReader.Open(pdf, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import);
 				Assert.Equal(1, document.PageCount);
@@ -155,7 +146,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Export(app, "TXT");
+				app.Export("TXT");
 				string text = File.ReadAllText(Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.txt"));
 				Assert.Contains("From: Sender <alice@example.com>", text);
 				Assert.Contains("Subject: Hello Inbox", text);
@@ -172,7 +163,7 @@ namespace MacMBoxExport.Tests
 				string profile = Path.Combine(app.Home, "Library", "Thunderbird", "Profiles", "x1.default");
 				Directory.CreateDirectory(Path.Combine(profile, "Mail", "Local Folders"));
 				File.WriteAllText(Path.Combine(app.Home, "Library", "Thunderbird", "profiles.ini"), "[General]\nDefault=Profiles/x1.default\n");
-				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "Thunderbird"));
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", app.Export("Thunderbird"));
 				string root = Directory.GetDirectories(Path.Combine(profile, "Mail", "Local Folders"), "TalsaTix_*.sbd").Single();
 				Assert.True(File.Exists(root.Remove(root.Length - 4)));
 				string messages = Path.Combine(root, "archive.sbd", "Accounts.sbd", "me@example.com.sbd", "com.microsoft.__Messages.sbd");
@@ -186,7 +177,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Assert.Contains("archive.olm | 5 | 2 | 2 | 0 | Complete", Export(app, "PST"));
+				Assert.Contains("archive.olm | 5 | 2 | 2 | 0 | Complete", app.Export("PST"));
 				string pst = File.ReadAllText(Path.Combine(Directory.GetDirectories(app.Desktop, "TalsaTix_*").Single(), "archive.pst"));
 				Assert.Contains("STORE archive\n", pst);
 				Assert.Contains("FOLDER /" + Olm.Messages + "Inbox/Projects\n", pst);
@@ -204,7 +195,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Export(app, "PST", "set CheckPST1 off");
+				app.Export("PST", "set CheckPST1 off");
 				string pst = File.ReadAllText(Path.Combine(Directory.GetDirectories(app.Desktop, "TalsaTix_*").Single(), "TalsaTix.pst"));
 				Assert.Contains("FOLDER /archive.olm/" + Olm.Messages + "Inbox\n", pst);
 			}
@@ -239,7 +230,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				string show = Export(app, "EML", "set DateRange on", "send DateRangeClick:", "set SYear 2024", "set EYear 2025");
+				string show = app.Export("EML", "set DateRange on", "send DateRangeClick:", "set SYear 2024", "set EYear 2025");
 				Assert.Contains("archive.olm | 4 | 0 | 0 | 0 | Complete", show);
 				Assert.False(File.Exists(Path.Combine(Messages(app), "Inbox", "Old news_01-06-2020.eml")));
 				Assert.True(File.Exists(Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.eml")));
