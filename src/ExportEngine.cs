@@ -184,6 +184,7 @@ namespace MacMBoxExport
 				string strXmlPath = strTempPath + "/OLMMessage.xml";
 				string strEmlPath = strTempPath + "/OLMMessage.eml";
 				ExtractZipEntry(zipFile, entry, strXmlPath);
+				File.Delete(strEmlPath);
 				ReadXMLFile(strXmlPath, strEmlPath, entry.Name);
 				return MailMessage.Load(strEmlPath);
 			}
@@ -378,59 +379,77 @@ namespace MacMBoxExport
 
 		MapiContact ReadContact(XElement element)
 		{
-			MapiContact contact = new MapiContact();
-			contact.NameInfo.DisplayName = GetXMLValue(element, "OPFContactCopyDisplayName");
-			contact.NameInfo.GivenName = GetXMLValue(element, "OPFContactCopyFirstName");
-			contact.NameInfo.MiddleName = GetXMLValue(element, "OPFContactCopyMiddleName");
-			contact.NameInfo.Surname = GetXMLValue(element, "OPFContactCopyLastName");
-			contact.ProfessionalInfo.CompanyName = GetXMLValue(element, "OPFContactCopyBusinessCompany");
-			contact.ProfessionalInfo.DepartmentName = GetXMLValue(element, "OPFContactCopyBusinessDepartment");
-			contact.ProfessionalInfo.Title = GetXMLValue(element, "OPFContactCopyBusinessTitle");
-			contact.Telephones.BusinessTelephoneNumber = GetXMLValue(element, "OPFContactCopyBusinessPhone");
-			contact.Telephones.HomeTelephoneNumber = GetXMLValue(element, "OPFContactCopyHomePhone");
-			contact.Telephones.MobileTelephoneNumber = GetXMLValue(element, "OPFContactCopyCellPhone");
-			contact.ElectronicAddresses.BusinessFax.FaxNumber = GetXMLValue(element, "OPFContactCopyBusinessFax");
-			contact.PhysicalAddresses.WorkAddress.Street = GetXMLValue(element, "OPFContactCopyBusinessStreetAddress");
-			contact.PhysicalAddresses.WorkAddress.City = GetXMLValue(element, "OPFContactCopyBusinessCity");
-			contact.PhysicalAddresses.WorkAddress.StateOrProvince = GetXMLValue(element, "OPFContactCopyBusinessState");
-			contact.PhysicalAddresses.WorkAddress.PostalCode = GetXMLValue(element, "OPFContactCopyBusinessZip");
-			contact.PhysicalAddresses.WorkAddress.Country = GetXMLValue(element, "OPFContactCopyBusinessCountry");
-			contact.PhysicalAddresses.HomeAddress.Street = GetXMLValue(element, "OPFContactCopyHomeStreetAddress");
-			contact.PhysicalAddresses.HomeAddress.City = GetXMLValue(element, "OPFContactCopyHomeCity");
-			contact.PhysicalAddresses.HomeAddress.StateOrProvince = GetXMLValue(element, "OPFContactCopyHomeState");
-			contact.PhysicalAddresses.HomeAddress.PostalCode = GetXMLValue(element, "OPFContactCopyHomeZip");
-			contact.PhysicalAddresses.HomeAddress.Country = GetXMLValue(element, "OPFContactCopyHomeCountry");
-			contact.PersonalInfo.Notes = GetXMLValue(element, "OPFContactCopyNotesPlain");
-			List<string> listEmails = new List<string>();
-			foreach (XElement email in element.Descendants("contactEmailAddress"))
+			try
 			{
-				listEmails.Add((string)email.Attribute("OPFContactEmailAddressAddress"));
+				MapiContact contact = new MapiContact();
+				contact.NameInfo.DisplayName = GetXMLValue(element, "OPFContactCopyDisplayName");
+				contact.NameInfo.GivenName = GetXMLValue(element, "OPFContactCopyFirstName");
+				contact.NameInfo.MiddleName = GetXMLValue(element, "OPFContactCopyMiddleName");
+				contact.NameInfo.Surname = GetXMLValue(element, "OPFContactCopyLastName");
+				contact.ProfessionalInfo.CompanyName = GetXMLValue(element, "OPFContactCopyBusinessCompany");
+				contact.ProfessionalInfo.DepartmentName = GetXMLValue(element, "OPFContactCopyBusinessDepartment");
+				contact.ProfessionalInfo.Title = GetXMLValue(element, "OPFContactCopyBusinessTitle");
+				contact.Telephones.BusinessTelephoneNumber = GetXMLValue(element, "OPFContactCopyBusinessPhone");
+				contact.Telephones.HomeTelephoneNumber = GetXMLValue(element, "OPFContactCopyHomePhone");
+				contact.Telephones.MobileTelephoneNumber = GetXMLValue(element, "OPFContactCopyCellPhone");
+				contact.ElectronicAddresses.BusinessFax.FaxNumber = GetXMLValue(element, "OPFContactCopyBusinessFax");
+				contact.PhysicalAddresses.WorkAddress.Street = GetXMLValue(element, "OPFContactCopyBusinessStreetAddress");
+				contact.PhysicalAddresses.WorkAddress.City = GetXMLValue(element, "OPFContactCopyBusinessCity");
+				contact.PhysicalAddresses.WorkAddress.StateOrProvince = GetXMLValue(element, "OPFContactCopyBusinessState");
+				contact.PhysicalAddresses.WorkAddress.PostalCode = GetXMLValue(element, "OPFContactCopyBusinessZip");
+				contact.PhysicalAddresses.WorkAddress.Country = GetXMLValue(element, "OPFContactCopyBusinessCountry");
+				contact.PhysicalAddresses.HomeAddress.Street = GetXMLValue(element, "OPFContactCopyHomeStreetAddress");
+				contact.PhysicalAddresses.HomeAddress.City = GetXMLValue(element, "OPFContactCopyHomeCity");
+				contact.PhysicalAddresses.HomeAddress.StateOrProvince = GetXMLValue(element, "OPFContactCopyHomeState");
+				contact.PhysicalAddresses.HomeAddress.PostalCode = GetXMLValue(element, "OPFContactCopyHomeZip");
+				contact.PhysicalAddresses.HomeAddress.Country = GetXMLValue(element, "OPFContactCopyHomeCountry");
+				contact.PersonalInfo.Notes = GetXMLValue(element, "OPFContactCopyNotesPlain");
+				List<string> listEmails = new List<string>();
+				foreach (XElement email in element.Descendants("contactEmailAddress"))
+				{
+					listEmails.Add((string)email.Attribute("OPFContactEmailAddressAddress"));
+				}
+				contact.ElectronicAddresses.Email1.EmailAddress = listEmails.Count > 0 ? listEmails[0] : null;
+				contact.ElectronicAddresses.Email2.EmailAddress = listEmails.Count > 1 ? listEmails[1] : null;
+				contact.ElectronicAddresses.Email3.EmailAddress = listEmails.Count > 2 ? listEmails[2] : null;
+				return contact;
 			}
-			contact.ElectronicAddresses.Email1.EmailAddress = listEmails.Count > 0 ? listEmails[0] : null;
-			contact.ElectronicAddresses.Email2.EmailAddress = listEmails.Count > 1 ? listEmails[1] : null;
-			contact.ElectronicAddresses.Email3.EmailAddress = listEmails.Count > 2 ? listEmails[2] : null;
-			return contact;
+			catch (Exception ex)
+			{
+				string str = string.Format("{0} exception caught", ex);
+				Log.WriteErrorLog(" " + str + " in VC.RCT01");
+				return null;
+			}
 		}
 
 		// An event, its times taken from its time zone by GetTimeZoneOffset.
 		MapiCalendar ReadCalendar(XElement element)
 		{
-			MapiCalendar calendar = new MapiCalendar();
-			calendar.Subject = GetXMLValue(element, "OPFCalendarEventCopySummary") ?? "";
-			calendar.Location = GetXMLValue(element, "OPFCalendarEventCopyLocation");
-			calendar.Body = GetXMLValue(element, "OPFCalendarEventCopyDescriptionPlain");
-			calendar.IsAllDay = GetXMLValue(element, "OPFCalendarEventGetIsAllDayEvent") == "1";
-			calendar.Uid = GetXMLValue(element, "OPFCalendarEventCopyUUID") ?? calendar.Uid;
-			string sTime = GetXMLValue(element, "OPFCalendarEventCopyStartTime");
-			string eTime = GetXMLValue(element, "OPFCalendarEventCopyEndTime") ?? sTime;
-			string strTimeZone = GetXMLValue(element, "OPFCalendarEventCopyStartTimeZone");
-			if (!string.IsNullOrEmpty(strTimeZone))
+			try
 			{
-				GetTimeZoneOffset(strTimeZone, ref sTime, ref eTime, 2);
+				MapiCalendar calendar = new MapiCalendar();
+				calendar.Subject = GetXMLValue(element, "OPFCalendarEventCopySummary") ?? "";
+				calendar.Location = GetXMLValue(element, "OPFCalendarEventCopyLocation");
+				calendar.Body = GetXMLValue(element, "OPFCalendarEventCopyDescriptionPlain");
+				calendar.IsAllDay = GetXMLValue(element, "OPFCalendarEventGetIsAllDayEvent") == "1";
+				calendar.Uid = GetXMLValue(element, "OPFCalendarEventCopyUUID") ?? calendar.Uid;
+				string sTime = GetXMLValue(element, "OPFCalendarEventCopyStartTime");
+				string eTime = GetXMLValue(element, "OPFCalendarEventCopyEndTime") ?? sTime;
+				string strTimeZone = GetXMLValue(element, "OPFCalendarEventCopyStartTimeZone");
+				if (!string.IsNullOrEmpty(strTimeZone))
+				{
+					GetTimeZoneOffset(strTimeZone, ref sTime, ref eTime, 2);
+				}
+				calendar.StartDate = DateTime.SpecifyKind(DateTime.Parse(sTime, CultureInfo.InvariantCulture), DateTimeKind.Utc);
+				calendar.EndDate = DateTime.SpecifyKind(DateTime.Parse(eTime, CultureInfo.InvariantCulture), DateTimeKind.Utc);
+				return calendar;
 			}
-			calendar.StartDate = DateTime.SpecifyKind(DateTime.Parse(sTime, CultureInfo.InvariantCulture), DateTimeKind.Utc);
-			calendar.EndDate = DateTime.SpecifyKind(DateTime.Parse(eTime, CultureInfo.InvariantCulture), DateTimeKind.Utc);
-			return calendar;
+			catch (Exception ex)
+			{
+				string str = string.Format("{0} exception caught", ex);
+				Log.WriteErrorLog(" " + str + " in VC.RCL01");
+				return null;
+			}
 		}
 
 		// The contacts of a Contacts.xml: vCard, CSV or PST. Answers how many it saved.
@@ -447,6 +466,10 @@ namespace MacMBoxExport
 						break;
 					}
 					MapiContact contact = ReadContact(element);
+					if (contact == null)
+					{
+						continue;
+					}
 					if (iSavingType == (int)Constants.msgType.VCARD && singleVCFFlag)
 					{
 						Directory.CreateDirectory(Path.GetDirectoryName(strDir));
@@ -500,6 +523,10 @@ namespace MacMBoxExport
 						break;
 					}
 					MapiCalendar calendar = ReadCalendar(element);
+					if (calendar == null)
+					{
+						continue;
+					}
 					if (bDateFlag && !CheckICSMessageSave(calendar.StartDate, calendar.EndDate))
 					{
 						continue;

@@ -72,7 +72,7 @@ namespace Aspose.Email
 		public bool PreserveOriginalDates { get; set; }
 	}
 
-	public class MailMessage : IDisposable
+	public class MailMessage
 	{
 		string body;
 
@@ -215,7 +215,5 @@ namespace Aspose.Email
 					break;
 			}
 		}
-
-		public void Dispose() { }
 	}
 }

@@ -11,7 +11,6 @@ namespace Microsoft.Identity.Client
 
 	public interface IAccount
 	{
-		string Username { get; }
 	}
 
 	public class AuthenticationResult
@@ -55,7 +54,6 @@ namespace Microsoft.Identity.Client
 
 	class Account : IAccount
 	{
-		public string Username => "";
 	}
 
 	class PublicClientApplication : IPublicClientApplication

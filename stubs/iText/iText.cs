@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PdfSharp.Drawing;
-using PdfSharp.Drawing.Layout;
 using PdfSharp.Fonts;
 
 namespace iText.IO.Font
@@ -65,7 +64,6 @@ namespace iText.Kernel.Colors
 	public static class ColorConstants
 	{
 		public static readonly Color RED = new Color(XColor.FromArgb(255, 0, 0));
-		public static readonly Color BLACK = new Color(XColor.FromArgb(0, 0, 0));
 	}
 }
 
@@ -137,7 +135,6 @@ namespace iText.Kernel.Pdf
 		public int GetNumberOfPages() => Document.PageCount;
 		public PdfPage GetPage(int pageNumber) => new PdfPage(Document.Pages[pageNumber - 1]);
 		public PdfPage GetFirstPage() => GetPage(1);
-		public PdfPage AddNewPage() => new PdfPage(Document.AddPage());
 		public iText.Kernel.Geom.PageSize GetDefaultPageSize() => iText.Kernel.Geom.PageSize.A4;
 
 		public void Close()
@@ -252,7 +249,7 @@ namespace iText.Layout
 		{
 			const double margin = 36;
 			XGraphics graphics = null;
-			double y = 0, width = 0, bottom = 0;
+			double y = 0, bottom = 0;
 			foreach (Paragraph p in paragraphs)
 			{
 				var font = new XFont(p.Font?.Name ?? "Helvetica", p.FontSize);
@@ -265,7 +262,6 @@ namespace iText.Layout
 						graphics = XGraphics.FromPdfPage(page);
 						document.Graphics.Add(graphics);
 						y = margin;
-						width = page.Width.Point - 2 * margin;
 						bottom = page.Height.Point - margin;
 					}
 					graphics.DrawString(line, font, XBrushes.Black, new XPoint(margin, y), XStringFormats.TopLeft);

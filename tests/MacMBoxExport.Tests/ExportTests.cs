@@ -282,5 +282,22 @@ namespace MacMBoxExport.Tests
 				Assert.Contains("Tab: Tab3", app.Show());
 			}
 		}
+
+		[Fact]
+		public void AnOlmThatCannotBeOpenedIsMarkedFailed()
+		{
+			using (var app = new App())
+			{
+				string olms = Path.Combine(app.Home, "olms");
+				string good = Olm.Sample(olms);
+				string bad = Olm.Sample(olms, "bad.olm");
+				app.Scan(good, bad);
+				File.WriteAllText(bad, "not a zip archive");
+				app.Type("send NextButtonClick:", "set PopupExportType EML", "send PopupExportTypeClick:", "send NextButtonClick:");
+				string show = app.Show();
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", show);
+				Assert.Contains("bad.olm | 0 | 0 | 0 | 0 | Failed", show);
+			}
+		}
 	}
 }
