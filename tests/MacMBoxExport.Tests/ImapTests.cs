@@ -14,7 +14,7 @@ namespace MacMBoxExport.Tests
 		const string Password = "secret";
 
 		// Empties the account, then exports the sample archive to it.
-		static string Export(App app, string type, string olmName, params string[] options)
+		static string Export(App app, string type, params string[] options)
 		{
 			using (ImapClient client = Connect())
 			{
@@ -23,10 +23,7 @@ namespace MacMBoxExport.Tests
 					folder.Delete();
 				}
 			}
-			app.Scan(Olm.Sample(Path.Combine(app.Home, "olms"), olmName + ".olm"));
-			app.Type("send NextButtonClick:", "set PopupExportType " + type, "send PopupExportTypeClick:", "set Tab3Box4EditEmail " + Email, "set Tab3Box4EditPassword " + Password);
-			app.Type(options);
-			return app.Type("send NextButtonClick:", "show");
+			return app.Export(type, new[] { "set Tab3Box4EditEmail " + Email, "set Tab3Box4EditPassword " + Password }.Concat(options).ToArray());
 		}
 
 		static ImapClient Connect()
@@ -61,9 +58,9 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Assert.Contains("imap.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "IMAP", "imap", "set Tab3Box4EditHost localhost", "set Tab3Box4EditPort 993"));
-				Assert.Equal(new[] { "Hello Inbox", "Old news" }, Subjects("/imap/" + Olm.Messages + "Inbox"));
-				Assert.Equal(new[] { "Project 1", "Project 2" }, Subjects("/imap/" + Olm.Messages + "Inbox/Projects"));
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "IMAP", "set Tab3Box4EditHost localhost", "set Tab3Box4EditPort 993"));
+				Assert.Equal(new[] { "Hello Inbox", "Old news" }, Subjects("/archive/" + Olm.Messages + "Inbox"));
+				Assert.Equal(new[] { "Project 1", "Project 2" }, Subjects("/archive/" + Olm.Messages + "Inbox/Projects"));
 			}
 		}
 
@@ -72,9 +69,9 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Assert.Contains("gmail.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "Gmail", "gmail"));
-				Assert.Equal(new[] { "Sent one" }, Subjects("/gmail/" + Olm.Messages + "Sent Items"));
-				Assert.Contains(Folders(), f => f.StartsWith(Constants.PRODUCTROOTDIR + " ") && f.EndsWith("/gmail"));
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "Gmail"));
+				Assert.Equal(new[] { "Sent one" }, Subjects("/archive/" + Olm.Messages + "Sent Items"));
+				Assert.Contains(Folders(), f => f.StartsWith(Constants.PRODUCTROOTDIR + " ") && f.EndsWith("/archive"));
 			}
 		}
 
@@ -83,9 +80,9 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				Assert.Contains("yahoo.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "Yahoo", "yahoo", "set Tab3DefaultFolder on"));
-				Assert.Equal(new[] { "Sent one" }, Subjects("yahoo/" + Olm.Messages + "Sent Items"));
-				Assert.Contains("yahoo", Folders());
+				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "Yahoo", "set Tab3DefaultFolder on"));
+				Assert.Equal(new[] { "Sent one" }, Subjects("archive/" + Olm.Messages + "Sent Items"));
+				Assert.Contains("archive", Folders());
 			}
 		}
 
@@ -94,7 +91,7 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				string show = Export(app, "IMAP", "wrong", "set Tab3Box4EditHost localhost", "set Tab3Box4EditPassword wrong");
+				string show = Export(app, "IMAP", "set Tab3Box4EditHost localhost", "set Tab3Box4EditPassword wrong");
 				Assert.Contains("ALERT Warning: Authentication failed | Email or password is wrong.", app.Output);
 				Assert.DoesNotContain("Conversion Complete", app.Output);
 				Assert.Contains("Tab: Tab3", show);
