@@ -18,8 +18,6 @@ namespace MacMBoxExport
 		{
 			Name = strName;
 			FullName = strFullName;
-			Id = lId;
-			ParentId = lParentId;
 			itemFlag = iItemFlag;
 			FileIndex = iFileIndex;
 			State = (int)ChekedState.CHECKED;
@@ -27,8 +25,6 @@ namespace MacMBoxExport
 
 		public string Name { get; set; }
 		public string FullName { get; set; }
-		public long Id { get; set; }
-		public long ParentId { get; set; }
 		public Node Parent { get; set; }
 		public int State { get; set; }
 		public int itemFlag { get; set; }

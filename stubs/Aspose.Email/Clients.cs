@@ -8,12 +8,11 @@ using MailKit.Security;
 
 namespace Aspose.Email.Clients
 {
-	public enum SecurityOptions { None, Auto, SSLExplicit, SSLImplicit }
+	public enum SecurityOptions { Auto, SSLImplicit }
 
 	public class OAuthNetworkCredential : NetworkCredential
 	{
-		public OAuthNetworkCredential(string accessToken) { AccessToken = accessToken; }
-		public string AccessToken { get; }
+		public OAuthNetworkCredential(string accessToken) { }
 	}
 }
 
@@ -56,10 +55,7 @@ namespace Aspose.Email.Clients.Imap
 			try
 			{
 				if (client.IsConnected) client.Disconnect(true);
-				SecureSocketOptions options = securityOptions == SecurityOptions.SSLImplicit ? SecureSocketOptions.SslOnConnect
-					: securityOptions == SecurityOptions.SSLExplicit ? SecureSocketOptions.StartTls
-					: securityOptions == SecurityOptions.None ? SecureSocketOptions.None : SecureSocketOptions.Auto;
-				client.Connect(host, port, options);
+				client.Connect(host, port, securityOptions == SecurityOptions.SSLImplicit ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.Auto);
 				client.Authenticate(username, password);
 			}
 			catch (AuthenticationException ex)

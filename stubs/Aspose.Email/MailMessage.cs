@@ -53,7 +53,7 @@ namespace Aspose.Email
 		internal string ContentType { get; }
 	}
 
-	public enum MailMessageSaveType { EmlFormat, OutlookMessageFormatUnicode }
+	public enum MailMessageSaveType { OutlookMessageFormatUnicode }
 
 	public class SaveOptions
 	{
@@ -68,7 +68,7 @@ namespace Aspose.Email
 
 	public class MsgSaveOptions : SaveOptions
 	{
-		public MsgSaveOptions(MailMessageSaveType saveType) : base(saveType == MailMessageSaveType.EmlFormat ? "eml" : "msg") { }
+		public MsgSaveOptions(MailMessageSaveType saveType) : base("msg") { }
 		public bool PreserveOriginalDates { get; set; }
 	}
 

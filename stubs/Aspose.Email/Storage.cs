@@ -47,20 +47,18 @@ namespace Aspose.Email.Storage.Pst
 			return folder;
 		}
 
-		public string AddMapiMessageItem(MapiMessageItemBase item)
+		public void AddMapiMessageItem(MapiMessageItemBase item)
 		{
 			storage.Append("ITEM " + FolderPath, Encoding.UTF8.GetBytes(item.ToText()));
-			return FolderPath + "/" + subFolders.Count;
 		}
 
-		public string AddMessage(MapiMessage message)
+		public void AddMessage(MapiMessage message)
 		{
 			using (var data = new MemoryStream())
 			{
 				message.Mail.ToMime().WriteTo(data);
 				storage.Append("ITEM " + FolderPath, data.ToArray());
 			}
-			return FolderPath + "/" + subFolders.Count;
 		}
 	}
 
@@ -106,11 +104,10 @@ namespace Aspose.Email.Storage.Mbox
 {
 	public class MboxLoadOptions { }
 
-	public class MboxrdStorageReader : IDisposable
+	// Opening a reader fails for a file that cannot be read; the file is not held open.
+	public class MboxrdStorageReader
 	{
-		readonly FileStream stream;
-		public MboxrdStorageReader(string fileName, MboxLoadOptions options) { stream = File.OpenRead(fileName); }
-		public void Dispose() { stream.Dispose(); }
+		public MboxrdStorageReader(string fileName, MboxLoadOptions options) { File.OpenRead(fileName).Dispose(); }
 	}
 
 	public class MboxrdStorageWriter : IDisposable

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace Microsoft.Identity.Client
 {
-	public enum AzureCloudInstance { None, AzurePublic, AzureChina, AzureGermany, AzureUsGovernment }
+	public enum AzureCloudInstance { AzurePublic }
 
 	public interface IAccount
 	{

@@ -9,10 +9,10 @@ using Foundation;
 namespace AppKit
 {
 	public enum NSCellStateValue { Mixed = -1, Off = 0, On = 1 }
-	public enum NSButtonType { MomentaryLight = 0, PushOnPushOff = 1, Toggle = 2, Switch = 3, Radio = 4 }
-	public enum NSLineBreakMode { ByWordWrapping = 0, CharWrapping = 1, Clipping = 2, TruncatingHead = 3, TruncatingTail = 4, TruncatingMiddle = 5 }
+	public enum NSButtonType { Switch = 3 }
+	public enum NSLineBreakMode { TruncatingTail = 4 }
 	public enum NSAlertStyle { Warning = 0, Informational = 1, Critical = 2 }
-	public enum NSWindowButton { CloseButton = 0, MiniaturizeButton = 1, ZoomButton = 2 }
+	public enum NSWindowButton { CloseButton = 0, ZoomButton = 2 }
 	public enum NSImageName { Caution, Computer, Info, StatusAvailable, StatusPartiallyAvailable, StatusUnavailable, StopProgressFreestandingTemplate }
 
 	public class NSResponder : NSObject
@@ -23,20 +23,16 @@ namespace AppKit
 
 	public class NSColor : NSObject
 	{
-		NSColor(string name) { Name = name; }
-		public string Name { get; }
-		public static NSColor Black { get; } = new NSColor("Black");
-		public static NSColor White { get; } = new NSColor("White");
-		public static NSColor LightGray { get; } = new NSColor("LightGray");
-		public static NSColor Clear { get; } = new NSColor("Clear");
+		public static NSColor Black { get; } = new NSColor();
+		public static NSColor White { get; } = new NSColor();
+		public static NSColor LightGray { get; } = new NSColor();
+		public static NSColor Clear { get; } = new NSColor();
 	}
 
 	public class NSImage : NSObject
 	{
-		NSImage(string name) { Name = name; }
-		public string Name { get; }
-		public static NSImage ImageNamed(string name) => new NSImage(name);
-		public static NSImage ImageNamed(NSImageName name) => new NSImage(name.ToString());
+		public static NSImage ImageNamed(string name) => new NSImage();
+		public static NSImage ImageNamed(NSImageName name) => new NSImage();
 	}
 
 	public class NSView : NSResponder
@@ -149,9 +145,8 @@ namespace AppKit
 	public class NSProgressIndicator : NSView
 	{
 		public double DoubleValue { get; set; }
-		public bool Animating { get; private set; }
-		public void StartAnimation(NSObject sender) { Animating = true; }
-		public void StopAnimation(NSObject sender) { Animating = false; }
+		public void StartAnimation(NSObject sender) { }
+		public void StopAnimation(NSObject sender) { }
 	}
 
 	public class NSBox : NSView
@@ -286,14 +281,12 @@ namespace AppKit
 
 	public class NSStoryboardSegue : NSObject
 	{
-		public NSStoryboardSegue(string identifier, NSObject source, NSObject destination)
+		public NSStoryboardSegue(string identifier, NSObject destination)
 		{
 			Identifier = identifier;
-			SourceController = source;
 			DestinationController = destination;
 		}
 		public string Identifier { get; }
-		public NSObject SourceController { get; }
 		public NSObject DestinationController { get; }
 	}
 
@@ -304,14 +297,12 @@ namespace AppKit
 		internal readonly Dictionary<string, object> Elements = new Dictionary<string, object>();
 		internal System.Xml.Linq.XElement Scene;
 
-		public NSViewController() { }
 		public NSViewController(IntPtr handle) : base(handle) { }
 
 		public NSView View { get; } = new NSView();
 		public virtual NSObject RepresentedObject { get; set; }
 		public virtual void ViewDidLoad() { }
 		public virtual void ViewWillAppear() { }
-		public virtual void ViewDidAppear() { }
 		public virtual void PrepareForSegue(NSStoryboardSegue segue, NSObject sender) { }
 		public void DismissViewController(NSViewController viewController) { NSApplication.Dismiss(viewController); }
 	}

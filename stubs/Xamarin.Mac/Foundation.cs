@@ -39,11 +39,7 @@ namespace Foundation
 
 	public class NSString : NSObject
 	{
-		readonly string value;
-		public NSString() : this("") { }
-		public NSString(string str) { value = str ?? ""; }
-		public static explicit operator NSString(string str) => new NSString(str);
-		public override string ToString() => value;
+		public static explicit operator NSString(string str) => new NSString();
 	}
 
 	public class NSUrl : NSObject
@@ -66,8 +62,7 @@ namespace CoreGraphics
 {
 	public struct CGRect
 	{
-		public CGRect(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
-		public double X, Y, Width, Height;
+		public CGRect(double x, double y, double width, double height) { }
 	}
 }
 

@@ -56,7 +56,6 @@ namespace AppKit
 			windowController.View.Window.Title = (string)initial.Element("window")?.Attribute("title") ?? "";
 			windowController.ViewDidLoad();
 			windowController.ViewWillAppear();
-			windowController.ViewDidAppear();
 			return windowController;
 		}
 
@@ -203,7 +202,7 @@ namespace AppKit
 			XElement scene = Element(segue.Attribute("destination").Value);
 			NSViewController destination = Create(scene);
 			destination.View.Window.Title = (string)scene.Attribute("title") ?? "";
-			source.PrepareForSegue(new NSStoryboardSegue(identifier, source, destination), source);
+			source.PrepareForSegue(new NSStoryboardSegue(identifier, destination), source);
 			presented.Add(destination);
 			destination.ViewDidLoad();
 			destination.ViewWillAppear();

@@ -71,9 +71,7 @@ namespace iText.Kernel.Geom
 {
 	public class Rectangle
 	{
-		public Rectangle(float width, float height) { Width = width; Height = height; }
-		public float Width { get; }
-		public float Height { get; }
+		public Rectangle(float width, float height) { }
 	}
 
 	public class PageSize : Rectangle
@@ -99,17 +97,13 @@ namespace iText.Kernel.Pdf
 
 	public class PdfResources { }
 
-	public class PdfStream
-	{
-		internal PdfStream(PdfPage page) { Page = page; }
-		internal PdfPage Page { get; }
-	}
+	public class PdfStream { }
 
 	public class PdfPage
 	{
 		internal PdfPage(PdfSharp.Pdf.PdfPage page) { Page = page; }
 		internal PdfSharp.Pdf.PdfPage Page { get; }
-		public PdfStream NewContentStreamBefore() => new PdfStream(this);
+		public PdfStream NewContentStreamBefore() => new PdfStream();
 	}
 
 	public class PdfDocument
@@ -192,8 +186,8 @@ namespace iText.Kernel.Pdf.Canvas
 
 namespace iText.Layout.Properties
 {
-	public enum TextAlignment { LEFT, CENTER, RIGHT, JUSTIFIED }
-	public enum VerticalAlignment { TOP, MIDDLE, BOTTOM }
+	public enum TextAlignment { CENTER }
+	public enum VerticalAlignment { TOP }
 }
 
 namespace iText.Layout.Element
@@ -228,9 +222,7 @@ namespace iText.Layout
 		{
 			var font = new XFont(p.Font?.Name ?? "Helvetica", p.FontSize);
 			var brush = new XSolidBrush(XColor.FromArgb((int)(canvas.FillOpacity * 255), canvas.FillColor));
-			XStringFormat format = textAlign == TextAlignment.CENTER ? (vertAlign == VerticalAlignment.TOP ? XStringFormats.TopCenter : XStringFormats.Center)
-				: vertAlign == VerticalAlignment.TOP ? XStringFormats.TopLeft : XStringFormats.BaseLineLeft;
-			canvas.Graphics.DrawString(p.Text, font, brush, new XPoint(x, canvas.PageHeight - y), format);
+			canvas.Graphics.DrawString(p.Text, font, brush, new XPoint(x, canvas.PageHeight - y), XStringFormats.TopCenter);
 			return this;
 		}
 	}

@@ -103,6 +103,11 @@ namespace MacMBoxExport.Tests
 				app.Type("set Tab2OutlineView Projects", "send NextButtonClick:");
 				Assert.Contains("Tab: Tab3", app.Show());
 				Assert.Contains("NextButton: (Export)", app.Show());
+
+				app.Type("set PopupExportType EML", "send PopupExportTypeClick:", "send NextButtonClick:");
+				string messages = Path.Combine(Directory.GetDirectories(app.Desktop, "TalsaTix_*").Single(), "archive", Olm.Messages);
+				Assert.Equal(2, Directory.GetFiles(Path.Combine(messages, "Inbox", "Projects")).Length);
+				Assert.False(Directory.Exists(Path.Combine(messages, "Sent Items")));
 			}
 		}
 
@@ -212,11 +217,13 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				app.Type("send HelpButtonClick:", "send SuportBottonClick:", "send BuyButtonClick:");
-				string log = app.ErrorLog;
-				Assert.Contains("'" + Constants.HELPURL + "'", log);
-				Assert.Contains("'" + Constants.SUPPORTURL + "'", log);
-				Assert.Contains("'" + Constants.BUYURL + "'", log);
+				string log = "";
+				foreach (var button in new[] { ("HelpButtonClick:", Constants.HELPURL), ("SuportBottonClick:", Constants.SUPPORTURL), ("BuyButtonClick:", Constants.BUYURL) })
+				{
+					app.Type("send " + button.Item1);
+					Assert.Contains("'" + button.Item2 + "'", app.ErrorLog.Substring(log.Length));
+					log = app.ErrorLog;
+				}
 			}
 		}
 	}
