@@ -23,6 +23,9 @@ namespace MacMBoxExport
 	{
 		const int TRIAL_ITEMS_PER_FOLDER = 25;
 
+		// The trial: every product type that is not a licensed one (2 Standard, 3 Pro), as ShowProductType takes it.
+		bool IsTrial => strProductType != "2" && strProductType != "3";
+
 		// Converts the checked folders (listOfFolders: their paths inside the archive) of one OLM file
 		// into the export iSavingType, under strDestPath (and strFolderPath below it), and counts what it converted.
 		void ReadFolderStructure(int iSavingType, ref FolderInfo folderInfo, ref PersonalStorage pst, string strDestPath, string strOLMFile, string strFolderPath, List<string> listOfFolders, ref MboxrdStorageWriter mboxWriter)
@@ -118,7 +121,7 @@ namespace MacMBoxExport
 						iItemCount++;
 						IntermediateProgress += IntermediateProgressValue;
 						BeginInvokeOnMainThread(() => { UpdateIntermediateProgressBar(); });
-						if ((strProductType == "1" && iFolderEmails >= TRIAL_ITEMS_PER_FOLDER) || iSavingType == (int)Constants.msgType.VCARD || iSavingType == (int)Constants.msgType.ICALENDER)
+						if ((IsTrial && iFolderEmails >= TRIAL_ITEMS_PER_FOLDER) || iSavingType == (int)Constants.msgType.VCARD || iSavingType == (int)Constants.msgType.ICALENDER)
 						{
 							continue;
 						}
@@ -281,7 +284,7 @@ namespace MacMBoxExport
 						Document document = new Document(new PdfDocument(new PdfWriter(strPdf)));
 						document.Add(new Paragraph(GetMessageText(mailMessage)));
 						document.Close();
-						if (strProductType == "1")
+						if (IsTrial)
 						{
 							WaterMarkPdf(strPdf);
 						}
@@ -461,7 +464,7 @@ namespace MacMBoxExport
 				string strDir = strDestPath + "/" + strFolder;
 				foreach (XElement element in ReadZipXML(zipFile, entry).Root.Elements("contact"))
 				{
-					if (StopFlag || (strProductType == "1" && iCount >= TRIAL_ITEMS_PER_FOLDER))
+					if (StopFlag || (IsTrial && iCount >= TRIAL_ITEMS_PER_FOLDER))
 					{
 						break;
 					}
@@ -518,7 +521,7 @@ namespace MacMBoxExport
 				string strDir = strDestPath + "/" + strFolder;
 				foreach (XElement element in ReadZipXML(zipFile, entry).Root.Elements("appointment"))
 				{
-					if (StopFlag || (strProductType == "1" && iCount >= TRIAL_ITEMS_PER_FOLDER))
+					if (StopFlag || (IsTrial && iCount >= TRIAL_ITEMS_PER_FOLDER))
 					{
 						break;
 					}

@@ -240,13 +240,24 @@ namespace MacMBoxExport.Tests
 		[Fact]
 		public void TheTrialConvertsTheFirst25ItemsOfAFolder()
 		{
-			using (var app = new App())
+			// The config the first start writes, then that config cut down to its first line (no product type).
+			foreach (bool bNoProductType in new[] { false, true })
 			{
-				app.Scan(Olm.Sample(Path.Combine(app.Home, "olms"), projects: 30));
-				app.Type("send NextButtonClick:", "set PopupExportType EML", "send PopupExportTypeClick:", "send NextButtonClick:");
-				Assert.Contains("ALERT Informational: Trial version", app.Output);
-				Assert.Equal(25, Directory.GetFiles(Path.Combine(Messages(app), "Inbox", "Projects")).Length);
-				Assert.Equal(2, Directory.GetFiles(Path.Combine(Messages(app), "Inbox")).Length);
+				using (var app = new App())
+				{
+					if (bNoProductType)
+					{
+						string config = Path.Combine(app.Home, Constants.PRODUCTROOTDIR, Constants.PRODUCTNAMEDIR, Constants.CONFIGFILE);
+						File.WriteAllLines(config, File.ReadAllLines(config).Take(1));
+						AppKit.NSApplication.Load();
+					}
+					app.Scan(Olm.Sample(Path.Combine(app.Home, "olms"), projects: 30));
+					app.Type("send NextButtonClick:", "set PopupExportType EML", "send PopupExportTypeClick:", "send NextButtonClick:");
+					Assert.Contains("Window: " + Constants.PRODUCTNAMEDEMO, app.Show());
+					Assert.True(bNoProductType || app.Output.Contains("ALERT Informational: Trial version"));
+					Assert.Equal(25, Directory.GetFiles(Path.Combine(Messages(app), "Inbox", "Projects")).Length);
+					Assert.Equal(2, Directory.GetFiles(Path.Combine(Messages(app), "Inbox")).Length);
+				}
 			}
 		}
 
