@@ -59,16 +59,31 @@ namespace AppKit
 			return windowController;
 		}
 
-		// Reads one command a line, each once the program is idle; at the end of the input, once idle, it ends.
+		// Runs what is posted to the main thread while the user types; each line is one command, taken once
+		// the program is idle, but a line "now <command>" is taken at once, as a click while a worker runs.
+		// At the end of the input, once idle, it ends.
 		public static void Run(TextReader input)
 		{
-			WaitIdle();
-			string line;
-			while ((line = input.ReadLine()) != null)
+			var typed = new System.Collections.Concurrent.BlockingCollection<string>();
+			new Thread(() =>
 			{
-				Execute(line);
+				string typedLine;
+				while ((typedLine = input.ReadLine()) != null) typed.Add(typedLine);
+				typed.CompleteAdding();
+			}) { IsBackground = true }.Start();
+			while (!typed.IsCompleted)
+			{
+				while (DispatchQueue.MainQueue.TryTake(out Action action, 0)) action();
+				if (!typed.TryTake(out string line, 20)) continue;
+				if (line.StartsWith("now "))
+				{
+					Execute(line.Substring(4));
+					continue;
+				}
 				WaitIdle();
+				Execute(line);
 			}
+			WaitIdle();
 		}
 
 		// Runs what is posted to the main thread until nothing is queued and no worker is busy.

@@ -29,6 +29,7 @@ namespace MacMBoxExport.Tests
 		{
 			Home = Directory.CreateTempSubdirectory("olmhome").FullName;
 			Environment.SetEnvironmentVariable("HOME", Home);
+			Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(Home, "tmp")).FullName);
 			Console.SetOut(output);
 			NSApplication.Init();
 			Controller = (ViewController)NSApplication.Load();
@@ -41,16 +42,33 @@ namespace MacMBoxExport.Tests
 		public string Output => output.ToString();
 		public string ErrorLog => File.ReadAllText(Path.Combine(Desktop, Constants.PRODUCTROOTDIR, Constants.PRODUCTNAMEDIR, Constants.PRODUCTNAMEDIR + "ErrorLog.txt"));
 
-		// Types the lines, each once the program is idle, and answers what they printed.
-		public string Type(params string[] lines)
+		// Types the lines into the main loop, as on standard input, and answers what they printed.
+		public string Type(params string[] lines) => Type(() => true, lines);
+
+		// The same, by a user who waits to type a "now" line until the window shows what it waits for.
+		public string Type(Func<bool> seen, params string[] lines)
 		{
 			int start = output.GetStringBuilder().Length;
-			foreach (string line in lines)
-			{
-				NSApplication.Execute(line);
-				NSApplication.WaitIdle();
-			}
+			NSApplication.Run(new UserInput(lines, seen));
 			return output.ToString().Substring(start);
+		}
+
+		class UserInput : TextReader
+		{
+			readonly Queue<string> lines;
+			readonly Func<bool> seen;
+
+			public UserInput(string[] lines, Func<bool> seen)
+			{
+				this.lines = new Queue<string>(lines);
+				this.seen = seen;
+			}
+
+			public override string ReadLine()
+			{
+				if (lines.Count > 0 && lines.Peek().StartsWith("now ")) System.Threading.SpinWait.SpinUntil(seen, 30000);
+				return lines.Count > 0 ? lines.Dequeue() : null;
+			}
 		}
 
 		public string Show() => Type("show");

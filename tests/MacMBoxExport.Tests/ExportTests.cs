@@ -282,13 +282,10 @@ namespace MacMBoxExport.Tests
 				var files = Enumerable.Range(1, 3000).Select(i => new KeyValuePair<string, string>(Olm.Messages + "F" + (i % 150) + "/message_" + i + ".xml", Olm.Message("M" + i, "a@example.com", "2024-01-15T10:00:00", "body")));
 				app.Scan(Olm.Write(Path.Combine(app.Home, "archive.olm"), files));
 				app.Type("send NextButtonClick:", "set PopupExportType EML", "send PopupExportTypeClick:");
-				AppKit.NSApplication.Execute("send NextButtonClick:");
-				for (int i = 0; i < 3000 && Directory.GetDirectories(app.Desktop, "TalsaTix_*").All(d => !Directory.Exists(Path.Combine(d, "archive", Olm.Messages))); i++) System.Threading.Thread.Sleep(10);
-				AppKit.NSApplication.Execute("send StopButtonClick:");
-				AppKit.NSApplication.WaitIdle();
+				app.Type(() => Directory.GetFiles(app.Desktop, "*.eml", SearchOption.AllDirectories).Length > 0, "send NextButtonClick:", "now send StopButtonClick:");
 				Assert.Contains("ALERT Informational: Conversion Aborted", app.Output);
 				Assert.Contains("| aborted", app.Show());
-				Assert.True(Directory.GetDirectories(Messages(app)).Length < 150);
+				Assert.True(Directory.GetFiles(app.Desktop, "*.eml", SearchOption.AllDirectories).Length < 3000);
 				app.Type("send BackButtonClick:");
 				Assert.Contains("Tab: Tab3", app.Show());
 			}

@@ -69,13 +69,11 @@ namespace MacMBoxExport.Tests
 			{
 				var files = Enumerable.Range(1, 20000).Select(i => new System.Collections.Generic.KeyValuePair<string, string>(Olm.Messages + "Inbox/F" + (i % 500) + "/message_" + i + ".xml", "<emails/>"));
 				string olm = Olm.Write(Path.Combine(app.Home, "big.olm"), files);
-				app.Type("send Tab1AddFilesClick: " + olm);
-				AppKit.NSApplication.Execute("send NextButtonClick:");
-				AppKit.NSApplication.Execute("send Tab2StopButtonClick:");
-				AppKit.NSApplication.WaitIdle();
+				string extracted = Path.Combine(Path.GetTempPath(), Constants.PRODUCTROOTDIR, "big.olm", "Accounts");
+				app.Type(() => Directory.Exists(extracted), "send Tab1AddFilesClick: " + olm + ";" + Olm.Sample(app.Home), "send NextButtonClick:", "now send Tab2StopButtonClick:");
 				string show = app.Show();
 				Assert.Contains("OLM Files scanning is aborted", show);
-				Assert.DoesNotContain("F499", show);
+				Assert.DoesNotContain(".olm\n", show);
 			}
 		}
 
