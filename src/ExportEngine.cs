@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Text;
 using System.Xml.Linq;
 using SaveOptions = Aspose.Email.SaveOptions;
 using AppKit;
@@ -536,10 +537,18 @@ namespace MacMBoxExport
 					}
 					if (iSavingType == (int)Constants.msgType.ICALENDER && singleICSFlag)
 					{
+						// One VCALENDAR holding every event of the folder: each event goes in before its END:VCALENDAR.
 						Directory.CreateDirectory(Path.GetDirectoryName(strDir));
-						using (FileStream stream = new FileStream(strDir + ".ics", FileMode.Append, FileAccess.Write))
+						using (MemoryStream stream = new MemoryStream())
 						{
 							calendar.Save(stream, AppointmentSaveFormat.Ics);
+							string strEvent = Encoding.UTF8.GetString(stream.ToArray());
+							if (File.Exists(strDir + ".ics"))
+							{
+								string strCalendar = File.ReadAllText(strDir + ".ics");
+								strEvent = strCalendar.Remove(strCalendar.LastIndexOf("END:VCALENDAR")) + strEvent.Substring(strEvent.IndexOf("BEGIN:VEVENT"));
+							}
+							File.WriteAllText(strDir + ".ics", strEvent);
 						}
 					}
 					else if (iSavingType == (int)Constants.msgType.ICALENDER)

@@ -98,7 +98,8 @@ namespace Aspose.Email.Clients.Imap
 
 		public string AppendMessage(string folderName, MailMessage message)
 		{
-			return Session.GetFolder(folderName).Append(message.ToMime(), MessageFlags.Seen)?.ToString();
+			MimeKit.MimeMessage mime = message.ToMime();
+			return Session.GetFolder(folderName).Append(mime, MessageFlags.Seen, mime.Date)?.ToString();
 		}
 
 		public void Dispose()

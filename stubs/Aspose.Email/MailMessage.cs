@@ -14,9 +14,14 @@ namespace Aspose.Email
 	{
 		internal readonly InternetAddressList List;
 
+		// Each address of the list on its own: one that cannot be parsed (an X500 address, a name alone) is left out.
 		public MailAddress(string address)
 		{
-			List = InternetAddressList.Parse(address.Replace(';', ','));
+			List = new InternetAddressList();
+			foreach (string part in address.Split(';'))
+			{
+				if (InternetAddressList.TryParse(part, out InternetAddressList parsed)) List.AddRange(parsed);
+			}
 			MailboxAddress first = List.Mailboxes.First();
 			Address = first.Address;
 			DisplayName = first.Name ?? "";
@@ -128,12 +133,14 @@ namespace Aspose.Email
 			message.To.AddRange(mime.To.Mailboxes.Select(m => new MailAddress(m.ToString())));
 			message.CC.AddRange(mime.Cc.Mailboxes.Select(m => new MailAddress(m.ToString())));
 			message.Bcc.AddRange(mime.Bcc.Mailboxes.Select(m => new MailAddress(m.ToString())));
-			foreach (MimePart part in mime.Attachments.OfType<MimePart>())
+			// An attached message (message/rfc822) is kept as an attachment too.
+			foreach (MimeEntity part in mime.Attachments)
 			{
 				using (var data = new MemoryStream())
 				{
-					part.Content.DecodeTo(data);
-					message.Attachments.Add(new Attachment(part.FileName ?? "attachment", data.ToArray(), part.ContentType.MimeType));
+					if (part is MessagePart attached) attached.Message.WriteTo(data);
+					else ((MimePart)part).Content.DecodeTo(data);
+					message.Attachments.Add(new Attachment(part.ContentDisposition?.FileName ?? part.ContentType.Name ?? "attachment", data.ToArray(), part.ContentType.MimeType));
 				}
 			}
 			return message;
@@ -199,7 +206,7 @@ namespace Aspose.Email
 					var related = new MultipartRelated { new TextPart("html") { Text = ToHtml() } };
 					foreach (Attachment a in Attachments)
 					{
-						related.Add(new MimePart(ContentType.Parse(a.ContentType)) { Content = new MimeContent(new MemoryStream(a.Data)), ContentLocation = new Uri(a.Name, UriKind.Relative), FileName = a.Name, ContentTransferEncoding = ContentEncoding.Base64 });
+						related.Add(new MimePart(ContentType.Parse(a.ContentType)) { Content = new MimeContent(new MemoryStream(a.Data)), ContentLocation = new Uri(Uri.EscapeDataString(a.Name), UriKind.Relative), FileName = a.Name, ContentTransferEncoding = ContentEncoding.Base64 });
 					}
 					page.Body = related;
 					page.WriteTo(fileName);

@@ -17,15 +17,23 @@ namespace Aspose.Email.Mapi
 
 		protected static string Escape(string value) => (value ?? "").Replace("\\", "\\\\").Replace(";", "\\;").Replace(",", "\\,").Replace("\r", "").Replace("\n", "\\n");
 
-		// Content lines longer than 75 characters are folded.
+		// Content lines longer than 75 octets of UTF-8 are folded, never inside a character.
 		protected static void AddLine(StringBuilder text, string line)
 		{
-			while (line.Length > 75)
+			int octets = 0;
+			for (int i = 0; i < line.Length; i++)
 			{
-				text.Append(line, 0, 75).Append("\r\n ");
-				line = line.Substring(75);
+				string character = char.IsSurrogatePair(line, i) ? line.Substring(i++, 2) : line.Substring(i, 1);
+				int size = Encoding.UTF8.GetByteCount(character);
+				if (octets + size > 75)
+				{
+					text.Append("\r\n ");
+					octets = 1;
+				}
+				text.Append(character);
+				octets += size;
 			}
-			text.Append(line).Append("\r\n");
+			text.Append("\r\n");
 		}
 
 		protected void SaveText(Stream stream)

@@ -272,14 +272,26 @@ namespace iText.Layout
 				foreach (string word in paragraphLine.Split(' '))
 				{
 					string candidate = line.Length == 0 ? word : line + " " + word;
-					if (line.Length > 0 && measure().MeasureString(candidate, font).Width > width)
-					{
-						yield return line;
-						line = word;
-					}
-					else
+					if (measure().MeasureString(candidate, font).Width <= width)
 					{
 						line = candidate;
+						continue;
+					}
+					if (line.Length > 0)
+					{
+						yield return line;
+					}
+					line = word;
+					// A word longer than the line is broken across lines.
+					while (measure().MeasureString(line, font).Width > width)
+					{
+						int length = 1;
+						while (length < line.Length - 1 && measure().MeasureString(line.Substring(0, length + 1), font).Width <= width)
+						{
+							length++;
+						}
+						yield return line.Substring(0, length);
+						line = line.Substring(length);
 					}
 				}
 				yield return line;

@@ -100,15 +100,17 @@ namespace MacMBoxExport.Tests
 		public const string Account = "Accounts/me@example.com/";
 		public const string Messages = Account + "com.microsoft.__Messages/";
 
-		public static string Message(string subject, string from, string date, string body, bool html = false, string attachment = null)
+		// To and CC each hold one address that cannot be parsed (an Exchange X500 address, a name alone) beside a good one.
+		public static string Message(string subject, string from, string date, string body, bool html = false, params string[] attachments)
 		{
-			string attachments = attachment == null ? "" : "<OPFMessageCopyAttachmentList><messageAttachment OPFAttachmentContentID=\"" + attachment + "\" OPFAttachmentContentType=\"text/plain\" OPFAttachmentName=\"" + attachment + "\" OPFAttachmentURL=\"" + Account + "com.microsoft.__Attachments/" + attachment + "\"></messageAttachment></OPFMessageCopyAttachmentList>";
+			string list = attachments.Length == 0 ? "" : "<OPFMessageCopyAttachmentList>" + string.Concat(attachments.Select(a => "<messageAttachment OPFAttachmentContentID=\"" + a + "\" OPFAttachmentContentType=\"text/plain\" OPFAttachmentName=\"" + a + "\" OPFAttachmentURL=\"" + Account + "com.microsoft.__Attachments/" + a + "\"></messageAttachment>")) + "</OPFMessageCopyAttachmentList>";
 			return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<emails><email><OPFMessageCopySubject>" + subject + "</OPFMessageCopySubject>"
 				+ "<OPFMessageCopyFromAddresses><emailAddress OPFContactEmailAddressAddress=\"" + from + "\" OPFContactEmailAddressName=\"Sender\" OPFContactEmailAddressType=\"0\"/></OPFMessageCopyFromAddresses>"
-				+ "<OPFMessageCopyToAddresses><emailAddress OPFContactEmailAddressAddress=\"me@example.com\" OPFContactEmailAddressName=\"Me\" OPFContactEmailAddressType=\"0\"/></OPFMessageCopyToAddresses>"
+				+ "<OPFMessageCopyToAddresses><emailAddress OPFContactEmailAddressAddress=\"/O=EXCHANGELABS/OU=EXCHANGE ADMINISTRATIVE GROUP (FYDIBOHF23SPDLT)/CN=RECIPIENTS/CN=x500\" OPFContactEmailAddressName=\"X\" OPFContactEmailAddressType=\"0\"/><emailAddress OPFContactEmailAddressAddress=\"me@example.com\" OPFContactEmailAddressName=\"Me\" OPFContactEmailAddressType=\"0\"/></OPFMessageCopyToAddresses>"
+				+ "<OPFMessageCopyCCAddresses><emailAddress OPFContactEmailAddressAddress=\"Name Alone\" OPFContactEmailAddressName=\"Name Alone\" OPFContactEmailAddressType=\"0\"/><emailAddress OPFContactEmailAddressAddress=\"carol@example.com\" OPFContactEmailAddressName=\"Carol\" OPFContactEmailAddressType=\"0\"/></OPFMessageCopyCCAddresses>"
 				+ "<OPFMessageCopySentTime>" + date + "</OPFMessageCopySentTime><OPFMessageCopyReceivedTime>" + date + "</OPFMessageCopyReceivedTime><OPFMessageCopyModDate>" + date + "</OPFMessageCopyModDate>"
 				+ "<OPFMessageCopyBody>" + System.Net.WebUtility.HtmlEncode(body) + "</OPFMessageCopyBody><OPFMessageGetHasHTML>" + (html ? 1 : 0) + "</OPFMessageGetHasHTML><OPFMessageGetIsRead>1</OPFMessageGetIsRead>"
-				+ attachments + "</email></emails>";
+				+ list + "</email></emails>";
 		}
 
 		// An archive with the given files; every folder above them is a directory entry.
@@ -134,15 +136,20 @@ namespace MacMBoxExport.Tests
 			return path;
 		}
 
-		// Inbox with two messages (one with an attachment, one from 2020), Inbox/Projects with the given
-		// number of messages, Sent Items with one, contacts, a calendar, and Categories.xml.
+		public const string LongWord = "https://example.com/a-link-that-is-longer-than-a-line-of-the-page/" + "0123456789" + "0123456789" + "0123456789" + "0123456789" + "0123456789";
+
+		// Inbox with two messages (one with attachments: a file, one whose name holds a colon, an attached
+		// message; one from 2020 with a link longer than a line), Inbox/Projects with the given number of
+		// messages, Sent Items with one, contacts, a calendar, and Categories.xml.
 		public static string Sample(string folder, string name = "archive.olm", int projects = 2)
 		{
 			var files = new List<KeyValuePair<string, string>>
 			{
 				Pair(Account + "com.microsoft.__Attachments/notes.txt", "attachment text"),
-				Pair(Messages + "Inbox/message_00001.xml", Message("Hello Inbox", "alice@example.com", "2024-01-15T10:00:00", "Inbox body", attachment: "notes.txt")),
-				Pair(Messages + "Inbox/message_00002.xml", Message("Old news", "bob@example.com", "2020-06-01T08:30:00", "<html><body><p>Old html body</p></body></html>", html: true)),
+				Pair(Account + "com.microsoft.__Attachments/Re: notes.txt", "reply text"),
+				Pair(Account + "com.microsoft.__Attachments/forwarded.eml", "From: Bob <bob@example.com>\r\nSubject: Forwarded\r\n\r\nForwarded body\r\n"),
+				Pair(Messages + "Inbox/message_00001.xml", Message("Hello Inbox", "alice@example.com", "2024-01-15T10:00:00", "Inbox body", false, "notes.txt", "Re: notes.txt", "forwarded.eml")),
+				Pair(Messages + "Inbox/message_00002.xml", Message("Old news", "bob@example.com", "2020-06-01T08:30:00", "<html><body><p>Old html body " + LongWord + "</p></body></html>", html: true)),
 				Pair(Messages + "Sent Items/message_00001.xml", Message("Sent one", "me@example.com", "2024-03-01T12:00:00", "Sent body")),
 				Pair(Account + "Contacts/Contacts.xml", Contacts),
 				Pair(Account + "Calendar/Calendar.xml", Calendar),
@@ -160,8 +167,12 @@ namespace MacMBoxExport.Tests
 
 		const string Contacts = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<contacts>"
 			+ "<contact><OPFContactCopyDisplayName>Ann Able</OPFContactCopyDisplayName><OPFContactCopyFirstName>Ann</OPFContactCopyFirstName><OPFContactCopyLastName>Able</OPFContactCopyLastName><OPFContactCopyBusinessCompany>Acme</OPFContactCopyBusinessCompany><OPFContactCopyCellPhone>555-0101</OPFContactCopyCellPhone><OPFContactCopyEmailAddressList><contactEmailAddress OPFContactEmailAddressAddress=\"ann@example.com\"/></OPFContactCopyEmailAddressList></contact>"
-			+ "<contact><OPFContactCopyDisplayName>Ben Baker</OPFContactCopyDisplayName><OPFContactCopyFirstName>Ben</OPFContactCopyFirstName><OPFContactCopyLastName>Baker</OPFContactCopyLastName><OPFContactCopyHomeStreetAddress>1 Main St</OPFContactCopyHomeStreetAddress><OPFContactCopyHomeCity>Springfield</OPFContactCopyHomeCity><OPFContactCopyEmailAddressList><contactEmailAddress OPFContactEmailAddressAddress=\"ben@example.com\"/></OPFContactCopyEmailAddressList></contact>"
+			+ "<contact><OPFContactCopyDisplayName>Ben Baker</OPFContactCopyDisplayName><OPFContactCopyFirstName>Ben</OPFContactCopyFirstName><OPFContactCopyLastName>Baker</OPFContactCopyLastName><OPFContactCopyHomeStreetAddress>1 Main St</OPFContactCopyHomeStreetAddress><OPFContactCopyHomeCity>Springfield</OPFContactCopyHomeCity><OPFContactCopyNotesPlain>Party! " + Emoji + "</OPFContactCopyNotesPlain><OPFContactCopyEmailAddressList><contactEmailAddress OPFContactEmailAddressAddress=\"ben@example.com\"/></OPFContactCopyEmailAddressList></contact>"
 			+ "</contacts>";
+
+		// Forty characters outside the BMP, each two UTF-16 units and four octets of UTF-8.
+		public const string Emoji = "\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389" + "\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389"
+			+ "\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389" + "\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389\U0001F389";
 
 		const string Calendar = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<appointments>"
 			+ "<appointment><OPFCalendarEventCopySummary>Team meeting</OPFCalendarEventCopySummary><OPFCalendarEventCopyStartTime>2024-01-20T09:00:00</OPFCalendarEventCopyStartTime><OPFCalendarEventCopyEndTime>2024-01-20T10:00:00</OPFCalendarEventCopyEndTime><OPFCalendarEventCopyStartTimeZone>UTC</OPFCalendarEventCopyStartTimeZone><OPFCalendarEventCopyLocation>Room 1</OPFCalendarEventCopyLocation><OPFCalendarEventCopyDescriptionPlain>Weekly sync</OPFCalendarEventCopyDescriptionPlain><OPFCalendarEventGetIsAllDayEvent>0</OPFCalendarEventGetIsAllDayEvent><OPFCalendarEventCopyUUID>uuid-1</OPFCalendarEventCopyUUID></appointment>"

@@ -20,7 +20,11 @@ namespace MacMBoxExport.Tests
 				Assert.Contains("ORG:Acme;\r\n", ann);
 				Assert.Contains("TEL;TYPE=CELL:555-0101\r\n", ann);
 				Assert.Contains("EMAIL;TYPE=INTERNET:ann@example.com\r\n", ann);
-				Assert.Contains("ADR;TYPE=HOME:;;1 Main St;Springfield;;;\r\n", File.ReadAllText(Path.Combine(Account(app), "Contacts", "Ben Baker.vcf")));
+				byte[] ben = File.ReadAllBytes(Path.Combine(Account(app), "Contacts", "Ben Baker.vcf"));
+				string[] lines = System.Text.Encoding.UTF8.GetString(ben).Split("\r\n");
+				Assert.Contains("ADR;TYPE=HOME:;;1 Main St;Springfield;;;", lines);
+				Assert.All(lines, line => Assert.True(System.Text.Encoding.UTF8.GetByteCount(line) <= 75));
+				Assert.Contains("NOTE:Party! " + Olm.Emoji + "\r\n", string.Join("\r\n", lines).Replace("\r\n ", ""));
 			}
 		}
 
@@ -38,28 +42,31 @@ namespace MacMBoxExport.Tests
 		}
 
 		[Fact]
-		public void IcsIsAFilePerEvent()
+		public void IcsIsAFilePerEventInTheDateRange()
 		{
 			using (var app = new App())
 			{
-				Assert.Contains("archive.olm | 0 | 0 | 2 | 0 | Complete", app.Export("ICS"));
+				Assert.Contains("archive.olm | 0 | 0 | 1 | 0 | Complete", app.Export("ICS", "set DateRange on", "send DateRangeClick:", "set SYear 2024", "set EYear 2025"));
 				string meeting = File.ReadAllText(Path.Combine(Account(app), "Calendar", "Team meeting.ics"));
 				Assert.Contains("BEGIN:VEVENT\r\nUID:uuid-1\r\n", meeting);
 				Assert.Contains("DTSTART:20240120T090000Z\r\nDTEND:20240120T100000Z\r\nSUMMARY:Team meeting\r\nLOCATION:Room 1\r\nDESCRIPTION:Weekly sync\r\n", meeting);
-				Assert.True(File.Exists(Path.Combine(Account(app), "Calendar", "Old party.ics")));
+				Assert.False(File.Exists(Path.Combine(Account(app), "Calendar", "Old party.ics")));
 			}
 		}
 
 		[Fact]
-		public void SingleIcsKeepsTheDateRange()
+		public void SingleIcsIsOneCalendarHoldingEveryEvent()
 		{
 			using (var app = new App())
 			{
-				string show = app.Export("ICS", "set Tab3SingleICS on", "set DateRange on", "send DateRangeClick:", "set SYear 2024", "set EYear 2025");
-				Assert.Contains("archive.olm | 0 | 0 | 1 | 0 | Complete", show);
+				Assert.Contains("archive.olm | 0 | 0 | 2 | 0 | Complete", app.Export("ICS", "set Tab3SingleICS on"));
 				string ics = File.ReadAllText(Path.Combine(Account(app), "Calendar.ics"));
+				Assert.StartsWith("BEGIN:VCALENDAR\r\n", ics);
+				Assert.EndsWith("END:VEVENT\r\nEND:VCALENDAR\r\n", ics);
+				Assert.Equal(1, ics.Split("BEGIN:VCALENDAR").Length - 1);
 				Assert.Contains("SUMMARY:Team meeting", ics);
-				Assert.DoesNotContain("Old party", ics);
+				Assert.Contains("SUMMARY:Old party", ics);
+				Assert.False(Directory.Exists(Path.Combine(Account(app), "Calendar")));
 			}
 		}
 

@@ -24,11 +24,13 @@ namespace MacMBoxExport.Tests
 				MimeMessage hello = MimeMessage.Load(Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.eml"));
 				Assert.Equal("alice@example.com", hello.From.Mailboxes.Single().Address);
 				Assert.Equal("me@example.com", hello.To.Mailboxes.Single().Address);
+				Assert.Equal("carol@example.com", hello.Cc.Mailboxes.Single().Address);
 				Assert.Equal(new DateTime(2024, 1, 15, 10, 0, 0, DateTimeKind.Utc), hello.Date.UtcDateTime);
 				Assert.Equal("Inbox body", hello.TextBody.Trim());
-				MimePart attachment = hello.Attachments.OfType<MimePart>().Single();
+				MimePart attachment = hello.Attachments.OfType<MimePart>().First();
 				Assert.Equal("notes.txt", attachment.FileName);
 				Assert.Equal("attachment text", ((TextPart)attachment).Text);
+				Assert.Equal("Forwarded", hello.Attachments.OfType<MessagePart>().Single().Message.Subject);
 				Assert.Contains("Old html body", MimeMessage.Load(Path.Combine(Messages(app), "Inbox", "Old news_01-06-2020.eml")).HtmlBody);
 				Assert.Equal(2, Directory.GetFiles(Path.Combine(Messages(app), "Inbox", "Projects")).Length);
 			}
@@ -106,7 +108,7 @@ namespace MacMBoxExport.Tests
 					MimeMessage page = MimeMessage.Load(Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024" + export.Item2));
 					var related = Assert.IsType<MultipartRelated>(page.Body);
 					Assert.Contains("Inbox body", ((TextPart)related[0]).Text);
-					Assert.Equal("notes.txt", ((MimePart)related[1]).FileName);
+					Assert.Equal(new[] { "notes.txt", "Re: notes.txt", "forwarded.eml" }, related.Skip(1).Select(part => ((MimePart)part).FileName));
 				}
 			}
 		}
@@ -122,7 +124,7 @@ namespace MacMBoxExport.Tests
 				Assert.StartsWith("\"Date\",\"Subject\"", rows[0]);
 				string hello = rows.Single(row => row.Contains("\"Hello Inbox\""));
 				Assert.Contains("\"alice@example.com\"", hello);
-				Assert.Contains("\"notes.txt; \"", hello);
+				Assert.Contains("\"notes.txt; Re: notes.txt; forwarded.eml; \"", hello);
 				Assert.Equal("attachment text", File.ReadAllText(Path.Combine(Messages(app), "Inbox", "notes.txt")));
 			}
 		}
@@ -133,10 +135,17 @@ namespace MacMBoxExport.Tests
 			using (var app = new App())
 			{
 				app.Export("PDF");
-				string pdf = Path.Combine(Messages(app), "Inbox", "Hello Inbox_15-01-2024.pdf");
-				PdfSharp.Pdf.PdfDocument document = PdfSharp.Pdf.IO.PdfReader.Open(pdf, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import);
-				Assert.Equal(1, document.PageCount);
-				Assert.Equal(2, document.Pages[0].Contents.Elements.Count);
+				string pdf = Path.Combine(Messages(app), "Inbox", "Old news_01-06-2020.pdf");
+				using (var document = UglyToad.PdfPig.PdfDocument.Open(pdf))
+				{
+					UglyToad.PdfPig.Content.Page page = document.GetPages().Single();
+					string text = string.Concat(page.Letters.Select(letter => letter.Value)).Replace(" ", "");
+					Assert.Contains("From:Sender<bob@example.com>", text);
+					Assert.Contains("Subject:Oldnews", text);
+					Assert.Contains("Oldhtmlbody" + Olm.LongWord, text);
+					Assert.Contains("www.talsatix.com", text);
+					Assert.All(page.Letters, letter => Assert.True(letter.GlyphRectangle.Right <= page.Width));
+				}
 				Assert.False(File.Exists(pdf.Replace(".pdf", "1.pdf")));
 			}
 		}

@@ -43,13 +43,16 @@ namespace MacMBoxExport.Tests
 		}
 
 		// The subjects in the account's folder whose name ends with the path.
-		static string[] Subjects(string pathEnd)
+		static string[] Subjects(string pathEnd) => Messages(pathEnd, m => m.Envelope.Subject);
+
+		// A value of each message in that folder, in order.
+		static T[] Messages<T>(string pathEnd, System.Func<IMessageSummary, T> value)
 		{
 			using (ImapClient client = Connect())
 			{
 				IMailFolder folder = client.GetFolders(client.PersonalNamespaces[0]).Single(f => f.FullName.EndsWith(pathEnd));
 				folder.Open(FolderAccess.ReadOnly);
-				return folder.Fetch(0, -1, MessageSummaryItems.Envelope).Select(m => m.Envelope.Subject).OrderBy(s => s).ToArray();
+				return folder.Fetch(0, -1, MessageSummaryItems.Envelope | MessageSummaryItems.InternalDate).Select(value).OrderBy(v => v).ToArray();
 			}
 		}
 
@@ -61,6 +64,7 @@ namespace MacMBoxExport.Tests
 				Assert.Contains("archive.olm | 5 | 0 | 0 | 0 | Complete", Export(app, "IMAP", "set Tab3Box4EditHost localhost", "set Tab3Box4EditPort 993"));
 				Assert.Equal(new[] { "Hello Inbox", "Old news" }, Subjects("/archive/" + Olm.Messages + "Inbox"));
 				Assert.Equal(new[] { "Project 1", "Project 2" }, Subjects("/archive/" + Olm.Messages + "Inbox/Projects"));
+				Assert.Equal(new[] { new System.DateTimeOffset(2020, 6, 1, 8, 30, 0, System.TimeSpan.Zero), new System.DateTimeOffset(2024, 1, 15, 10, 0, 0, System.TimeSpan.Zero) }, Messages("/archive/" + Olm.Messages + "Inbox", m => m.InternalDate.Value));
 			}
 		}
 
