@@ -543,12 +543,13 @@ namespace MacMBoxExport
 						{
 							calendar.Save(stream, AppointmentSaveFormat.Ics);
 							string strEvent = Encoding.UTF8.GetString(stream.ToArray());
-							if (File.Exists(strDir + ".ics"))
+							string strIcs = strDir + ".ics";
+							if (File.Exists(strIcs))
 							{
-								string strCalendar = File.ReadAllText(strDir + ".ics");
+								string strCalendar = File.ReadAllText(strIcs);
 								strEvent = strCalendar.Remove(strCalendar.LastIndexOf("END:VCALENDAR")) + strEvent.Substring(strEvent.IndexOf("BEGIN:VEVENT"));
 							}
-							File.WriteAllText(strDir + ".ics", strEvent);
+							File.WriteAllText(strIcs, strEvent);
 						}
 					}
 					else if (iSavingType == (int)Constants.msgType.ICALENDER)
