@@ -341,6 +341,7 @@ namespace MacMBoxExport
 					num++;
 				}
 				strDestFile = strBase + "_" + num + ".pst";
+				pst.Dispose();
 				pst = PersonalStorage.Create(strDestFile, FileFormatVersion.Unicode);
 				pst.Store.ChangeDisplayName(Path.GetFileNameWithoutExtension(strDestFile));
 				folderInfo = bSelectedChcekBox1Val ? pst.RootFolder : pst.RootFolder.AddSubFolder(folderInfo.DisplayName);

@@ -257,6 +257,7 @@ namespace MacMBoxExport
 											if (offsetString.Substring(0, 1) == "-")
 											{
 												hours = hours * (-1);
+												min = min * (-1);
 												TimeSpan ts = new TimeSpan(hours, min, 0);
 												st = dt1.Add(ts);
 												et = dt2.Add(ts);
@@ -294,6 +295,7 @@ namespace MacMBoxExport
 															if (offsetString.Substring(0, 1) == "-")
 															{
 																hours = hours * (-1);
+																min = min * (-1);
 																TimeSpan ts = new TimeSpan(hours, min, 0);
 																st = dt1.Add(ts);
 																et = dt2.Add(ts);
@@ -322,6 +324,7 @@ namespace MacMBoxExport
 															if (offsetString.Substring(0, 1) == "-")
 															{
 																hours = hours * (-1);
+																min = min * (-1);
 																TimeSpan ts = new TimeSpan(hours, min, 0);
 																st = dt1.Add(ts);
 																et = dt2.Add(ts);
@@ -354,6 +357,7 @@ namespace MacMBoxExport
 														if (offsetString.Substring(0, 1) == "-")
 														{
 															hours = hours * (-1);
+															min = min * (-1);
 															TimeSpan ts = new TimeSpan(hours, min, 0);
 															st = dt1.Add(ts);
 															et = dt2.Add(ts);
@@ -390,6 +394,7 @@ namespace MacMBoxExport
 						if (offsetString.Substring(0, 1) == "-")
 						{
 							hours = hours * (-1);
+							min = min * (-1);
 							TimeSpan ts = new TimeSpan(hours, min, 0);
 							st = dt1.Add(ts);
 							et = dt2.Add(ts);
@@ -426,6 +431,7 @@ namespace MacMBoxExport
 										if (offsetString.Substring(0, 1) == "-")
 										{
 											hours = hours * (-1);
+											min = min * (-1);
 											TimeSpan ts = new TimeSpan(hours, min, 0);
 											st = dt1.Add(ts);
 											et = dt2.Add(ts);
@@ -454,6 +460,7 @@ namespace MacMBoxExport
 										if (offsetString.Substring(0, 1) == "-")
 										{
 											hours = hours * (-1);
+											min = min * (-1);
 											TimeSpan ts = new TimeSpan(hours, min, 0);
 											st = dt1.Add(ts);
 											et = dt2.Add(ts);
@@ -486,6 +493,7 @@ namespace MacMBoxExport
 									if (offsetString.Substring(0, 1) == "-")
 									{
 										hours = hours * (-1);
+										min = min * (-1);
 										TimeSpan ts = new TimeSpan(hours, min, 0);
 										st = dt1.Add(ts);
 										et = dt2.Add(ts);

@@ -1660,14 +1660,17 @@ namespace MacMBoxExport
                                 Log.WriteErrorLog(" " + strException + " in VC.Thread49");
 								try
 								{
-									new NSAlert() { AlertStyle = NSAlertStyle.Warning, Icon = NSImage.ImageNamed(NSImageName.Computer), MessageText = "Error", InformativeText = "Unable to create folder - " + DirPath }.RunModal();
+									BeginInvokeOnMainThread(() =>
+									{
+										new NSAlert() { AlertStyle = NSAlertStyle.Warning, Icon = NSImage.ImageNamed(NSImageName.Computer), MessageText = "Error", InformativeText = "Unable to create folder - " + DirPath }.RunModal();
+									});
 								}
 								catch (Exception e1)
 								{
 									string strException1 = String.Format("{0} exception caught", e1);
 									Log.WriteErrorLog(" " + strException1 + " in VC.Thread50");
 								}
-								return;
+								throw;
 							}
 						}
 						if (FindFileInSkipList(file) == false)
@@ -1680,7 +1683,7 @@ namespace MacMBoxExport
 							TotOtherCountList.Insert(iFileCount, 0);
 							idx++;
 							iFileCount++;
-							if (iExportType == 0)
+							if (iExportType == 0 && bSelectedChcekBox1Val)
 							{
 								try
 								{

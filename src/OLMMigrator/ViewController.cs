@@ -80,11 +80,11 @@ namespace MacMBoxExport
                             {
                                 inputOLMFilesList.Add(file);
                                 inputOLMFilesRootList.Add(root);
-                                Node nodef = nodeTree;
+                                Node nodef = node1;
                                 iIndex = 0;
                                 int found = FindNode(ref nodef, root, file, ref iIndex);
 
-                                Node leafnode = node;
+                                Node leafnode = nodef;
 
                                 string[] folder = getSubDirInfo(root, file);
                                 if (folder == null)
@@ -500,7 +500,7 @@ namespace MacMBoxExport
                 for (i = startnew; i < ldel-1; i++)
                 {
                     start = 0;
-                    node = searchFolder(node, folderL[i], ref start);
+                    node = node.leaf.Find(n => n.Name == folderL[i]);
                     if (node == null)
                     {
                         start = 0;

@@ -30,7 +30,7 @@ namespace MacMBoxExport
 
                 try
                 {
-                    str1 = str1 + SingleQuote.ToString() + mapiMessageObj.Subject + SingleQuote.ToString() + comma.ToString();
+                    str1 = str1 + SingleQuote.ToString() + mapiMessageObj.Subject.Replace("\"", "") + SingleQuote.ToString() + comma.ToString();
                 }
                 catch
                 {

@@ -851,7 +851,7 @@ namespace MacMBoxExport
             try
             {
                 if (strCc.Length > 0)
-                    mailMessage.CC.Add(new Aspose.Email.MailAddress(strCc));
+                    mailMessage.CC = strCc;
             }
             catch(Exception ex)
             {
@@ -861,7 +861,7 @@ namespace MacMBoxExport
             try
             {
                 if (strBcc.Length > 0)
-                    mailMessage.Bcc.Add(new Aspose.Email.MailAddress(strBcc));
+                    mailMessage.Bcc = strBcc;
             }
             catch(Exception ex)
             {

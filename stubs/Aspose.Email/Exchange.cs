@@ -2,6 +2,7 @@
 // here). A plain stand-in: no Exchange server can be had here, so each mailbox is a folder under
 // $HOME/Exchange/<mailbox> (primary root "root" with its Inbox, archive root "archivemsgfolderroot")
 // and each appended message an .eml file in its folder. A folder's URI is its path below $HOME/Exchange.
+// A disposed client does no more work.
 using System;
 using System.IO;
 using System.Net;
@@ -49,6 +50,7 @@ namespace Aspose.Email.Clients.Exchange.WebService
 		class MailboxFolders : IEWSClient
 		{
 			string mailbox;
+			bool disposed;
 
 			public MailboxFolders(string mailbox) { this.mailbox = mailbox; }
 
@@ -58,6 +60,7 @@ namespace Aspose.Email.Clients.Exchange.WebService
 
 			string Directory(string uri)
 			{
+				if (disposed) throw new ObjectDisposedException(nameof(IEWSClient));
 				if (uri == "archivemsgfolderroot") uri = mailbox + "/archivemsgfolderroot";
 				return Path.Combine(Root, uri);
 			}
@@ -106,7 +109,7 @@ namespace Aspose.Email.Clients.Exchange.WebService
 				return Uri(fileName);
 			}
 
-			public void Dispose() { }
+			public void Dispose() { disposed = true; }
 		}
 	}
 }

@@ -140,7 +140,7 @@ namespace MacMBoxExport.Tests
 
 		// Inbox with two messages (one with attachments: a file, one whose name holds a colon, an attached
 		// message; one from 2020 with a link longer than a line), Inbox/Projects with the given number of
-		// messages, Sent Items with one, contacts, a calendar, and Categories.xml.
+		// messages, Sent Items with one, contacts, a calendar (one event in a zone of UTC-02:30 then), and Categories.xml.
 		public static string Sample(string folder, string name = "archive.olm", int projects = 2)
 		{
 			var files = new List<KeyValuePair<string, string>>
@@ -176,7 +176,7 @@ namespace MacMBoxExport.Tests
 
 		const string Calendar = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<appointments>"
 			+ "<appointment><OPFCalendarEventCopySummary>Team meeting</OPFCalendarEventCopySummary><OPFCalendarEventCopyStartTime>2024-01-20T09:00:00</OPFCalendarEventCopyStartTime><OPFCalendarEventCopyEndTime>2024-01-20T10:00:00</OPFCalendarEventCopyEndTime><OPFCalendarEventCopyStartTimeZone>UTC</OPFCalendarEventCopyStartTimeZone><OPFCalendarEventCopyLocation>Room 1</OPFCalendarEventCopyLocation><OPFCalendarEventCopyDescriptionPlain>Weekly sync</OPFCalendarEventCopyDescriptionPlain><OPFCalendarEventGetIsAllDayEvent>0</OPFCalendarEventGetIsAllDayEvent><OPFCalendarEventCopyUUID>uuid-1</OPFCalendarEventCopyUUID></appointment>"
-			+ "<appointment><OPFCalendarEventCopySummary>Old party</OPFCalendarEventCopySummary><OPFCalendarEventCopyStartTime>2019-05-05T18:00:00</OPFCalendarEventCopyStartTime><OPFCalendarEventCopyEndTime>2019-05-05T22:00:00</OPFCalendarEventCopyEndTime><OPFCalendarEventCopyStartTimeZone>UTC</OPFCalendarEventCopyStartTimeZone><OPFCalendarEventCopyLocation>Hall</OPFCalendarEventCopyLocation><OPFCalendarEventGetIsAllDayEvent>0</OPFCalendarEventGetIsAllDayEvent><OPFCalendarEventCopyUUID>uuid-2</OPFCalendarEventCopyUUID></appointment>"
+			+ "<appointment><OPFCalendarEventCopySummary>Old party</OPFCalendarEventCopySummary><OPFCalendarEventCopyStartTime>2019-05-05T18:00:00</OPFCalendarEventCopyStartTime><OPFCalendarEventCopyEndTime>2019-05-05T22:00:00</OPFCalendarEventCopyEndTime><OPFCalendarEventCopyStartTimeZone>America/St_Johns</OPFCalendarEventCopyStartTimeZone><OPFCalendarEventCopyLocation>Hall</OPFCalendarEventCopyLocation><OPFCalendarEventGetIsAllDayEvent>0</OPFCalendarEventGetIsAllDayEvent><OPFCalendarEventCopyUUID>uuid-2</OPFCalendarEventCopyUUID></appointment>"
 			+ "</appointments>";
 	}
 }

@@ -65,7 +65,7 @@ namespace MacMBoxExport.Tests
 				Assert.EndsWith("END:VEVENT\r\nEND:VCALENDAR\r\n", ics);
 				Assert.Equal(1, ics.Split("BEGIN:VCALENDAR").Length - 1);
 				Assert.Contains("SUMMARY:Team meeting", ics);
-				Assert.Contains("SUMMARY:Old party", ics);
+				Assert.Contains("DTSTART:20190505T203000Z\r\nDTEND:20190506T003000Z\r\nSUMMARY:Old party", ics);
 				Assert.False(Directory.Exists(Path.Combine(Account(app), "Calendar")));
 			}
 		}

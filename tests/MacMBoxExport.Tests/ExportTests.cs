@@ -127,6 +127,13 @@ namespace MacMBoxExport.Tests
 				Assert.Contains("\"notes.txt; Re: notes.txt; forwarded.eml; \"", hello);
 				Assert.Equal("attachment text", File.ReadAllText(Path.Combine(Messages(app), "Inbox", "notes.txt")));
 			}
+			using (var app = new App())
+			{
+				string olm = Olm.Write(Path.Combine(app.Home, "archive.olm"), new[] { new KeyValuePair<string, string>(Olm.Messages + "Inbox/message_00001.xml", Olm.Message("Say \"hi\", ok", "alice@example.com", "2024-01-15T10:00:00", "body")) });
+				app.Scan(olm);
+				app.Type("send NextButtonClick:", "set PopupExportType CSV", "send PopupExportTypeClick:", "send NextButtonClick:");
+				Assert.Contains(",\"Say hi, ok\",\"body", File.ReadAllLines(Path.Combine(Messages(app), "Inbox.csv"))[1]);
+			}
 		}
 
 		[Fact]
@@ -204,9 +211,13 @@ namespace MacMBoxExport.Tests
 		{
 			using (var app = new App())
 			{
-				app.Export("PST", "set CheckPST1 off");
+				// A second archive with no folder ticked is skipped, and the PST that holds the first stays.
+				string olms = Path.Combine(app.Home, "olms");
+				app.Scan(Olm.Sample(olms), Olm.Sample(olms, "second.olm"));
+				app.Type("set Tab2OutlineView " + Path.Combine(olms, "second.olm"), "send NextButtonClick:", "set PopupExportType PST", "send PopupExportTypeClick:", "set CheckPST1 off", "send NextButtonClick:");
 				string pst = File.ReadAllText(Path.Combine(Directory.GetDirectories(app.Desktop, "TalsaTix_*").Single(), "TalsaTix.pst"));
 				Assert.Contains("FOLDER /archive.olm/" + Olm.Messages + "Inbox\n", pst);
+				Assert.Contains("Subject: Hello Inbox", pst);
 			}
 		}
 
@@ -297,6 +308,26 @@ namespace MacMBoxExport.Tests
 				Assert.True(Directory.GetFiles(app.Desktop, "*.eml", SearchOption.AllDirectories).Length < 3000);
 				app.Type("send BackButtonClick:");
 				Assert.Contains("Tab: Tab3", app.Show());
+			}
+		}
+
+		[Fact]
+		public void AnOutputFolderThatCannotBeMadeEndsTheExport()
+		{
+			using (var app = new App())
+			{
+				string dest = Path.Combine(app.Home, "dest");
+				Directory.CreateDirectory(dest);
+				app.Scan(Olm.Sample(Path.Combine(app.Home, "olms")));
+				app.Type("send NextButtonClick:", "set PopupExportType EML", "send PopupExportTypeClick:", "send BrowseButtonClick: " + dest);
+				Directory.Delete(dest);
+				File.WriteAllText(dest, "a file where the folder was");
+				app.Type("send NextButtonClick:");
+				Assert.Contains("ALERT Warning: Error | Unable to create folder - " + dest + "/archive", app.Output);
+				Assert.Contains("ALERT Informational: Aborted", app.Output);
+				string show = app.Show();
+				Assert.Contains("BackButton: (Back)\n", show);
+				Assert.Contains("StopButton: (Show Report)", show);
 			}
 		}
 

@@ -49,6 +49,7 @@ namespace MacMBoxExport.Tests
 			{
 				string olms = Path.Combine(app.Home, "olms");
 				Olm.Sample(olms);
+				Olm.Sample(Path.Combine(olms, "Inbox"), "second.olm");
 				app.Type("send Tab1AddFolderClick: " + olms, "send NextButtonClick:");
 				string show = app.Show();
 				Assert.Contains("Tab: Tab2", show);
@@ -59,6 +60,8 @@ namespace MacMBoxExport.Tests
 				}
 				Assert.DoesNotContain("Attachments", show);
 				Assert.DoesNotContain("[ ]", show);
+				// A sub folder of the added folder is a node of its own beside the archive, holding its archive.
+				Assert.Contains("\n        [x] Inbox\n          [x] second.olm\n", show);
 			}
 		}
 

@@ -487,18 +487,14 @@ namespace MacMBoxExport
                         iAsyncThreadRet = 1;
                         return 1;
                     }
-                    Client.Dispose();
                 }    
             }
             catch (Exception ex)
             {
                 string strErr = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + strErr + " in VC.T2EWSL.02");
-                if (Client == null)
-                {
-                    iAsyncThreadRet = 1;
-                    return 1;
-                }
+                iAsyncThreadRet = 1;
+                return 1;
             }
             iAsyncThreadRet = 1;
             return 0;
@@ -842,6 +838,7 @@ namespace MacMBoxExport
                                 Log.WriteLog("----------------------------------------------");
                         }
                     }
+                    Client.Dispose();
                     this.BeginInvokeOnMainThread(delegate
                     {
                         OnExportComplete();

@@ -121,7 +121,7 @@ namespace MacMBoxExport
 
                 try
                 {
-                    sbuf = sbuf + sQuotedTxt + mapiMessageItem.Subject + sQuotedTxt + sSepTxt;
+                    sbuf = sbuf + sQuotedTxt + mapiMessageItem.Subject.Replace("\"", "\"\"") + sQuotedTxt + sSepTxt;
                 }
                 catch
                 {
@@ -141,7 +141,7 @@ namespace MacMBoxExport
 
                 try
                 {
-                    sbuf = sbuf + sQuotedTxt + mapiMessageItem.SenderEmailAddress + sQuotedTxt + sSepTxt;
+                    sbuf = sbuf + sQuotedTxt + mapiMessageItem.SenderEmailAddress.Replace("\"", "\"\"") + sQuotedTxt + sSepTxt;
                 }
                 catch
                 {
@@ -150,7 +150,7 @@ namespace MacMBoxExport
 
                 try
                 {
-                    sbuf = sbuf + sQuotedTxt + mapiMessageItem.DisplayTo + sQuotedTxt + sSepTxt;
+                    sbuf = sbuf + sQuotedTxt + mapiMessageItem.DisplayTo.Replace("\"", "\"\"") + sQuotedTxt + sSepTxt;
                 }
                 catch
                 {
@@ -159,7 +159,7 @@ namespace MacMBoxExport
 
                 try
                 {
-                    sbuf = sbuf + sQuotedTxt + mapiMessageItem.DisplayCc + sQuotedTxt + sSepTxt;
+                    sbuf = sbuf + sQuotedTxt + mapiMessageItem.DisplayCc.Replace("\"", "\"\"") + sQuotedTxt + sSepTxt;
                 }
                 catch
                 {
