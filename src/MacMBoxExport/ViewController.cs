@@ -1416,6 +1416,10 @@ namespace MacMBoxExport
                             {
                                 if (bSelectedChcekBox1Val)
                                 {
+                                    if (PSObject != null)
+                                    {
+                                        PSObject.Dispose();
+                                    }
                                     PSObject = PersonalStorage.Create(strDestFile, FileFormatVersion.Unicode);
                                     folderToExtract = PSObject.RootFolder;
                                     PSObject.Store.ChangeDisplayName(folderName);
