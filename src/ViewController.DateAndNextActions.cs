@@ -666,7 +666,7 @@ namespace MacMBoxExport
                         strDestFilePath =  strDestFilePathTab3 + "/Calromex_" + strDateName;
                     }
 
-                    if (iExportType == 11 || iExportType == 15 || iExportType == 19 || iExportType == 20 || iExportType == 10 || iExportType == 12 || iExportType == 14)
+                    if (iExportType == (int)Constants.MailServerType.OUTLOOK || iExportType == (int)Constants.MailServerType.OFFICE365 || iExportType == (int)Constants.MailServerType.HOTMAIL || iExportType == (int)Constants.MailServerType.EXCHANGE || iExportType == (int)Constants.MailServerType.GSUITE || iExportType == (int)Constants.MailServerType.YANDEX || iExportType == (int)Constants.MailServerType.THUNDERBIRD)
                     {
                         try
                         {

@@ -66,7 +66,7 @@ namespace MacMBoxExport
 
 					MboxrdStorageWriter mboxWriterMain = null;
 
-					if (iExportType == 0 && !bSelectedChcekBox1Val)
+					if (iExportType == (int)Constants.msgType.PST && !bSelectedChcekBox1Val)
 					{
 						string fileName = string.Empty;
 
@@ -113,7 +113,7 @@ namespace MacMBoxExport
 						}
 					}
 
-					if (iExportType == 16)
+					if (iExportType == (int)Constants.MailServerType.IMAP)
 					{
 						try
 						{
@@ -382,7 +382,7 @@ namespace MacMBoxExport
 						}
 					}
 				
-					if (iExportType == 10)
+					if (iExportType == (int)Constants.MailServerType.GSUITE)
 					{
 						try
 						{
@@ -597,7 +597,7 @@ namespace MacMBoxExport
 						}
 					}
 				
-					if (iExportType == 11)
+					if (iExportType == (int)Constants.MailServerType.OUTLOOK)
 					{
 						try
 						{
@@ -807,7 +807,7 @@ namespace MacMBoxExport
 							}
 					}
 
-					if (iExportType == 12)
+					if (iExportType == (int)Constants.MailServerType.YANDEX)
 					{
 						try
 						{
@@ -1020,7 +1020,7 @@ namespace MacMBoxExport
 						}
 					}
 
-					if (iExportType == 15)
+					if (iExportType == (int)Constants.MailServerType.OFFICE365)
 					{
 						try
 						{
@@ -1230,7 +1230,7 @@ namespace MacMBoxExport
 						}
 					}
 				
-					if (iExportType == 14)
+					if (iExportType == (int)Constants.MailServerType.THUNDERBIRD)
 					{
 						string thunderBirdProfilePath  = FindThunderbirdPath();
 						if (thunderBirdProfilePath == "Not Found")
@@ -1410,7 +1410,7 @@ namespace MacMBoxExport
 
                         strDestFileG = strDestFile;
 
-                        if (iExportType == 0)
+                        if (iExportType == (int)Constants.msgType.PST)
                         {
                             try
                             {
@@ -1440,7 +1440,7 @@ namespace MacMBoxExport
                                 continue;
                             }
                         }
-                        else if (iExportType == 16)
+                        else if (iExportType == (int)Constants.MailServerType.IMAP)
                         {
                             if (bDefaultFolder)
                             {
@@ -1533,7 +1533,7 @@ namespace MacMBoxExport
                                 Log.WriteErrorLog(" " + strException + " in VC.Thread41");
                             }
                         }
-                        else if (iExportType == 10)
+                        else if (iExportType == (int)Constants.MailServerType.GSUITE)
                         {
                             if (bDefaultFolder)
                             {
@@ -1553,7 +1553,7 @@ namespace MacMBoxExport
                                 Log.WriteErrorLog(" " + strException + " in VC.Thread42");
                             }
                         }
-                        else if (iExportType == 11)
+                        else if (iExportType == (int)Constants.MailServerType.OUTLOOK)
                         {
                             strDestFilePath = strDestFilePath + "/" + folderName;
                             try
@@ -1566,7 +1566,7 @@ namespace MacMBoxExport
                                 Log.WriteErrorLog(" " + strException + " in VC.Thread43");
                             }
                         }
-                        else if (iExportType == 12)
+                        else if (iExportType == (int)Constants.MailServerType.YANDEX)
                         {
                             if (bDefaultFolder)
                             {
@@ -1586,7 +1586,7 @@ namespace MacMBoxExport
                                 Log.WriteErrorLog(" " + strException + " in VC.Thread44");
                             }
                         }
-                        else if (iExportType == 15)
+                        else if (iExportType == (int)Constants.MailServerType.OFFICE365)
                         {
                             strDestFilePath = strDestFilePath + "/" + folderName;
                             try
@@ -1599,7 +1599,7 @@ namespace MacMBoxExport
                                 Log.WriteErrorLog(" " + strException + " in VC.Thread45");
                             }
                         }
-                        else if (iExportType == 14)
+                        else if (iExportType == (int)Constants.MailServerType.THUNDERBIRD)
                         {
                             string DirPath = "";
                             DirPath = strDestFilePath + "/" + folderName + ".sbd";
@@ -1687,7 +1687,7 @@ namespace MacMBoxExport
 							TotOtherCountList.Insert(iFileCount, 0);
 							idx++;
 							iFileCount++;
-							if (iExportType == 0 && bSelectedChcekBox1Val)
+							if (iExportType == (int)Constants.msgType.PST && bSelectedChcekBox1Val)
 							{
 								try
 								{
@@ -1740,7 +1740,7 @@ namespace MacMBoxExport
 								UpdateProgressBar();
 							});
 							iFileCount++;
-							if (iExportType == 10 || iExportType == 12 || iExportType == 16)
+							if (iExportType == (int)Constants.MailServerType.GSUITE || iExportType == (int)Constants.MailServerType.YANDEX || iExportType == (int)Constants.MailServerType.IMAP)
 							{
 								if (bDefaultFolder)
 								{

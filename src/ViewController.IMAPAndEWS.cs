@@ -32,22 +32,22 @@ namespace MacMBoxExport
                 }
                 try
                 {
-                    if (iExportType == 10)
+                    if (iExportType == (int)Constants.MailServerType.GSUITE)
                     {
                         iPort = 993;
                         IMAPHost = Constants.GMAIL_HOST;
                     }
-                    if (iExportType == 11)
+                    if (iExportType == (int)Constants.MailServerType.OUTLOOK)
                     {
                         iPort = 993;
                         IMAPHost = Constants.OUTLOOK_HOST;
                     }
-                    if (iExportType == 12)
+                    if (iExportType == (int)Constants.MailServerType.YANDEX)
                     {
                         iPort = 993;
                         IMAPHost = Constants.YAHOO_HOST;
                     }
-                    if (iExportType == 15)
+                    if (iExportType == (int)Constants.MailServerType.OFFICE365)
                     {
                         iPort = 993;
                         IMAPHost = Constants.OUTLOOK_HOST;
@@ -103,19 +103,19 @@ namespace MacMBoxExport
             try
             {
                 string strErr = "Email or password is wrong. Please enter valid IMAP Email Address or Password.";
-                if (iExportType == 10)
+                if (iExportType == (int)Constants.MailServerType.GSUITE)
                 {
                     strErr = "Email or password is wrong. Please enter valid Gmail Address or Password.";
                 }
-                if (iExportType == 11)
+                if (iExportType == (int)Constants.MailServerType.OUTLOOK)
                 {
                     strErr = "Email or password is wrong. Please enter valid Outlook.com Address or Password.";
                 }
-                if (iExportType == 12)
+                if (iExportType == (int)Constants.MailServerType.YANDEX)
                 {
                     strErr = "Email or password is wrong. Please enter valid Yahoo mail Address or Password.";
                 }
-                if (iExportType == 15)
+                if (iExportType == (int)Constants.MailServerType.OFFICE365)
                 {
                     strErr = "Email or password is wrong. Please enter valid Office 365 Address or Password.";
                 }
@@ -139,19 +139,19 @@ namespace MacMBoxExport
             try
             {
                 string strErr = "Please enter valid IMAP host address.";
-                if (iExportType == 10)
+                if (iExportType == (int)Constants.MailServerType.GSUITE)
                 {
                     strErr = "Please enter valid Gmail host address.";
                 }
-                if (iExportType == 11)
+                if (iExportType == (int)Constants.MailServerType.OUTLOOK)
                 {
                     strErr = "Please enter valid Outlook.com host address.";
                 }
-                if (iExportType == 12)
+                if (iExportType == (int)Constants.MailServerType.YANDEX)
                 {
                     strErr = "Please enter valid Yahoo mail host address.";
                 }
-                if (iExportType == 15)
+                if (iExportType == (int)Constants.MailServerType.OFFICE365)
                 {
                     strErr = "Please enter valid Office 365 address.";
                 }
@@ -175,19 +175,19 @@ namespace MacMBoxExport
             try
             {
                 string strErr = "Please check your internet connection or IMAP host address.";
-                if (iExportType == 10)
+                if (iExportType == (int)Constants.MailServerType.GSUITE)
                 {
                     strErr = "Please check your internet connection or Gmail host address.";
                 }
-                if (iExportType == 11)
+                if (iExportType == (int)Constants.MailServerType.OUTLOOK)
                 {
                     strErr = "Please check your internet connection or outlook.com host address.";
                 }
-                if (iExportType == 12)
+                if (iExportType == (int)Constants.MailServerType.YANDEX)
                 {
                     strErr = "Please check your internet connection or Yahoo mail host address.";
                 }
-                if (iExportType == 15)
+                if (iExportType == (int)Constants.MailServerType.OFFICE365)
                 {
                     strErr = "Please check your internet connection or Office 365 host address.";
                 }
@@ -387,9 +387,9 @@ namespace MacMBoxExport
 
                 System.Net.NetworkCredential networkCredentials = null;
 
-                if (iExportType == 11 || iExportType == 15 || iExportType == 19)
+                if (iExportType == (int)Constants.MailServerType.OUTLOOK || iExportType == (int)Constants.MailServerType.OFFICE365 || iExportType == (int)Constants.MailServerType.HOTMAIL)
                 {
-                    if (iExportType == 15)
+                    if (iExportType == (int)Constants.MailServerType.OFFICE365)
                     {
                         Microsoft.Identity.Client.IPublicClientApplication publicClientApp = Microsoft.Identity.Client.PublicClientApplicationBuilder.Create("YOUR_AZURE_APP_CLIENT_ID")
                       .WithRedirectUri("https://localhost:80")
@@ -421,7 +421,7 @@ namespace MacMBoxExport
                     {
                         try
                         {
-                            if (iExportType != 11 && iExportType != 19)
+                            if (iExportType != (int)Constants.MailServerType.OUTLOOK && iExportType != (int)Constants.MailServerType.HOTMAIL)
                             {
                                 Client = Aspose.Email.Clients.Exchange.WebService.EWSClient.GetEWSClient(listOutlookURN[i], credentialsTarget);
                             }
@@ -448,7 +448,7 @@ namespace MacMBoxExport
                     Client.UseSlashAsFolderSeparator = true;
                     mailboxInfo = Client.GetMailboxInfo(IMAPEmail);
                 }
-                if (iExportType == 20)
+                if (iExportType == (int)Constants.MailServerType.EXCHANGE)
                 {
                     try
                     {
@@ -540,7 +540,7 @@ namespace MacMBoxExport
                     ProgressValue = 100 / inputOLMFilesList.Count;
                     int iTotalFileCount = inputOLMFilesList.Count;
 
-                    if (iExportType == 11 || iExportType == 15 || iExportType == 19 || iExportType == 20)
+                    if (iExportType == (int)Constants.MailServerType.OUTLOOK || iExportType == (int)Constants.MailServerType.OFFICE365 || iExportType == (int)Constants.MailServerType.HOTMAIL || iExportType == (int)Constants.MailServerType.EXCHANGE)
                     {
                         int iPort = int.Parse(IMAPPort);
                         try
@@ -662,7 +662,7 @@ namespace MacMBoxExport
                     var ewsClient = Client;
 
                     string baseUri = string.Empty;
-                    if (iExportType == 15 || iExportType == 20)
+                    if (iExportType == (int)Constants.MailServerType.OFFICE365 || iExportType == (int)Constants.MailServerType.EXCHANGE)
                     {
                         if (bPMailBox)
                         {
@@ -825,11 +825,11 @@ namespace MacMBoxExport
                                 UpdateProgressBar();
                             });
                             iFileCount++;
-                            if (iExportType == 11 || iExportType == 19 || iExportType == 15)
+                            if (iExportType == (int)Constants.MailServerType.OUTLOOK || iExportType == (int)Constants.MailServerType.HOTMAIL || iExportType == (int)Constants.MailServerType.OFFICE365)
                             {
                                 Log.WriteLog("Destination Path :" + IMAPEmail + "/" + strDestFilePath);
                             }
-                            if (iExportType == 20)
+                            if (iExportType == (int)Constants.MailServerType.EXCHANGE)
                             {
                                 Log.WriteLog("Destination Path : Exchange Server/" + strDestFilePath);
                             }

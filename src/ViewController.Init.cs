@@ -339,7 +339,7 @@ namespace MacMBoxExport
 			{
 				nodeTree = new Node("Root", "Root", 101, 0, 0, 0);
 				nodeTree.Parent = null;
-				nodeTree.State = 2;
+				nodeTree.State = (int)ChekedState.CHECKED;
 
 				base.ViewDidLoad();
 				initFunc();

@@ -22,7 +22,7 @@ namespace MacMBoxExport
             try
             {
                 nodeTree.NodeList.Clear();
-                nodeTree.State = 2;
+                nodeTree.State = (int)ChekedState.CHECKED;
 
                 inputOLMFilesList.Clear();
                 inputOLMFilesRootList.Clear();
@@ -65,7 +65,7 @@ namespace MacMBoxExport
                         }
                         
                         node.Parent = nodeTree;
-                        node.State = 2;
+                        node.State = (int)ChekedState.CHECKED;
                         nodeTree.NodeList.Add(node);
                         x = Did;
                         Did = Did + 1;
@@ -112,7 +112,7 @@ namespace MacMBoxExport
                                             Log.WriteErrorLog("FileInfo1: " + root + "FileInfo2: " + file + " Memory allocation error in VC.FillDataForTab2-2 func");
                                             return 1;
                                         }
-                                        leafnode.State = 2;
+                                        leafnode.State = (int)ChekedState.CHECKED;
                                         leafnode.Parent = node;
                                         node.NodeList.Add(leafnode);
                                         x = Did;
@@ -144,7 +144,7 @@ namespace MacMBoxExport
                                             Log.WriteErrorLog("FileInfo1: " + root + "FileInfo2: " + file + " Memory allocation error in VC.FillDataForTab2-3 func");
                                             return 1;
                                         }
-                                        leafnode.State = 2;
+                                        leafnode.State = (int)ChekedState.CHECKED;
                                         leafnode.Parent = node;
                                         node.NodeList.Add(leafnode);
                                         x = Did;
@@ -179,7 +179,7 @@ namespace MacMBoxExport
                                     Log.WriteErrorLog(" Memory allocation error in VC.FillDataForTab2-4 func");
                                     return 1;
                                 }
-                                namenode.State = 2;
+                                namenode.State = (int)ChekedState.CHECKED;
                                 namenode.Parent = leafnode;
 
                                 getDir1(txt, ref Did, namenode);
@@ -234,7 +234,7 @@ namespace MacMBoxExport
                         return 1;
                     }
 
-                    nNode.State = 2;
+                    nNode.State = (int)ChekedState.CHECKED;
                     nNode.Parent = nodeTree;
 
                     getDir1(txtOLM, ref Did, nNode);
@@ -317,7 +317,7 @@ namespace MacMBoxExport
                         Log.WriteErrorLog(" Memory allocation error in VC.getDir1 func");
                         return;
                     }
-                    leafnode.State = 2;
+                    leafnode.State = (int)ChekedState.CHECKED;
                     leafnode.Parent = nn;
 
                     getDir1(s, ref Pid, leafnode);
@@ -573,7 +573,7 @@ namespace MacMBoxExport
                 }
                 else if (node.HasChildren)
                 {
-                    if (node.State == 2 && node.itemFlag == 1)
+                    if (node.State == (int)ChekedState.CHECKED && node.itemFlag == 1)
                     {
                         if(FindIndexInSkipFileIndexList(node.FileIndex) == false)
                         {
@@ -588,7 +588,7 @@ namespace MacMBoxExport
                 }
                 else
                 {
-                    if (node.State == 2 && node.itemFlag == 1)
+                    if (node.State == (int)ChekedState.CHECKED && node.itemFlag == 1)
                     {
                         if (FindIndexInSkipFileIndexList(node.FileIndex) == false)
                         {
