@@ -112,11 +112,11 @@ namespace MacMBoxExport
 					{
 						NSButton checkboxClicked = (NSButton)sender;
 
-						if ((int)NodeObj.State == (int)ChekedState.UNCHECKED)
+						if (NodeObj.State == (int)ChekedState.UNCHECKED)
 						{
 							NodeObj.State = (int)ChekedState.CHECKED;
 						}
-						else if ((int)NodeObj.State == (int)ChekedState.CHECKED)
+						else if (NodeObj.State == (int)ChekedState.CHECKED)
 						{
 							NodeObj.State = (int)ChekedState.UNCHECKED;
 						}
@@ -124,8 +124,8 @@ namespace MacMBoxExport
 						{
 							NodeObj.State = (int)ChekedState.UNCHECKED;
 						}
-						ShowAllNodes(NodeObj, (int)NodeObj.State);
-						ShowAllParent(NodeObj.Parent, (int)NodeObj.State);
+						ShowAllNodes(NodeObj, NodeObj.State);
+						ShowAllParent(NodeObj.Parent, NodeObj.State);
 						outlineView.ReloadData();
 					};
 				}

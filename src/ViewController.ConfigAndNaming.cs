@@ -184,9 +184,9 @@ namespace MacMBoxExport
 
             try
             {
-                if (mailMessages.Subject.ToString().Length > 0)
+                if (mailMessages.Subject.Length > 0)
                 {
-                    Subject = mailMessages.Subject.ToString();
+                    Subject = mailMessages.Subject;
                     Subject.Trim();
                     Subject = Subject.Replace(':', '_');
                     Subject = Subject.Replace('*', '_');

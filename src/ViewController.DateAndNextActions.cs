@@ -63,32 +63,32 @@ namespace MacMBoxExport
                 {
                     if (int.Parse(EDate.SelectedItem.Title) > 29)
                     {
-                        EDate.SelectItem((nint)28);
+                        EDate.SelectItem(28);
                     }
                 }
                 else
                 {
                     if (int.Parse(EDate.SelectedItem.Title) > 28)
                     {
-                        EDate.SelectItem((nint)27);
+                        EDate.SelectItem(27);
                     }
                 }
             }
             if (EMonth.SelectedItem.Title == "Apr" && int.Parse(EDate.SelectedItem.Title) > 30)
             {
-                EDate.SelectItem((nint)29);
+                EDate.SelectItem(29);
             }
             if (EMonth.SelectedItem.Title == "Jun" && int.Parse(EDate.SelectedItem.Title) > 30)
             {
-                EDate.SelectItem((nint)29);
+                EDate.SelectItem(29);
             }
             if (EMonth.SelectedItem.Title == "Sep" && int.Parse(EDate.SelectedItem.Title) > 30)
             {
-                EDate.SelectItem((nint)29);
+                EDate.SelectItem(29);
             }
             if (EMonth.SelectedItem.Title == "Nov" && int.Parse(EDate.SelectedItem.Title) > 30)
             {
-                EDate.SelectItem((nint)29);
+                EDate.SelectItem(29);
             }
         }
 
@@ -102,14 +102,14 @@ namespace MacMBoxExport
                 {
                     if (int.Parse(EDate.SelectedItem.Title) > 29)
                     {
-                        EDate.SelectItem((nint)28);
+                        EDate.SelectItem(28);
                     }
                 }
                 else
                 {
                     if (int.Parse(EDate.SelectedItem.Title) > 28)
                     {
-                        EDate.SelectItem((nint)27);
+                        EDate.SelectItem(27);
                     }
                 }
             }
@@ -117,19 +117,19 @@ namespace MacMBoxExport
             {
                 if (EMonth.SelectedItem.Title == "Apr" && int.Parse(EDate.SelectedItem.Title) > 30)
                 {
-                    EDate.SelectItem((nint)29);
+                    EDate.SelectItem(29);
                 }
                 if (EMonth.SelectedItem.Title == "Jun" && int.Parse(EDate.SelectedItem.Title) > 30)
                 {
-                    EDate.SelectItem((nint)29);
+                    EDate.SelectItem(29);
                 }
                 if (EMonth.SelectedItem.Title == "Sep" && int.Parse(EDate.SelectedItem.Title) > 30)
                 {
-                    EDate.SelectItem((nint)29);
+                    EDate.SelectItem(29);
                 }
                 if (EMonth.SelectedItem.Title == "Nov" && int.Parse(EDate.SelectedItem.Title) > 30)
                 {
-                    EDate.SelectItem((nint)29);
+                    EDate.SelectItem(29);
                 }
             }
         }
@@ -146,7 +146,7 @@ namespace MacMBoxExport
                     {
                         try
                         {
-                            EDate.SelectItem((nint)28);
+                            EDate.SelectItem(28);
                         }
                         catch (Exception ex)
                         {
@@ -160,7 +160,7 @@ namespace MacMBoxExport
                 {
                     if (EMonth.SelectedItem.Title == "Feb" && int.Parse(EDate.SelectedItem.Title) > 28)
                     {
-                        EDate.SelectItem((nint)27);
+                        EDate.SelectItem(27);
                     }
                 }
                 DateTime.IsLeapYear(yr);
@@ -212,7 +212,7 @@ namespace MacMBoxExport
                     Tab2WaitCursor.Hidden = false;
                     Tab2ShowBusyCursor();
 
-                    NSTabViewItem target = (NSTabViewItem)TabView.Item(1);
+                    NSTabViewItem target = TabView.Item(1);
                     TabView.Select(target);
                     BackButton.Enabled = true;
                     BackButton.Hidden = false;
@@ -264,7 +264,7 @@ namespace MacMBoxExport
                         return;
                     }
 
-                    NSTabViewItem target = (NSTabViewItem)TabView.Item(2);
+                    NSTabViewItem target = TabView.Item(2);
                     TabView.Select(target);
                     BackButton.Enabled = true;
                     BackButton.Hidden = false;
@@ -548,7 +548,7 @@ namespace MacMBoxExport
                         bDateFlag = false;
                     }
 
-                    NSTabViewItem target = (NSTabViewItem)TabView.Item(3);
+                    NSTabViewItem target = TabView.Item(3);
                     TabView.Select(target);
                     FirstProgressBar.Hidden = false;
                     FirstProgressBar.StartAnimation(this);

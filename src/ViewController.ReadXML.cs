@@ -889,7 +889,7 @@ namespace MacMBoxExport
                     {
                         if (listAttachName[index].LastIndexOf('.') != -1)
                         {
-                            strName = listAttachName[index].ToString();
+                            strName = listAttachName[index];
                         }
                     }
                     catch(Exception ex)
@@ -1218,7 +1218,7 @@ namespace MacMBoxExport
                         {
                             if (listAttachName[index].LastIndexOf('.') != -1)
                             {
-                                strName = listAttachName[index].ToString();
+                                strName = listAttachName[index];
                             }
                         }
                         catch(Exception ex)
@@ -1233,15 +1233,15 @@ namespace MacMBoxExport
                             if (strName == string.Empty)
                             {
                                 strName = listAttachUniqueId[index];
-                                if ((strName.LastIndexOf('.') == -1) && (listAttachName[index].ToString().LastIndexOf('.') != -1))
+                                if ((strName.LastIndexOf('.') == -1) && (listAttachName[index].LastIndexOf('.') != -1))
                                 {
-                                    strName = listAttachName[index].ToString();
+                                    strName = listAttachName[index];
                                 }
                             }
                         }
                         catch (Exception ex)
                         {
-                            strName = listAttachName[index].ToString();
+                            strName = listAttachName[index];
                             string strMsg = string.Format("{0} exception caught", ex);
                             Log.WriteErrorLog(" " + strMsg + " in VC.RXF39");
                         }

@@ -578,7 +578,7 @@ namespace MacMBoxExport
                         if(FindIndexInSkipFileIndexList(node.FileIndex) == false)
                         {
                             SkipFileIndexList.Add(node.FileIndex);
-                            SkipFileNameList.Add(inputOLMFilesList[(int)(node.FileIndex -1)]);
+                            SkipFileNameList.Add(inputOLMFilesList[node.FileIndex - 1]);
                         }
 
                         var filenamestr = node.FileIndex.ToString();
@@ -593,7 +593,7 @@ namespace MacMBoxExport
                         if (FindIndexInSkipFileIndexList(node.FileIndex) == false)
                         {
                             SkipFileIndexList.Add(node.FileIndex);
-                            SkipFileNameList.Add(inputOLMFilesList[(int)(node.FileIndex - 1)]);
+                            SkipFileNameList.Add(inputOLMFilesList[node.FileIndex - 1]);
                         }
 
                         var filenamestr = node.FileIndex.ToString();

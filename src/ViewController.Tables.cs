@@ -735,7 +735,7 @@ namespace MacMBoxExport
                 }
                 else
                 {
-                    if ((item as Node) is Node tmpN)
+                    if (item is Node tmpN)
                     {
                         return tmpN.NodeList.Count;
                     }
@@ -756,7 +756,7 @@ namespace MacMBoxExport
             {
                 if (item != null)
                 {
-                    if ((item as Node) is Node tmpN)
+                    if (item is Node tmpN)
                         return tmpN.HasChildren;
                     else return false;
                 }
@@ -783,7 +783,7 @@ namespace MacMBoxExport
                 }
                 else
                 {
-                    if ((item as Node) is Node tmpN)
+                    if (item is Node tmpN)
                     {
                         return (NSString)tmpN.Name;
                     }
