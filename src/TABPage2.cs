@@ -110,8 +110,6 @@ namespace MacMBoxExport
 				{
 					checkBox.Activated += (sender, e) =>
 					{
-						NSButton checkboxClicked = (NSButton)sender;
-
 						if (NodeObj.State == (int)ChekedState.UNCHECKED)
 						{
 							NodeObj.State = (int)ChekedState.CHECKED;

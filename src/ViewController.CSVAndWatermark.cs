@@ -22,75 +22,67 @@ namespace MacMBoxExport
         {
             try
             {
-                int nswitchTempVar11 = 1001;
-                if (nswitchTempVar11 == 1001)
+                imapClient.Dispose();
+                imapClient = null;
+                int iIMAPPort = 993;
+                try
                 {
-                    imapClient.Dispose();
-                    imapClient = null;
-                    int iIMAPPort = 993;
+                    iIMAPPort = int.Parse(IMAPPort);
+                }
+                catch (Exception exportprocessEx)
+                {
+                    var exportprocessmsg = string.Format("{0} exception caught", exportprocessEx);
+                    Log.WriteErrorLog(" " + exportprocessmsg + " in VC.IAA01");
+                    var alertMB = new NSAlert();
+                    alertMB.AlertStyle = NSAlertStyle.Warning;
+                    alertMB.Icon = NSImage.ImageNamed(NSImageName.Computer);
+                    alertMB.InformativeText = "Invalid port number- " + IMAPPort;
+                    alertMB.MessageText = "Error";
+                    alertMB.RunModal();
+                    IMAPAppendAlertReturnFlag = 1;
+                }
+                try
+                {
+                    if (iExportType == (int)IMAPExportType.Gmail)
+                    {
+                        iIMAPPort = 993;
+                        IMAPHost = Constants.GMAIL_HOST;
+                    }
+
+                    if (iExportType == (int)IMAPExportType.Office365)
+                    {
+                        iIMAPPort = 993;
+                        IMAPHost = Constants.OUTLOOK_HOST;
+                    }
+
+                    if (iExportType == (int)IMAPExportType.Yahoo)
+                    {
+                        iIMAPPort = 993;
+                        IMAPHost = Constants.YAHOO_HOST;
+                    }
+
+                    if (iExportType == (int)IMAPExportType.ColumbusCloud)
+                    {
+                        iIMAPPort = 993;
+                        IMAPHost = Constants.OUTLOOK_HOST;
+                    }
+
                     try
                     {
-                        iIMAPPort = int.Parse(IMAPPort);
+                        imapClient = new ImapClient(IMAPHost, iIMAPPort, IMAPEmail, IMAPPass);
+                        imapClient.SecurityOptions = Aspose.Email.Clients.SecurityOptions.Auto;
+                        IMAPAppendAlertReturnFlag = 0;
                     }
-                    catch (Exception exportprocessEx)
+                    catch (Exception IMAPAppendExceptionex)
                     {
-                        var exportprocessmsg = string.Format("{0} exception caught", exportprocessEx);
-                        Log.WriteErrorLog(" " + exportprocessmsg + " in VC.IAA01");
-                        var alertMB = new NSAlert();
-                        alertMB.AlertStyle = NSAlertStyle.Warning;
-                        alertMB.Icon = NSImage.ImageNamed(NSImageName.Computer);
-                        alertMB.InformativeText = "Invalid port number- " + IMAPPort;
-                        alertMB.MessageText = "Error";
-                        alertMB.RunModal();
-                        IMAPAppendAlertReturnFlag = 1;
-                    }
-                    try
-                    {
-                        if (iExportType == (int)IMAPExportType.Gmail)
-                        {
-                            iIMAPPort = 993;
-                            IMAPHost = Constants.GMAIL_HOST;
-                        }
-
-                        if (iExportType == (int)IMAPExportType.Office365)
-                        {
-                            iIMAPPort = 993;
-                            IMAPHost = Constants.OUTLOOK_HOST;
-                        }
-
-                        if (iExportType == (int)IMAPExportType.Yahoo)
-                        {
-                            iIMAPPort = 993;
-                            IMAPHost = Constants.YAHOO_HOST;
-                        }
-
-                        if (iExportType == (int)IMAPExportType.ColumbusCloud)
-                        {
-                            iIMAPPort = 993;
-                            IMAPHost = Constants.OUTLOOK_HOST;
-                        }
-
-                        try
-                        {
-                            imapClient = new ImapClient(IMAPHost, iIMAPPort, IMAPEmail, IMAPPass);
-                            imapClient.SecurityOptions = Aspose.Email.Clients.SecurityOptions.Auto;
-                            IMAPAppendAlertReturnFlag = 0;
-                        }
-                        catch (Exception IMAPAppendExceptionex)
-                        {
-                            var IMAPAppendmsg = string.Format("{0} exception caught", IMAPAppendExceptionex);
-                            Log.WriteErrorLog(" " + IMAPAppendmsg + " in VC.IAA02");
-                        }
-                    }
-                    catch (Exception IAA03Ex)
-                    {
-                        var IMAPAppendmsg = string.Format("{0} exception caught", IAA03Ex);
-                        Log.WriteErrorLog(" " + IMAPAppendmsg + " in VC.IAA03");
+                        var IMAPAppendmsg = string.Format("{0} exception caught", IMAPAppendExceptionex);
+                        Log.WriteErrorLog(" " + IMAPAppendmsg + " in VC.IAA02");
                     }
                 }
-                if (nswitchTempVar11 == 1002)
+                catch (Exception IAA03Ex)
                 {
-                    IMAPAppendAlertReturnFlag = 1;
+                    var IMAPAppendmsg = string.Format("{0} exception caught", IAA03Ex);
+                    Log.WriteErrorLog(" " + IMAPAppendmsg + " in VC.IAA03");
                 }
             }
             catch (Exception IAA04Ex)

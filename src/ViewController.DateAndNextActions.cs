@@ -163,7 +163,6 @@ namespace MacMBoxExport
                         EDate.SelectItem(27);
                     }
                 }
-                DateTime.IsLeapYear(yr);
             }
             catch (Exception e)
             {

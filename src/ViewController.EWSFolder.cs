@@ -34,8 +34,7 @@ namespace MacMBoxExport
 				if (rs == 1001) // For Second Button pressed => "Retry".
 				{
 					imapClient.Dispose();
-					int uniqueport = 993;
-					uniqueport = int.Parse(IMAPPort);
+					int uniqueport = int.Parse(IMAPPort);
 					try
 					{
 						imapClient = new ImapClient(IMAPHost, uniqueport, IMAPEmail, IMAPPass);

@@ -209,7 +209,7 @@ namespace MacMBoxExport
 
 								try
 								{
-									var auth = imapClient.AccessToken;
+									_ = imapClient.AccessToken;
 								}
 								catch (Exception E)
 								{
@@ -219,7 +219,7 @@ namespace MacMBoxExport
 
 								try
 								{
-									var rc = imapClient.CurrentConnection;
+									_ = imapClient.CurrentConnection;
 								}
 								catch (Exception E)
 								{
@@ -443,7 +443,7 @@ namespace MacMBoxExport
 
 								try
 								{
-									var auth = imapClient.AccessToken;
+									_ = imapClient.AccessToken;
 								}
 								catch (Exception E)
 								{
@@ -453,7 +453,7 @@ namespace MacMBoxExport
 
 								try
 								{
-									var rc = imapClient.CurrentConnection;
+									_ = imapClient.CurrentConnection;
 								}
 								catch (Exception E)
 								{
@@ -658,7 +658,7 @@ namespace MacMBoxExport
 
 								try
 								{
-									var auth = imapClient.AccessToken;
+									_ = imapClient.AccessToken;
 								}
 								catch (Exception E)
 								{
@@ -668,7 +668,7 @@ namespace MacMBoxExport
 
 								try
 								{
-									var rc = imapClient.CurrentConnection;
+									_ = imapClient.CurrentConnection;
 								}
 								catch (Exception E)
 								{
@@ -868,7 +868,7 @@ namespace MacMBoxExport
 
 								try
 								{
-									var auth = imapClient.AccessToken;
+									_ = imapClient.AccessToken;
 								}
 								catch (Exception E)
 								{
@@ -878,7 +878,7 @@ namespace MacMBoxExport
 
 								try
 								{
-									var rc = imapClient.CurrentConnection;
+									_ = imapClient.CurrentConnection;
 								}
 								catch (Exception E)
 								{
@@ -1081,7 +1081,7 @@ namespace MacMBoxExport
 
 								try
 								{
-									var auth = imapClient.AccessToken;
+									_ = imapClient.AccessToken;
 								}
 								catch (Exception E)
 								{
@@ -1091,7 +1091,7 @@ namespace MacMBoxExport
 
 								try
 								{
-									var rc = imapClient.CurrentConnection;
+									_ = imapClient.CurrentConnection;
 								}
 								catch (Exception E)
 								{

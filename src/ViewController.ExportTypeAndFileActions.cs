@@ -528,7 +528,6 @@ namespace MacMBoxExport
                         SDate.SelectItem(selectedItemIndex);
                     }
                 }
-                bool lvd = DateTime.IsLeapYear(year);
             }
             catch (Exception ex)
             {

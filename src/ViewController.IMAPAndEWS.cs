@@ -65,7 +65,7 @@ namespace MacMBoxExport
                     }
                     try
                     {
-                        var accessToken = imapClient.AccessToken;
+                        _ = imapClient.AccessToken;
                     }
                     catch (Exception ex)
                     {
@@ -74,7 +74,7 @@ namespace MacMBoxExport
                     }
                     try
                     {
-                        var info = imapClient.CurrentConnection;
+                        _ = imapClient.CurrentConnection;
                     }
                     catch (Exception ex)
                     {
@@ -232,7 +232,7 @@ namespace MacMBoxExport
                         {
                             strDirPath = strDirPath + imapClient.Delimiter + strDirTmp;
                         }
-                        var currentFolder = imapClient.CurrentFolder;
+                        _ = imapClient.CurrentFolder;
                         if (!imapClient.ExistFolder(strDirPath))
                         {
                             try
@@ -469,7 +469,7 @@ namespace MacMBoxExport
                         Client = Aspose.Email.Clients.Exchange.WebService.EWSClient.GetEWSClient(strEWSUrl, strUserName, EWSPass, strDomainUserName);
 
                         mailboxInfo = Client.GetMailboxInfo();
-                        var info = Client.GetFolderInfo(Client.GetMailboxInfo().InboxUri);
+                        Client.GetFolderInfo(Client.GetMailboxInfo().InboxUri);
 
                         strMailUserName = strUserName;
                         strExchangeDomainName = strDomainUserName;
@@ -722,8 +722,7 @@ namespace MacMBoxExport
                         });
                         return;
                     }
-                    var OLMFiles = inputOLMFilesList;
-                    foreach (var OLMFile in OLMFiles)
+                    foreach (var OLMFile in inputOLMFilesList)
                     {
                         if (StopFlag)
                         {
@@ -769,10 +768,6 @@ namespace MacMBoxExport
                             Log.WriteErrorLog(" " + strErr + " in VC.Thread39");
                             IntermediateProgressValue = 1;
                         }
-                        System.IO.FileInfo tempFile = new System.IO.FileInfo(OLMFile);
-                        var val1 = tempFile.Name;
-                        var val2 = tempFile.Extension;
-                        val1.Remove(val1.Length - val2.Length, val2.Length);
                         if (!FindFileInSkipList(OLMFile))
                         {
                             TotFilesCountList.Insert(iFileCount, iTotalMailCount);

@@ -655,8 +655,7 @@ namespace MacMBoxExport
 				{
 					folderPath += "/";
 				}
-				string temp = Constants.PRODUCTROOTDIR + "/";
-				folderPath += temp;
+				folderPath += Constants.PRODUCTROOTDIR + "/";
 				folderPath += strFileName;
 				//foldrPath contains the entire path of the temp OLM file
 				strTempFolderLen = folderPath.Length;
@@ -818,19 +817,10 @@ namespace MacMBoxExport
 		//Checking date range for mail client
 		public bool CheckMessageSave(DateTime dtTimeMailMessage)
 		{
-			DateTime dtTobjLocaltime = dtTimeMailMessage;
-			if (dtTimeMailMessage.ToString() != "01-01-0001 00:00:00")
-			{
-				dtTobjLocaltime = dtTimeMailMessage;
-			}
-			else
-			{
-				dtTobjLocaltime = dtTimeMailMessage;
-			}
 			try
 			{
 				var startDt = new DateTime(nsDate1.Year, nsDate1.Month, nsDate1.Day);
-				var dateToCheck = new DateTime(dtTobjLocaltime.Year, dtTobjLocaltime.Month, dtTobjLocaltime.Day);
+				var dateToCheck = new DateTime(dtTimeMailMessage.Year, dtTimeMailMessage.Month, dtTimeMailMessage.Day);
 				if (DateTime.Compare(dateToCheck, startDt) >= 0)
 				{
 					var endDt = new DateTime(nsDate2.Year, nsDate2.Month, nsDate2.Day);

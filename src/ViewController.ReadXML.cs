@@ -74,7 +74,6 @@ namespace MacMBoxExport
                 int startTagEnd = m_xmlFileData.IndexOf("</OPFMessageCopyHTMLBody>", intStart);
 
                 strHTMLBody = m_xmlFileData.Substring(startTagStart+1, startTagEnd-startTagStart-1);
-                System.Net.WebUtility.HtmlDecode(strHTMLBody);
                 strData = m_xmlFileData.Remove(startTagStart+1, startTagEnd-startTagStart-1);
                 File.WriteAllText(strPath, strData);
             }
@@ -201,15 +200,6 @@ namespace MacMBoxExport
                                                                     strTo += strName + " " + "<" + strAddr + ">";
                                                                 else
                                                                     strTo += strAddr;
-                                                                try
-                                                                {
-                                                                    string strLog = "Reading Message Body..." + "(" + strTo + ")";
-                                                                }
-                                                                catch(Exception ex)
-                                                                {
-                                                                    string strMsg = string.Format("{0} exception caught", ex);
-                                                                    Log.WriteErrorLog(" " + strMsg + " in VC.RXF02");
-                                                                }
                                                                 content = content.Remove(0, ind1 + 5);
                                                             }
                                                         }
@@ -290,16 +280,6 @@ namespace MacMBoxExport
                                                                 else
                                                                     strBcc += strAddr;
 
-                                                                try
-                                                                {
-                                                                    string strLog = "Reading " + "Message Body..." + "(" + strBcc + ")";
-
-                                                                }
-                                                                catch(Exception ex)
-                                                                {
-                                                                    string strMsg = string.Format("{0} exception caught", ex);
-                                                                    Log.WriteErrorLog(" " + strMsg + " in VC.RXF05");
-                                                                }
                                                                 content = content.Remove(0, ind1 + 5);
                                                             }
                                                         }
@@ -379,15 +359,6 @@ namespace MacMBoxExport
                                                                     strCc += strName + " " + "<" + strAddr + ">";
                                                                 else
                                                                     strCc += strAddr;
-                                                                try
-                                                                {
-                                                                    string strLog = "Reading Message Body..." + "(" + strCc + ")";
-                                                                }
-                                                                catch(Exception ex)
-                                                                {
-                                                                    string strMsg = string.Format("{0} exception caught", ex);
-                                                                    Log.WriteErrorLog(" " + strMsg + " in VC.RXF08");
-                                                                }
                                                                 content = content.Remove(0, ind1 + 5);
                                                             }
                                                         }
@@ -462,15 +433,6 @@ namespace MacMBoxExport
                                                         else
                                                             strSender += strAddr;
 
-                                                        try
-                                                        {
-                                                            string strLog = "Reading Message Body..." + "(" + strSender + ")";
-                                                        }
-                                                        catch(Exception ex)
-                                                        {
-                                                            string strMsg = string.Format("{0} exception caught", ex);
-                                                            Log.WriteErrorLog(" " + strMsg + " in VC.RXF11");
-                                                        }
                                                         content = content.Remove(0, ind1 + 5);
                                                     }
                                                 }
@@ -540,15 +502,6 @@ namespace MacMBoxExport
                                                                     strFrom += strName + " " + "<" + strAddr + ">";
                                                                 else
                                                                     strFrom += strAddr;
-                                                                try
-                                                                {
-                                                                    string strLog = "Reading Message Body..." + "(" + strFrom + ")";
-                                                                }
-                                                                catch(Exception ex)
-                                                                {
-                                                                    string strMsg = string.Format("{0} exception caught", ex);
-                                                                    Log.WriteErrorLog(" " + strMsg + " in VC.RXF13");
-                                                                }
                                                                 content = content.Remove(0, ind1 + 5);
                                                             }
                                                         }
@@ -663,15 +616,6 @@ namespace MacMBoxExport
                                                                     listHRef.Add(strContentId);
                                                                 }
 
-                                                                try
-                                                                {
-                                                                    string strLog = "Reading Message Body..." + "(" + listHRef + ")";
-                                                                }
-                                                                catch(Exception ex)
-                                                                {
-                                                                    string strMsg = string.Format("{0} exception caught", ex);
-                                                                    Log.WriteErrorLog(" " + strMsg + " in VC.RXF16");
-                                                                }
                                                                 content = content.Remove(0, ind1 + 5);
                                                             }
                                                         }
@@ -1246,15 +1190,6 @@ namespace MacMBoxExport
                             Log.WriteErrorLog(" " + strMsg + " in VC.RXF39");
                         }
 
-                        try
-                        {
-                            string strLog = "Reading Message Body..." + "(Attachment Name :" + strName + ")";
-                        }
-                        catch(Exception ex)
-                        {
-                            string strMsg = string.Format("{0} exception caught", ex);
-                            Log.WriteErrorLog(" " + strMsg + " in VC.RXF40");
-                        }
 
                         int slashIdx = strName.LastIndexOf("/", StringComparison.CurrentCulture);
                         if (slashIdx != -1)
@@ -1329,8 +1264,6 @@ namespace MacMBoxExport
             try
             {
                 mailMessage.IsDraft = false;
-                MsgSaveOptions msgSaveOptions = new MsgSaveOptions(MailMessageSaveType.OutlookMessageFormatUnicode);
-                msgSaveOptions.PreserveOriginalDates = true;
                 mailMessage.Save(strEmlPath, SaveOptions.DefaultEml);
             }
             catch(Exception ex)

@@ -58,8 +58,6 @@ namespace Aspose.Email
 		internal string ContentType { get; }
 	}
 
-	public enum MailMessageSaveType { OutlookMessageFormatUnicode }
-
 	public class SaveOptions
 	{
 		internal readonly string Format;
@@ -69,12 +67,6 @@ namespace Aspose.Email
 		public static SaveOptions DefaultHtml => new SaveOptions("html");
 		public static SaveOptions DefaultMhtml => new SaveOptions("mhtml");
 		public static SaveOptions DefaultMsgUnicode => new SaveOptions("msg");
-	}
-
-	public class MsgSaveOptions : SaveOptions
-	{
-		public MsgSaveOptions(MailMessageSaveType saveType) : base("msg") { }
-		public bool PreserveOriginalDates { get; set; }
 	}
 
 	public class MailMessage
