@@ -5,7 +5,7 @@ namespace MacMBoxExport
 	public enum IMAPExportType
 	{
 		Gmail = 10,
-		ColumbusCloud = 11,
+		Outlook = 11,
 		Yahoo = 12,
 		Office365 = 15
 	}

@@ -12,17 +12,17 @@ namespace MacMBoxExport
 		}
 		public static bool WriteLog(string strMessage)
 		{
-			string strConfigPath;
+			string strLogPath;
 			try
 			{
-				strConfigPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-				strConfigPath = strConfigPath + "/" + Constants.PRODUCTROOTDIR + "/" + Constants.PRODUCTNAMEDIR + "/SavingLog.txt";
+				strLogPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+				strLogPath = strLogPath + "/" + Constants.PRODUCTROOTDIR + "/" + Constants.PRODUCTNAMEDIR + "/SavingLog.txt";
 
-				System.IO.FileStream oGIFile = new System.IO.FileStream(@strConfigPath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
-				System.IO.StreamWriter objWriter = new System.IO.StreamWriter(oGIFile);
+				System.IO.FileStream objLogFile = new System.IO.FileStream(@strLogPath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
+				System.IO.StreamWriter objWriter = new System.IO.StreamWriter(objLogFile);
 				objWriter.WriteLine(strMessage);
 				objWriter.Close();
-				oGIFile.Close();
+				objLogFile.Close();
 				return true;
 			}
 			catch (Exception e)
@@ -33,17 +33,17 @@ namespace MacMBoxExport
 
 		public static bool WriteErrorLog(string strMessage) 
 		{
-			string strConfigPath;
+			string strLogPath;
 			try
 			{
-				strConfigPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-				strConfigPath = strConfigPath + "/" + Constants.PRODUCTROOTDIR + "/" + Constants.PRODUCTNAMEDIR +"/"+ Constants.PRODUCTNAMEDIR+"ErrorLog.txt";
+				strLogPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+				strLogPath = strLogPath + "/" + Constants.PRODUCTROOTDIR + "/" + Constants.PRODUCTNAMEDIR +"/"+ Constants.PRODUCTNAMEDIR+"ErrorLog.txt";
 
-				System.IO.FileStream oGIFile = new System.IO.FileStream(@strConfigPath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
-				System.IO.StreamWriter objWriter = new System.IO.StreamWriter(oGIFile);
+				System.IO.FileStream objLogFile = new System.IO.FileStream(@strLogPath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
+				System.IO.StreamWriter objWriter = new System.IO.StreamWriter(objLogFile);
 				objWriter.WriteLine(DateTime.Now.ToString()+" "+strMessage);
 				objWriter.Close();
-				oGIFile.Close();
+				objLogFile.Close();
 				return true;
 			}
 			catch (Exception e)

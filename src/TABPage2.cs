@@ -221,16 +221,16 @@ namespace MacMBoxExport
 		}
 		public bool WriteLog(string strMessage)
 		{
-					string strConfigPath;
+					string strLogPath;
 			try
 			{
-				strConfigPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/" + "DirInfo.txt";
+				strLogPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/" + "DirInfo.txt";
 
-				System.IO.FileStream oGIFile = new System.IO.FileStream(@strConfigPath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
-				System.IO.StreamWriter objWriter = new System.IO.StreamWriter(oGIFile);
+				System.IO.FileStream objLogFile = new System.IO.FileStream(@strLogPath, System.IO.FileMode.Append, System.IO.FileAccess.Write);
+				System.IO.StreamWriter objWriter = new System.IO.StreamWriter(objLogFile);
 				objWriter.WriteLine(strMessage);
 				objWriter.Close();
-				oGIFile.Close();
+				objLogFile.Close();
 				return true;
 			}
 			catch (Exception e)

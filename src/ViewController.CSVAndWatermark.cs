@@ -61,7 +61,7 @@ namespace MacMBoxExport
                         IMAPHost = Constants.YAHOO_HOST;
                     }
 
-                    if (iExportType == (int)IMAPExportType.ColumbusCloud)
+                    if (iExportType == (int)IMAPExportType.Outlook)
                     {
                         iIMAPPort = 993;
                         IMAPHost = Constants.OUTLOOK_HOST;

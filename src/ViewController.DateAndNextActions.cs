@@ -599,19 +599,19 @@ namespace MacMBoxExport
 
                     if (CheckPST1.State == NSCellStateValue.On)
                     {
-                        bSelectedChcekBox1Val = true;
+                        bOnePSTPerOLM = true;
                     }
                     else
                     {
-                        bSelectedChcekBox1Val = false;
+                        bOnePSTPerOLM = false;
                     }
                     if (CheckPst2.State == NSCellStateValue.On)
                     {
-                        bSelectedChcekBox2Val = true;
+                        bSplitPST = true;
                     }
                     else
                     {
-                        bSelectedChcekBox2Val = false;
+                        bSplitPST = false;
                     }
                     SelectedNamingCon = (int)PopupNameCon.IndexOfSelectedItem;
                     iPSTSizeVal = (int)CheckPST3.IndexOfSelectedItem;

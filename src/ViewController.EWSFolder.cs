@@ -11,22 +11,22 @@ namespace MacMBoxExport
 {	
 	public partial class ViewController : NSViewController
 	{
-		public void IMAPAppendAlert1()
+		public void IMAPAppendRetryAlert()
 		{
 			try
 			{
 				string aMessage = "Some problem encountered while saving the message, Connection lost. Try Again?";
-				NSAlert IMAPAppendAlert11 = new NSAlert()
+				NSAlert alert = new NSAlert()
 				{
 					AlertStyle = NSAlertStyle.Warning,
 					Icon = NSImage.ImageNamed(NSImageName.Info),
 					InformativeText = aMessage,
 					MessageText = "Connection Error"
 				};
-				IMAPAppendAlert11.AddButton("Abort");
-				IMAPAppendAlert11.AddButton("Retry");
-				IMAPAppendAlert11.AddButton("Ignore");
-				nint rs = IMAPAppendAlert11.RunModal();
+				alert.AddButton("Abort");
+				alert.AddButton("Retry");
+				alert.AddButton("Ignore");
+				nint rs = alert.RunModal();
 				if (rs == 1000) // For First Button pressed => "Abort".
 				{
 					IMAPAppendAlertReturnFlag = 1;

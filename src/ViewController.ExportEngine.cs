@@ -332,7 +332,7 @@ namespace MacMBoxExport
 		// The PST folder of the archive folder; a PST that reached the split size goes on in a new file.
 		FolderInfo GetPSTFolder(string strFolder, ref FolderInfo folderInfo, ref PersonalStorage pst)
 		{
-			if (bSelectedChcekBox2Val && new FileInfo(strDestFile).Length >= lPSTFileSplitSize)
+			if (bSplitPST && new FileInfo(strDestFile).Length >= lPSTFileSplitSize)
 			{
 				string strBase = strDestFileG.Remove(strDestFileG.Length - 4);
 				int num = 1;
@@ -344,7 +344,7 @@ namespace MacMBoxExport
 				pst.Dispose();
 				pst = PersonalStorage.Create(strDestFile, FileFormatVersion.Unicode);
 				pst.Store.ChangeDisplayName(Path.GetFileNameWithoutExtension(strDestFile));
-				folderInfo = bSelectedChcekBox1Val ? pst.RootFolder : pst.RootFolder.AddSubFolder(folderInfo.DisplayName);
+				folderInfo = bOnePSTPerOLM ? pst.RootFolder : pst.RootFolder.AddSubFolder(folderInfo.DisplayName);
 				PSObject = pst;
 			}
 			FolderInfo folder = folderInfo;
@@ -603,7 +603,7 @@ namespace MacMBoxExport
 		}
 
 		// IMAP: the folder is made under the destination folder once, then each message appended; a failed
-		// append logs in again (IMAPAppendAlert) and is tried again, then asks the user (IMAPAppendAlert1).
+		// append logs in again (IMAPAppendAlert) and is tried again, then asks the user (IMAPAppendRetryAlert).
 		bool AppendToIMAP(MailMessage mailMessage, string strDestPath, string strFolder, ref string strMailboxFolder)
 		{
 			if (strMailboxFolder == null)
@@ -633,7 +633,7 @@ namespace MacMBoxExport
 					}
 					else
 					{
-						IMAPAppendAlert1();
+						IMAPAppendRetryAlert();
 					}
 					iTry++;
 					if (IMAPAppendAlertReturnFlag == 1)

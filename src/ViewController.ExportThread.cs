@@ -66,7 +66,7 @@ namespace MacMBoxExport
 
 					MboxrdStorageWriter mboxWriterMain = null;
 
-					if (iExportType == (int)Constants.msgType.PST && !bSelectedChcekBox1Val)
+					if (iExportType == (int)Constants.msgType.PST && !bOnePSTPerOLM)
 					{
 						string fileName = string.Empty;
 
@@ -1398,7 +1398,7 @@ namespace MacMBoxExport
 
                         int num = 1;
 
-                        if (bSelectedChcekBox1Val)
+                        if (bOnePSTPerOLM)
                         {
                             strDestFile = strDestFilePath + "/" + folderName + ".pst";
                             while (File.Exists(strDestFile))
@@ -1414,7 +1414,7 @@ namespace MacMBoxExport
                         {
                             try
                             {
-                                if (bSelectedChcekBox1Val)
+                                if (bOnePSTPerOLM)
                                 {
                                     if (PSObject != null)
                                     {
@@ -1687,7 +1687,7 @@ namespace MacMBoxExport
 							TotOtherCountList.Insert(iFileCount, 0);
 							idx++;
 							iFileCount++;
-							if (iExportType == (int)Constants.msgType.PST && bSelectedChcekBox1Val)
+							if (iExportType == (int)Constants.msgType.PST && bOnePSTPerOLM)
 							{
 								try
 								{

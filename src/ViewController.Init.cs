@@ -249,8 +249,8 @@ namespace MacMBoxExport
 					iFileCount = 0;
 					iExportType = 0;
 					SelectedNamingCon = 0;
-					bSelectedChcekBox1Val = true;
-					bSelectedChcekBox2Val = false;
+					bOnePSTPerOLM = true;
+					bSplitPST = false;
 					iFileCountForDispaly = 0;
 					IntermediateProgressValue = 0;
 					IntermediateProgressValue2 = 0;
@@ -640,7 +640,7 @@ namespace MacMBoxExport
 				return false;
 			}
 		}
-		public string OlamFolderExtraction(string strFilePath)
+		public string OlmFolderExtraction(string strFilePath)
 		{
 			string tempFolderPath = "";
 			try
@@ -677,7 +677,7 @@ namespace MacMBoxExport
 				catch (Exception exOuter)
 				{
 					string strTemp = String.Format("{0} exception caught", exOuter);
-					Log.WriteErrorLog(" " + strTemp + " in VC.OlamFolderExtraction01");
+					Log.WriteErrorLog(" " + strTemp + " in VC.OlmFolderExtraction01");
 				}
 				//Extracting and creating the folders in the temp folder path
 				string pathStr = folderPath;
@@ -712,14 +712,14 @@ namespace MacMBoxExport
 							}
 							else
 							{
-								Log.WriteErrorLog(" Skipped folder entry outside extraction folder: " + bufferName + " in VC.OlamFolderExtraction1");
+								Log.WriteErrorLog(" Skipped folder entry outside extraction folder: " + bufferName + " in VC.OlmFolderExtraction1");
 							}
 
 						}
 						catch (Exception exOuter)
 						{
 							string strTemp = String.Format("{0} exception caught", exOuter);
-							Log.WriteErrorLog(" " + strTemp + " in VC.OlamFolderExtraction1");
+							Log.WriteErrorLog(" " + strTemp + " in VC.OlmFolderExtraction1");
 						}
 						iTotFoldersCountInOLM++;
 					}
@@ -739,7 +739,7 @@ namespace MacMBoxExport
 			catch (Exception exOuter)
 			{
 				string strTemp = String.Format("{0} exception caught", exOuter);
-				Log.WriteErrorLog(" " + strTemp + " in VC.OlamFolderExtraction2");
+				Log.WriteErrorLog(" " + strTemp + " in VC.OlmFolderExtraction2");
 				return tempFolderPath;
 			}
 		}

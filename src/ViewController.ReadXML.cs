@@ -60,35 +60,35 @@ namespace MacMBoxExport
             List<string> listAttachName = new List<string>();
             List<string> listHRef = new List<string>();
 
-            string m_xmlFileData = File.ReadAllText(strPath);
+            string strXmlFileData = File.ReadAllText(strPath);
             string strHTMLBody = "";
             string strData = "";
 
             bool blBodyFound = false;
             // For OPFMessageCopyHTMLBody
-            int intStart = m_xmlFileData.IndexOf("OPFMessageCopyHTMLBody");
+            int intStart = strXmlFileData.IndexOf("OPFMessageCopyHTMLBody");
             if (intStart != -1)
             {
                 // Starting Tag
-                int startTagStart = m_xmlFileData.IndexOf(">", intStart);
-                int startTagEnd = m_xmlFileData.IndexOf("</OPFMessageCopyHTMLBody>", intStart);
+                int startTagStart = strXmlFileData.IndexOf(">", intStart);
+                int startTagEnd = strXmlFileData.IndexOf("</OPFMessageCopyHTMLBody>", intStart);
 
-                strHTMLBody = m_xmlFileData.Substring(startTagStart+1, startTagEnd-startTagStart-1);
-                strData = m_xmlFileData.Remove(startTagStart+1, startTagEnd-startTagStart-1);
+                strHTMLBody = strXmlFileData.Substring(startTagStart+1, startTagEnd-startTagStart-1);
+                strData = strXmlFileData.Remove(startTagStart+1, startTagEnd-startTagStart-1);
                 File.WriteAllText(strPath, strData);
             }
 
             intStart = -1;
-            m_xmlFileData = File.ReadAllText(strPath);
+            strXmlFileData = File.ReadAllText(strPath);
             // For OPFMessageCopyBody
-            intStart = m_xmlFileData.IndexOf("OPFMessageCopyBody");
+            intStart = strXmlFileData.IndexOf("OPFMessageCopyBody");
             if (intStart != -1)
             {
                 // Starting Tag
-                int startTagStart = m_xmlFileData.IndexOf(">", intStart);
-                int startTagEnd = m_xmlFileData.IndexOf("</OPFMessageCopyBody>", intStart);
+                int startTagStart = strXmlFileData.IndexOf(">", intStart);
+                int startTagEnd = strXmlFileData.IndexOf("</OPFMessageCopyBody>", intStart);
 
-                strHTMLBody = m_xmlFileData.Substring(startTagStart+1, startTagEnd-startTagStart-1);
+                strHTMLBody = strXmlFileData.Substring(startTagStart+1, startTagEnd-startTagStart-1);
                 strHTMLBody = (strBody = System.Net.WebUtility.HtmlDecode(strHTMLBody)).ToUpper();
                 if (strHTMLBody.IndexOf("<BODY") == -1)
                 {
@@ -103,7 +103,7 @@ namespace MacMBoxExport
                 }
                 if (blBodyFound == true)
                 {
-                    strData = m_xmlFileData.Remove(startTagStart+1, startTagEnd-startTagStart-1);
+                    strData = strXmlFileData.Remove(startTagStart+1, startTagEnd-startTagStart-1);
                     File.WriteAllText(strPath, strData);
                 }
             }

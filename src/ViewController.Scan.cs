@@ -155,7 +155,7 @@ namespace MacMBoxExport
 
                                 iTotXMLFilesInOLM = 0;
                                 iTotFoldersCountInOLM = 0;
-                                string txt = OlamFolderExtraction(file); //olam folder extraction
+                                string txt = OlmFolderExtraction(file); //OLM folder extraction
                                 if (txt == "stop")
                                     return 3;
 
@@ -182,7 +182,7 @@ namespace MacMBoxExport
                                 namenode.State = (int)ChekedState.CHECKED;
                                 namenode.Parent = leafnode;
 
-                                getDir1(txt, ref Did, namenode);
+                                getDirTree(txt, ref Did, namenode);
                                 if (leafnode == null)
                                 {
                                     Log.WriteErrorLog("Null reference for " + file + " in VC.FillDataForTab2-4 func");
@@ -213,7 +213,7 @@ namespace MacMBoxExport
                    
                     iTotXMLFilesInOLM = 0;
                     iTotFoldersCountInOLM = 0;
-                    string txtOLM = OlamFolderExtraction(ipItem); 
+                    string txtOLM = OlmFolderExtraction(ipItem); 
                     if (txtOLM == "stop")
                         return 3;
                     TotXMLFilesInOLMCountList.Add(iTotXMLFilesInOLM);
@@ -237,7 +237,7 @@ namespace MacMBoxExport
                     nNode.State = (int)ChekedState.CHECKED;
                     nNode.Parent = nodeTree;
 
-                    getDir1(txtOLM, ref Did, nNode);
+                    getDirTree(txtOLM, ref Did, nNode);
                     nodeTree.NodeList.Add(nNode);
                     this.BeginInvokeOnMainThread(delegate
                     {
@@ -278,7 +278,7 @@ namespace MacMBoxExport
                 return null;
             }
         }
-        public void getDir1(string dir, ref long Pid, Node nn)
+        public void getDirTree(string dir, ref long Pid, Node parentNode)
         {
             try
             {
@@ -314,21 +314,21 @@ namespace MacMBoxExport
                             MessageText = "Memory allocation error during Tree creation."
                         };
                         alertl.RunModal();
-                        Log.WriteErrorLog(" Memory allocation error in VC.getDir1 func");
+                        Log.WriteErrorLog(" Memory allocation error in VC.getDirTree func");
                         return;
                     }
                     leafnode.State = (int)ChekedState.CHECKED;
-                    leafnode.Parent = nn;
+                    leafnode.Parent = parentNode;
 
-                    getDir1(s, ref Pid, leafnode);
-                    nn.leaf.Add(leafnode);
+                    getDirTree(s, ref Pid, leafnode);
+                    parentNode.leaf.Add(leafnode);
                 }
 
             }
             catch (Exception e)
             {
                 var reason = string.Format("{0} exception caught", e);
-                Log.WriteErrorLog(" " + reason + " in VC.getDir1 func");
+                Log.WriteErrorLog(" " + reason + " in VC.getDirTree func");
             }
         }
 

@@ -40,13 +40,13 @@ namespace MacMBoxExport
                 }
                 else 
                 {
-                    int temp = 0;
+                    int iRemoved = 0;
 
                     foreach (int rownum in Selectedrows)
                     {
-                        inputList.RemoveAt(rownum - temp);
-                        Tab1DataSourceObj.Tab1TableList.RemoveAt(rownum - temp);
-                        temp++;
+                        inputList.RemoveAt(rownum - iRemoved);
+                        Tab1DataSourceObj.Tab1TableList.RemoveAt(rownum - iRemoved);
+                        iRemoved++;
                     }
 
                     this.Tab1Table.DataSource = Tab1DataSourceObj;
@@ -646,7 +646,7 @@ namespace MacMBoxExport
 
         }
 
-        public delegate void getDir(string dir, ref long Pid, Node nn);
+        public delegate void getDir(string dir, ref long Pid, Node parentNode);
     }
 
     #region Class declarations 

@@ -44,8 +44,8 @@ namespace MacMBoxExport
 		int SelectedNamingCon;
 		int iPSTSizeVal;
 		long lPSTFileSplitSize;
-		bool bSelectedChcekBox1Val;
-		bool bSelectedChcekBox2Val;
+		bool bOnePSTPerOLM;
+		bool bSplitPST;
 		bool singleVCFFlag;
 		bool singleICSFlag;
 		bool bDateFlag;

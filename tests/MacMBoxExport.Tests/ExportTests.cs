@@ -231,8 +231,8 @@ namespace MacMBoxExport.Tests
 				var storage = Aspose.Email.Storage.Pst.PersonalStorage.Create(pst, Aspose.Email.Storage.Pst.FileFormatVersion.Unicode);
 				Set(app.Controller, "strDestFile", pst);
 				Set(app.Controller, "strDestFileG", pst);
-				Set(app.Controller, "bSelectedChcekBox1Val", true);
-				Set(app.Controller, "bSelectedChcekBox2Val", true);
+				Set(app.Controller, "bOnePSTPerOLM", true);
+				Set(app.Controller, "bSplitPST", true);
 				Set(app.Controller, "lPSTFileSplitSize", 600L);
 				object[] args = { 0, storage.RootFolder, storage, app.Home, olm, "", new List<string> { Olm.Messages + "Inbox" }, null };
 				typeof(ViewController).GetMethod("ReadFolderStructure", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(app.Controller, args);
