@@ -374,7 +374,7 @@ namespace MacMBoxExport
             return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
         }
 
-        public async System.Threading.Tasks.Task<int> Tab2EWS_Login()
+        public async System.Threading.Tasks.Task<int> EWSLogin()
         {
             Client = null;
             try
@@ -527,8 +527,8 @@ namespace MacMBoxExport
             }
             try
             {
-                string strExportionTypeStr = GetExportTypeString(iExportType);
-                Log.WriteLog("Saving Type : " + strExportionTypeStr);
+                string exportType = GetExportTypeString(iExportType);
+                Log.WriteLog("Saving Type : " + exportType);
                 Log.WriteLog("\n");
                 ThreadInitializaion();
                 try
@@ -536,7 +536,7 @@ namespace MacMBoxExport
                     bLoginFlag = false;
 
                     int iFilecountDispaly = 0;
-                    System.Collections.Generic.List<string> inputList = new System.Collections.Generic.List<string>();
+                    System.Collections.Generic.List<string> listOfFolders = new System.Collections.Generic.List<string>();
                     ProgressValue = 100 / inputOLMFilesList.Count;
                     int iTotalFileCount = inputOLMFilesList.Count;
 
@@ -546,7 +546,7 @@ namespace MacMBoxExport
                         try
                         {
                             iAsyncThreadRet = 0;
-                            System.Threading.Tasks.Task<int> tsiAsyncRet = System.Threading.Tasks.Task.Run<int>(async () => await Tab2EWS_Login());
+                            System.Threading.Tasks.Task<int> tsiAsyncRet = System.Threading.Tasks.Task.Run<int>(async () => await EWSLogin());
                             while (iAsyncThreadRet == 0)
                             {
                                 System.Threading.Thread.Sleep(100);
@@ -733,7 +733,7 @@ namespace MacMBoxExport
                         iTotCalendarInOLM = 0;
                         iTotMailInOLM = 0;
                         iFileCountForDispaly++;
-                        inputList.Clear();
+                        listOfFolders.Clear();
                         ExportedStatusList.Insert(iFileCount, "in progress");
                         foreach (string strTmp in inputListFin)
                         {
@@ -745,7 +745,7 @@ namespace MacMBoxExport
                             }
                             if (Convert.ToInt32(strTmpIndex) == (iFilecountDispaly + 1))
                             {
-                                inputList.Add(strTmp.Remove(0, iIndex + 1));
+                                listOfFolders.Add(strTmp.Remove(0, iIndex + 1));
                             }
                         }
                         try
@@ -785,7 +785,7 @@ namespace MacMBoxExport
                             Log.WriteLog("\n");
                             try
                             {
-                                ReadFolderStructureEWS(iExportType, ewsClient, IMAPDestPath, baseUri, OLMFile, inputList, IMAPDestPath, OLMFile, "");
+                                ReadFolderStructureEWS(iExportType, ewsClient, IMAPDestPath, baseUri, OLMFile, listOfFolders, IMAPDestPath, OLMFile, "");
                             }
                             catch (Exception ex)
                             {

@@ -67,114 +67,94 @@ namespace MacMBoxExport
 						return bOffsetAvailable;
 					}
 
-					if (true)
-					{
-						callout = tempTimeZone.IndexOf("(UTC");
+					callout = tempTimeZone.IndexOf("(UTC");
 
-						//(UTC-xx:xx)
-						if (callout != -1)
+					//(UTC-xx:xx)
+					if (callout != -1)
+					{
+						try
 						{
 							try
 							{
-								try
+								tempTimeZone = tempTimeZone.Remove(callout, 4);
+								tempTimeZone = tempTimeZone.TrimStart();
+							}
+							catch
+							{//continue without op
+							}
+
+							if (tempTimeZone.Length == 7)//-08:00 or +03:00
+							{
+								string sign = tempTimeZone.Substring(0, 1);
+								string hours = tempTimeZone.Substring(1, 2);
+								string min = tempTimeZone.Substring(4, 2);
+
+								int hours2 = int.Parse(hours);
+								int min3 = 0;//minute
+
+								if (min != "00")
 								{
-									tempTimeZone = tempTimeZone.Remove(callout, 4);
-									tempTimeZone = tempTimeZone.TrimStart();
-								}
-								catch
-								{//continue without op
+									min3 = int.Parse(min);
 								}
 
-								if (tempTimeZone.Length == 7)//-08:00 or +03:00
+								if (sign == "-")
 								{
-									string sign = tempTimeZone.Substring(0, 1);
-									string hours = tempTimeZone.Substring(1, 2);
-									string min = tempTimeZone.Substring(4, 2);
+									TimeSpan ts = new TimeSpan(hours2, min3, 0);
+									st = dt1.Add(ts);
+									et = dt2.Add(ts);
+									bOffsetAvailable = true;
+								}
 
-									int hours2 = int.Parse(hours);
-									int min3 = 0;//minute
+								if (sign == "+")
+								{
+									TimeSpan ts = new TimeSpan(hours2, min3, 0);
+									st = dt1.Subtract(ts);
+									et = dt2.Subtract(ts);
+									bOffsetAvailable = true;
+								}
+							}
+							else
+							{
+								tempTimeZone = tempTimeZone.Remove(callout, 7);
+								tempTimeZone = tempTimeZone.Trim();
 
-									if (min != "00")
+								if (tempTimeZone.Length > 0)
+								{
+									try
 									{
-										min3 = int.Parse(min);
-									}
-
-									if (sign == "-")
-									{
-										TimeSpan ts = new TimeSpan(hours2, min3, 0);
-										st = dt1.Add(ts);
-										et = dt2.Add(ts);
+										TimeZoneInfo dstz = TimeZoneInfo.FindSystemTimeZoneById(tempTimeZone);
+										st = TimeZoneInfo.ConvertTime(dt1, dstz); //sdtime
+										et = TimeZoneInfo.ConvertTime(dt2, dstz);
 										bOffsetAvailable = true;
 									}
-
-									if (sign == "+")
+									//If exception occurs, alternative method(using TimeZoneList) will be used.
+									catch
 									{
-										TimeSpan ts = new TimeSpan(hours2, min3, 0);
-										st = dt1.Subtract(ts);
-										et = dt2.Subtract(ts);
-										bOffsetAvailable = true;
-									}
-								}
-								else
-								{
-									tempTimeZone = tempTimeZone.Remove(callout, 7);
-									tempTimeZone = tempTimeZone.Trim();
-
-									if (tempTimeZone.Length > 0)
-									{
-										try
+										string tempOSTimeZone = null;
+										
+										if (flag == 1)
 										{
-											TimeZoneInfo dstz = TimeZoneInfo.FindSystemTimeZoneById(tempTimeZone);
-											st = TimeZoneInfo.ConvertTime(dt1, dstz); //sdtime
-											et = TimeZoneInfo.ConvertTime(dt2, dstz);
-											bOffsetAvailable = true;
-										}
-										//If exception occurs, alternative method(using TimeZoneList) will be used.
-										catch
-										{
-											string tempOSTimeZone = null;
-											
-											if (flag == 1)
+											try
 											{
-												try
+												int callout2 = tz.IndexOf("X-ENTOURAGE-CFTIMEZONE:");
+												int callout3 = tz.IndexOf("X-ENTOURAGE-TZID:");
+												if (callout2 != -1 && callout3 != -1)
 												{
-													int callout2 = tz.IndexOf("X-ENTOURAGE-CFTIMEZONE:");
-													int callout3 = tz.IndexOf("X-ENTOURAGE-TZID:");
-													if (callout2 != -1 && callout3 != -1)
-													{
-														string sSubstring = tz.Substring(callout2 + 23, callout3 - (callout2 + 25)); //23 is len of X-ENT..CF...:
+													string sSubstring = tz.Substring(callout2 + 23, callout3 - (callout2 + 25)); //23 is len of X-ENT..CF...:
 
-														sSubstring = sSubstring.Trim();
-														if (sSubstring.Length > 0)
-														{
-															TimeZoneInfo tzinfo = TimeZoneInfo.FindSystemTimeZoneById(sSubstring);
-															st = TimeZoneInfo.ConvertTime(dt1, tzinfo); //sdtime
-															et = TimeZoneInfo.ConvertTime(dt2, tzinfo);
-															bOffsetAvailable = true;
-														}
-													}
-												}
-												catch //try again
-												{//with UTC-xx:xx or wildcard
-
-													try
+													sSubstring = sSubstring.Trim();
+													if (sSubstring.Length > 0)
 													{
-														tempOSTimeZone = GetTimeZoneID(tempTimeZone);
-														if (tempOSTimeZone != null && tempOSTimeZone.Length > 0)
-														{
-															TimeZoneInfo dtzinfo = TimeZoneInfo.FindSystemTimeZoneById(tempOSTimeZone);
-															st = TimeZoneInfo.ConvertTime(dt1, dtzinfo); //sdtime
-															et = TimeZoneInfo.ConvertTime(dt2, dtzinfo);
-															bOffsetAvailable = true;
-														}
-													}
-													catch
-													{
+														TimeZoneInfo tzinfo = TimeZoneInfo.FindSystemTimeZoneById(sSubstring);
+														st = TimeZoneInfo.ConvertTime(dt1, tzinfo); //sdtime
+														et = TimeZoneInfo.ConvertTime(dt2, tzinfo);
+														bOffsetAvailable = true;
 													}
 												}
 											}
-											else//for timeZone old method
-											{
+											catch //try again
+											{//with UTC-xx:xx or wildcard
+
 												try
 												{
 													tempOSTimeZone = GetTimeZoneID(tempTimeZone);
@@ -186,165 +166,147 @@ namespace MacMBoxExport
 														bOffsetAvailable = true;
 													}
 												}
-												catch 
+												catch
 												{
 												}
+											}
+										}
+										else//for timeZone old method
+										{
+											try
+											{
+												tempOSTimeZone = GetTimeZoneID(tempTimeZone);
+												if (tempOSTimeZone != null && tempOSTimeZone.Length > 0)
+												{
+													TimeZoneInfo dtzinfo = TimeZoneInfo.FindSystemTimeZoneById(tempOSTimeZone);
+													st = TimeZoneInfo.ConvertTime(dt1, dtzinfo); //sdtime
+													et = TimeZoneInfo.ConvertTime(dt2, dtzinfo);
+													bOffsetAvailable = true;
+												}
+											}
+											catch 
+											{
 											}
 										}
 									}
 								}
 							}
-							catch
-							{
-							}
+						}
+						catch
+						{
 						}
 					}
 
-					if (true)
+					callout = tempTimeZone.IndexOf("UTC");
+
+					if (callout != -1)
 					{
-						callout = tempTimeZone.IndexOf("UTC");
-
-						if (callout != -1)
+						try
 						{
-							try
+							tempTimeZone = tempTimeZone.Remove(callout, 3);
+							tempTimeZone = tempTimeZone.TrimStart();
+
+							if (tempTimeZone.Length == 6)//-08:00 or +03:00
 							{
-								tempTimeZone = tempTimeZone.Remove(callout, 3);
-								tempTimeZone = tempTimeZone.TrimStart();
+								string sign = tempTimeZone.Substring(0, 1);
+								string hours = tempTimeZone.Substring(1, 2);
+								string min = tempTimeZone.Substring(4, 2);
 
-								if (tempTimeZone.Length == 6)//-08:00 or +03:00
+								int hours2 = int.Parse(hours);
+								int min3 = 0;//minute
+
+								if (min != "00")
 								{
-									string sign = tempTimeZone.Substring(0, 1);
-									string hours = tempTimeZone.Substring(1, 2);
-									string min = tempTimeZone.Substring(4, 2);
-
-									int hours2 = int.Parse(hours);
-									int min3 = 0;//minute
-
-									if (min != "00")
-									{
-										min3 = int.Parse(min);
-									}
-
-									if (sign == "-")
-									{
-										TimeSpan ts = new TimeSpan(hours2, min3, 0);
-										st = dt1.Add(ts);
-										et = dt2.Add(ts);
-										bOffsetAvailable = true;
-									}
-
-									if (sign == "+")
-									{
-										TimeSpan ts = new TimeSpan(hours2, min3, 0);
-										st = dt1.Subtract(ts);
-										et = dt2.Subtract(ts);
-										bOffsetAvailable = true;
-									}
+									min3 = int.Parse(min);
 								}
-								else
+
+								if (sign == "-")
 								{
-									tempTimeZone = tempTimeZone.Remove(callout, 6);
-									tempTimeZone = tempTimeZone.Trim();
+									TimeSpan ts = new TimeSpan(hours2, min3, 0);
+									st = dt1.Add(ts);
+									et = dt2.Add(ts);
+									bOffsetAvailable = true;
+								}
 
-									if (tempTimeZone.Length > 0)
+								if (sign == "+")
+								{
+									TimeSpan ts = new TimeSpan(hours2, min3, 0);
+									st = dt1.Subtract(ts);
+									et = dt2.Subtract(ts);
+									bOffsetAvailable = true;
+								}
+							}
+							else
+							{
+								tempTimeZone = tempTimeZone.Remove(callout, 6);
+								tempTimeZone = tempTimeZone.Trim();
+
+								if (tempTimeZone.Length > 0)
+								{
+									try
 									{
-										try
+										TimeSpan offset = TimeZoneInfo.FindSystemTimeZoneById(tempTimeZone).GetUtcOffset(dt1);
+										string offsetString = offset.ToString();
+										int hours = offset.Hours;
+										int min = offset.Minutes;
+										if (offsetString.Substring(0, 1) == "-")
 										{
-											TimeSpan offset = TimeZoneInfo.FindSystemTimeZoneById(tempTimeZone).GetUtcOffset(dt1);
-											string offsetString = offset.ToString();
-											int hours = offset.Hours;
-											int min = offset.Minutes;
-											if (offsetString.Substring(0, 1) == "-")
-											{
-												hours = hours * (-1);
-												min = min * (-1);
-												TimeSpan ts = new TimeSpan(hours, min, 0);
-												st = dt1.Add(ts);
-												et = dt2.Add(ts);
-											}
-											else
-											{
-												TimeSpan ts = new TimeSpan(hours, min, 0);
-												st = dt1.Subtract(ts);
-												et = dt2.Subtract(ts);
-											}
-											bOffsetAvailable = true;
+											hours = hours * (-1);
+											min = min * (-1);
+											TimeSpan ts = new TimeSpan(hours, min, 0);
+											st = dt1.Add(ts);
+											et = dt2.Add(ts);
 										}
-										//If exception occurs, alternative method(using TimeZoneList) will be used.
-										catch
+										else
 										{
-											string tempOSTimeZone = null;
-											
-											if (flag == 1)
+											TimeSpan ts = new TimeSpan(hours, min, 0);
+											st = dt1.Subtract(ts);
+											et = dt2.Subtract(ts);
+										}
+										bOffsetAvailable = true;
+									}
+									//If exception occurs, alternative method(using TimeZoneList) will be used.
+									catch
+									{
+										string tempOSTimeZone = null;
+										
+										if (flag == 1)
+										{
+											try
 											{
-												try
+												int callout2 = tz.IndexOf("X-ENTOURAGE-CFTIMEZONE:");
+												int callout3 = tz.IndexOf("X-ENTOURAGE-TZID:");
+												if (callout2 != -1 && callout3 != -1)
 												{
-													int callout2 = tz.IndexOf("X-ENTOURAGE-CFTIMEZONE:");
-													int callout3 = tz.IndexOf("X-ENTOURAGE-TZID:");
-													if (callout2 != -1 && callout3 != -1)
-													{
-														string sSubstring = tz.Substring(callout2 + 23, callout3 - (callout2 + 25)); //23 is len of X-ENT..CF...:
+													string sSubstring = tz.Substring(callout2 + 23, callout3 - (callout2 + 25)); //23 is len of X-ENT..CF...:
 
-														sSubstring = sSubstring.Trim();
-														if (sSubstring.Length > 0)
-														{
-															TimeSpan offset = TimeZoneInfo.FindSystemTimeZoneById(sSubstring).GetUtcOffset(dt1);
-															string offsetString = offset.ToString();
-															int hours = offset.Hours;
-															int min = offset.Minutes;
-															if (offsetString.Substring(0, 1) == "-")
-															{
-																hours = hours * (-1);
-																min = min * (-1);
-																TimeSpan ts = new TimeSpan(hours, min, 0);
-																st = dt1.Add(ts);
-																et = dt2.Add(ts);
-															}
-															else
-															{
-																TimeSpan ts = new TimeSpan(hours, min, 0);
-																st = dt1.Subtract(ts);
-																et = dt2.Subtract(ts);
-															}
-															bOffsetAvailable = true;
-														}
-													}
-												}
-												catch //try again
-												{//with UTC-xx:xx or wildcard
-													try
+													sSubstring = sSubstring.Trim();
+													if (sSubstring.Length > 0)
 													{
-														tempOSTimeZone = GetTimeZoneID(tempTimeZone);
-														if (tempOSTimeZone != null && tempOSTimeZone.Length > 0)
+														TimeSpan offset = TimeZoneInfo.FindSystemTimeZoneById(sSubstring).GetUtcOffset(dt1);
+														string offsetString = offset.ToString();
+														int hours = offset.Hours;
+														int min = offset.Minutes;
+														if (offsetString.Substring(0, 1) == "-")
 														{
-															TimeSpan offset = TimeZoneInfo.FindSystemTimeZoneById(tempOSTimeZone).GetUtcOffset(dt1);
-															string offsetString = offset.ToString();
-															int hours = offset.Hours;
-															int min = offset.Minutes;
-															if (offsetString.Substring(0, 1) == "-")
-															{
-																hours = hours * (-1);
-																min = min * (-1);
-																TimeSpan ts = new TimeSpan(hours, min, 0);
-																st = dt1.Add(ts);
-																et = dt2.Add(ts);
-															}
-															else
-															{
-																TimeSpan ts = new TimeSpan(hours, min, 0);
-																st = dt1.Subtract(ts);
-																et = dt2.Subtract(ts);
-															}
-															bOffsetAvailable = true;
+															hours = hours * (-1);
+															min = min * (-1);
+															TimeSpan ts = new TimeSpan(hours, min, 0);
+															st = dt1.Add(ts);
+															et = dt2.Add(ts);
 														}
-													}
-													catch
-													{
+														else
+														{
+															TimeSpan ts = new TimeSpan(hours, min, 0);
+															st = dt1.Subtract(ts);
+															et = dt2.Subtract(ts);
+														}
+														bOffsetAvailable = true;
 													}
 												}
 											}
-											else
-											{
+											catch //try again
+											{//with UTC-xx:xx or wildcard
 												try
 												{
 													tempOSTimeZone = GetTimeZoneID(tempTimeZone);
@@ -371,17 +333,49 @@ namespace MacMBoxExport
 														bOffsetAvailable = true;
 													}
 												}
-												catch 
+												catch
 												{
 												}
+											}
+										}
+										else
+										{
+											try
+											{
+												tempOSTimeZone = GetTimeZoneID(tempTimeZone);
+												if (tempOSTimeZone != null && tempOSTimeZone.Length > 0)
+												{
+													TimeSpan offset = TimeZoneInfo.FindSystemTimeZoneById(tempOSTimeZone).GetUtcOffset(dt1);
+													string offsetString = offset.ToString();
+													int hours = offset.Hours;
+													int min = offset.Minutes;
+													if (offsetString.Substring(0, 1) == "-")
+													{
+														hours = hours * (-1);
+														min = min * (-1);
+														TimeSpan ts = new TimeSpan(hours, min, 0);
+														st = dt1.Add(ts);
+														et = dt2.Add(ts);
+													}
+													else
+													{
+														TimeSpan ts = new TimeSpan(hours, min, 0);
+														st = dt1.Subtract(ts);
+														et = dt2.Subtract(ts);
+													}
+													bOffsetAvailable = true;
+												}
+											}
+											catch 
+											{
 											}
 										}
 									}
 								}
 							}
-							catch
-							{
-							}
+						}
+						catch
+						{
 						}
 					}
 
