@@ -15,26 +15,26 @@ namespace MacMBoxExport
             string str1 = string.Empty;
             try
             {
-                var SingleQuote = '"';
+                var DoubleQuote = '"';
                 var comma = ',';
 
                 try
                 {
                    DateTime originalDateTime =  mapiMessageObj.DeliveryTime;
-                    str1 = str1 + SingleQuote.ToString() + originalDateTime + SingleQuote.ToString() + comma.ToString();
+                    str1 = str1 + DoubleQuote.ToString() + originalDateTime + DoubleQuote.ToString() + comma.ToString();
                 }
                 catch
                 {
-                    str1 = str1 + SingleQuote.ToString() + SingleQuote.ToString() + comma.ToString();
+                    str1 = str1 + DoubleQuote.ToString() + DoubleQuote.ToString() + comma.ToString();
                 }
 
                 try
                 {
-                    str1 = str1 + SingleQuote.ToString() + mapiMessageObj.Subject.Replace("\"", "") + SingleQuote.ToString() + comma.ToString();
+                    str1 = str1 + DoubleQuote.ToString() + mapiMessageObj.Subject.Replace("\"", "") + DoubleQuote.ToString() + comma.ToString();
                 }
                 catch
                 {
-                    str1 = str1 + SingleQuote.ToString() + SingleQuote.ToString() + comma.ToString();
+                    str1 = str1 + DoubleQuote.ToString() + DoubleQuote.ToString() + comma.ToString();
                 }
 
                 try
@@ -45,11 +45,11 @@ namespace MacMBoxExport
                     {
                         strBody = strBody.Remove(32500);
                     }
-                    str1 = str1 + SingleQuote.ToString() + strBody + SingleQuote.ToString() + comma.ToString();
+                    str1 = str1 + DoubleQuote.ToString() + strBody + DoubleQuote.ToString() + comma.ToString();
                 }
                 catch
                 {
-                    str1 = str1 + SingleQuote.ToString() + SingleQuote.ToString() + comma.ToString();
+                    str1 = str1 + DoubleQuote.ToString() + DoubleQuote.ToString() + comma.ToString();
                 }
 
                 try
@@ -57,11 +57,11 @@ namespace MacMBoxExport
                     string strFrom = mapiMessageObj.SenderEmailAddress;
                     strFrom = strFrom.Replace("\"", "");
                     strFrom = strFrom.Replace(",", ";");
-                    str1 = str1 + SingleQuote.ToString() + strFrom + SingleQuote.ToString() + comma.ToString();
+                    str1 = str1 + DoubleQuote.ToString() + strFrom + DoubleQuote.ToString() + comma.ToString();
                 }
                 catch
                 {
-                    str1 = str1 + SingleQuote.ToString() + SingleQuote.ToString() + comma.ToString();
+                    str1 = str1 + DoubleQuote.ToString() + DoubleQuote.ToString() + comma.ToString();
                 }
 
                 try
@@ -69,11 +69,11 @@ namespace MacMBoxExport
                     string strTo = mapiMessageObj.DisplayTo;
                     strTo = strTo.Replace("\"", "");
                     strTo = strTo.Replace(",", ";");
-                    str1 = str1 + SingleQuote.ToString() + strTo + SingleQuote.ToString() + comma.ToString();
+                    str1 = str1 + DoubleQuote.ToString() + strTo + DoubleQuote.ToString() + comma.ToString();
                 }
                 catch
                 {
-                    str1 = str1 + SingleQuote.ToString() + SingleQuote.ToString() + comma.ToString();
+                    str1 = str1 + DoubleQuote.ToString() + DoubleQuote.ToString() + comma.ToString();
                 }
 
                 try
@@ -81,11 +81,11 @@ namespace MacMBoxExport
                     string strCC = mapiMessageObj.DisplayCc;
                     strCC = strCC.Replace("\"", "");
                     strCC = strCC.Replace(",", ";");
-                    str1 = str1 + SingleQuote.ToString() + strCC + SingleQuote.ToString() + comma.ToString();
+                    str1 = str1 + DoubleQuote.ToString() + strCC + DoubleQuote.ToString() + comma.ToString();
                 }
                 catch
                 {
-                    str1 = str1 + SingleQuote.ToString() + SingleQuote.ToString() + comma.ToString();
+                    str1 = str1 + DoubleQuote.ToString() + DoubleQuote.ToString() + comma.ToString();
                 }
 
                 
@@ -113,7 +113,6 @@ namespace MacMBoxExport
                         {
                             strAttachmentNames+= attachmentName;
                             strAttachmentNames+= "; ";
-                            attachmentName.Trim();
                             attachmentName = attachmentName.Replace(':', '_');
                             attachmentName = attachmentName.Replace('*', '_');
                             attachmentName = attachmentName.Replace('?', '_');
@@ -138,11 +137,11 @@ namespace MacMBoxExport
                             }
                         }
                     }
-                    str1 = str1 + SingleQuote.ToString() + strAttachmentNames + SingleQuote.ToString() + comma.ToString();
+                    str1 = str1 + DoubleQuote.ToString() + strAttachmentNames + DoubleQuote.ToString() + comma.ToString();
                 }
                 catch (Exception error)
                 {
-                    str1 = str1 + SingleQuote.ToString() + SingleQuote.ToString() + comma.ToString();
+                    str1 = str1 + DoubleQuote.ToString() + DoubleQuote.ToString() + comma.ToString();
                     string strMessage = string.Format("{0} exception caught", error);
                     Log.WriteErrorLog(" " + strMessage + " in ThreadRunFunc61 func");
                 }
@@ -151,7 +150,7 @@ namespace MacMBoxExport
                 {
                     if (strAttachmentNames.Length > 0)
                     {
-                        str1 = str1 + SingleQuote.ToString() + strFolderPath + SingleQuote.ToString() + comma.ToString();
+                        str1 = str1 + DoubleQuote.ToString() + strFolderPath + DoubleQuote.ToString() + comma.ToString();
                     }
                 }
                 catch (Exception error)
@@ -187,7 +186,6 @@ namespace MacMBoxExport
                 if (mailMessages.Subject.Length > 0)
                 {
                     Subject = mailMessages.Subject;
-                    Subject.Trim();
                     Subject = Subject.Replace(':', '_');
                     Subject = Subject.Replace('*', '_');
                     Subject = Subject.Replace('?', '_');
@@ -212,7 +210,6 @@ namespace MacMBoxExport
                 if (mailMessages.From.ToString().Length > 0)
                 {
                     From = mailMessages.From.ToString();
-                    From.Trim();
                     From = From.Replace(':', '_');
                     From = From.Replace('*', '_');
                     From = From.Replace('?', '_');

@@ -39,9 +39,6 @@ namespace MacMBoxExport
 
 				try
 				{
-
-
-					#region Tab 1
 					DateRange.State = NSCellStateValue.Off;
 
 					SMonth.Enabled = false;
@@ -60,11 +57,6 @@ namespace MacMBoxExport
 
 				try
 				{
-
-
-					#endregion
-
-					#region Tab-3
 					Tab3Box2THelp.Hidden = true;
 					Tab3Box2THelp.ToolTip = Constants.TAB3_TB_HELP_TEXT;
 					TBInstallFlag = 0;
@@ -142,9 +134,7 @@ namespace MacMBoxExport
 				}
 
 
-				#endregion
 
-				#region Tab-1
 
 				try
 				{
@@ -223,9 +213,7 @@ namespace MacMBoxExport
 
 
 
-				#endregion
 
-				#region Tab 4
 				try
 				{
 					Tab4DataSourceObj = new Tab4TableDataSource();
@@ -235,7 +223,6 @@ namespace MacMBoxExport
 					string strTemp = String.Format("{0} exception caught", exOuter);
 					Log.WriteErrorLog(" " + strTemp + " in VC.IF14");
 				}
-				// Tab 1 variables
 
 				try
 				{
@@ -285,7 +272,6 @@ namespace MacMBoxExport
 					string strTemp = String.Format("{0} exception caught", exOuter);
 					Log.WriteErrorLog(" " + strTemp + " in VC.IF17");
 				}
-				#endregion
 				try
 				{
 
