@@ -33,12 +33,12 @@ namespace MacMBoxExport
                 {
                     var exportprocessmsg = string.Format("{0} exception caught", exportprocessEx);
                     Log.WriteErrorLog(" " + exportprocessmsg + " in VC.IAA01");
-                    var alertMB = new NSAlert();
-                    alertMB.AlertStyle = NSAlertStyle.Warning;
-                    alertMB.Icon = NSImage.ImageNamed(NSImageName.Computer);
-                    alertMB.InformativeText = "Invalid port number- " + IMAPPort;
-                    alertMB.MessageText = "Error";
-                    alertMB.RunModal();
+                    var alert = new NSAlert();
+                    alert.AlertStyle = NSAlertStyle.Warning;
+                    alert.Icon = NSImage.ImageNamed(NSImageName.Computer);
+                    alert.InformativeText = "Invalid port number- " + IMAPPort;
+                    alert.MessageText = "Error";
+                    alert.RunModal();
                     IMAPAppendAlertReturnFlag = 1;
                 }
                 try

@@ -566,8 +566,8 @@ namespace MacMBoxExport
 
                     if (flag == 1)
                     {
-                        var alert4 = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = "Please add valid olm file.", Icon = NSImage.ImageNamed(NSImageName.Caution) };
-                        alert4.RunModal();
+                        var alert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = "Please add valid olm file.", Icon = NSImage.ImageNamed(NSImageName.Caution) };
+                        alert.RunModal();
                     }
 
                     this.Tab1Table.DataSource = Tab1DataSourceObj;
@@ -579,22 +579,22 @@ namespace MacMBoxExport
             {
                 string oveMsg = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + oveMsg + " in VC.Tab1AddFilesClick01 func");
-                var alert2 = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = oveMsg, Icon = NSImage.ImageNamed(NSImageName.Caution) };
-                alert2.RunModal();
+                var alert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = oveMsg, Icon = NSImage.ImageNamed(NSImageName.Caution) };
+                alert.RunModal();
             }
             catch (ArgumentNullException ex)
             {
                 string oveMsg = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + oveMsg + " in VC.Tab1AddFilesClick02 func");
-                var alert2 = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = oveMsg, Icon = NSImage.ImageNamed(NSImageName.Caution) };
-                alert2.RunModal();
+                var alert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = oveMsg, Icon = NSImage.ImageNamed(NSImageName.Caution) };
+                alert.RunModal();
             }
             catch (Exception ex)
             {
                 string oveMsg = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + oveMsg + " in VC.Tab1AddFilesClick03 func");
-                var alert2 = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = oveMsg, Icon = NSImage.ImageNamed(NSImageName.Caution) };
-                alert2.RunModal();
+                var alert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = oveMsg, Icon = NSImage.ImageNamed(NSImageName.Caution) };
+                alert.RunModal();
             }
         }
 
@@ -631,22 +631,22 @@ namespace MacMBoxExport
             {
                 string oveMsg = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + oveMsg + " in VC.Tab1AddFolderClick01 func");
-                var alert2 = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = oveMsg, Icon = NSImage.ImageNamed(NSImageName.Caution) };
-                alert2.RunModal();
+                var alert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = oveMsg, Icon = NSImage.ImageNamed(NSImageName.Caution) };
+                alert.RunModal();
             }
             catch (ArgumentNullException ex)
             {
                 string oveMsg = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + oveMsg + " in VC.Tab1AddFolderClick02 func");
-                var alert2 = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = oveMsg, Icon = NSImage.ImageNamed(NSImageName.Caution) };
-                alert2.RunModal();
+                var alert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = oveMsg, Icon = NSImage.ImageNamed(NSImageName.Caution) };
+                alert.RunModal();
             }
             catch (Exception ex)
             {
                 string oveMsg = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + oveMsg + " in VC.Tab1AddFolderClick03 func");
-                var alert2 = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = oveMsg, Icon = NSImage.ImageNamed(NSImageName.Caution) };
-                alert2.RunModal();
+                var alert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = oveMsg, Icon = NSImage.ImageNamed(NSImageName.Caution) };
+                alert.RunModal();
             }
         }
 
@@ -665,8 +665,8 @@ namespace MacMBoxExport
             {
                 string oveMsg = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + oveMsg + " in VC.Tab1RemoveAllClick func");
-                var alert2 = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = oveMsg, Icon = NSImage.ImageNamed(NSImageName.Caution) };
-                alert2.RunModal();
+                var alert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, MessageText = oveMsg, Icon = NSImage.ImageNamed(NSImageName.Caution) };
+                alert.RunModal();
             }
         }
 

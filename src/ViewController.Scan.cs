@@ -53,13 +53,13 @@ namespace MacMBoxExport
                         Node node = new Node(root, root, Did, Pid, 0, 0);
                         if (node == null)
                         {
-                            var alertn = new NSAlert()
+                            var alert = new NSAlert()
                             {
                                 AlertStyle = NSAlertStyle.Critical,
                                 Icon = NSImage.ImageNamed(NSImageName.StatusAvailable),
                                 MessageText = "Memory allocation error during dir1 Tree creation."
                             };
-                            alertn.RunModal();
+                            alert.RunModal();
                             Log.WriteErrorLog("FileInfo: " + root + " Memory allocation error in VC.FillDataForTab2-1 func");
                             return 1;
                         }
@@ -102,13 +102,13 @@ namespace MacMBoxExport
                                         leafnode = new Node(folder[i], folder[i], Did, x, 0, 0);
                                         if (leafnode == null)
                                         {
-                                            var alertn = new NSAlert()
+                                            var alert = new NSAlert()
                                             {
                                                 AlertStyle = NSAlertStyle.Critical,
                                                 Icon = NSImage.ImageNamed(NSImageName.StatusAvailable),
                                                 MessageText = "Memory allocation error during dir2 Tree creation."
                                             };
-                                            alertn.RunModal();
+                                            alert.RunModal();
                                             Log.WriteErrorLog("FileInfo1: " + root + "FileInfo2: " + file + " Memory allocation error in VC.FillDataForTab2-2 func");
                                             return 1;
                                         }
@@ -134,13 +134,13 @@ namespace MacMBoxExport
                                         leafnode = new Node(folder1, folder1, Did, x, 0, 0);
                                         if (leafnode == null)
                                         {
-                                            var alertn = new NSAlert()
+                                            var alert = new NSAlert()
                                             {
                                                 AlertStyle = NSAlertStyle.Critical,
                                                 Icon = NSImage.ImageNamed(NSImageName.StatusAvailable),
                                                 MessageText = "Memory allocation error during dir3 Tree creation."
                                             };
-                                            alertn.RunModal();
+                                            alert.RunModal();
                                             Log.WriteErrorLog("FileInfo1: " + root + "FileInfo2: " + file + " Memory allocation error in VC.FillDataForTab2-3 func");
                                             return 1;
                                         }
@@ -169,13 +169,13 @@ namespace MacMBoxExport
                                 namenode = new Node(strFile, strFileName, Did, x, 0, 0);
                                 if (namenode == null)
                                 {
-                                    var alertn = new NSAlert()
+                                    var alert = new NSAlert()
                                     {
                                         AlertStyle = NSAlertStyle.Critical,
                                         Icon = NSImage.ImageNamed(NSImageName.StatusAvailable),
                                         MessageText = "Memory allocation error during dir4 Tree creation."
                                     };
-                                    alertn.RunModal();
+                                    alert.RunModal();
                                     Log.WriteErrorLog(" Memory allocation error in VC.FillDataForTab2-4 func");
                                     return 1;
                                 }
@@ -223,13 +223,13 @@ namespace MacMBoxExport
 
                     if (nNode == null)
                     {
-                        var alertn = new NSAlert()
+                        var alert = new NSAlert()
                         {
                             AlertStyle = NSAlertStyle.Critical,
                             Icon = NSImage.ImageNamed(NSImageName.StatusAvailable),
                             MessageText = "Memory allocation error during files Tree creation."
                         };
-                        alertn.RunModal();
+                        alert.RunModal();
                         Log.WriteErrorLog(" Memory allocation error in VC.FillDataForTab2-5 func");
                         return 1;
                     }
@@ -307,13 +307,13 @@ namespace MacMBoxExport
                     leafnode = new Node(dir1.Name, outStr1, Pid, pidTemp, 1, inputOLMFilesList.Count);
                     if (leafnode == null)
                     {
-                        var alertl = new NSAlert()
+                        var alert = new NSAlert()
                         {
                             AlertStyle = NSAlertStyle.Critical,
                             Icon = NSImage.ImageNamed(NSImageName.StatusAvailable),
                             MessageText = "Memory allocation error during Tree creation."
                         };
-                        alertl.RunModal();
+                        alert.RunModal();
                         Log.WriteErrorLog(" Memory allocation error in VC.getDirTree func");
                         return;
                     }
@@ -726,13 +726,13 @@ namespace MacMBoxExport
 
         public void OnExceptionRaisedInThread()
         {
-            var alertl = new NSAlert()
+            var alert = new NSAlert()
             {
                 AlertStyle = NSAlertStyle.Critical,
                 Icon = NSImage.ImageNamed(NSImageName.StatusAvailable),
                 MessageText = strExpString
             };            
-            alertl.RunModal();
+            alert.RunModal();
 
         }
         public void OnExportComplete()
@@ -772,14 +772,14 @@ namespace MacMBoxExport
 
                 if(strProductType == "1")
                 {
-                    var alertl = new NSAlert()
+                    var alert = new NSAlert()
                     {
                         AlertStyle = NSAlertStyle.Informational,
                         InformativeText = "This will convert first 25 items in trial edition. Purchase licensed edition for converting all data.",
                         Icon = NSImage.ImageNamed(NSImageName.StatusPartiallyAvailable),
                         MessageText = "Trial version"
                     };
-                    alertl.RunModal();
+                    alert.RunModal();
                 }
                 
 
@@ -827,14 +827,14 @@ namespace MacMBoxExport
 
                 if (strProductType == "1")
                 {
-                    var alertl = new NSAlert()
+                    var alert = new NSAlert()
                     {
                         AlertStyle = NSAlertStyle.Informational,
                         InformativeText = "This will convert first 25 items in trial edition. Purchase licensed edition for converting all data.",
                         Icon = NSImage.ImageNamed(NSImageName.StatusPartiallyAvailable),
                         MessageText = "Trial version"
                     };
-                    alertl.RunModal();
+                    alert.RunModal();
                 }
 
                 if (returnValue == 1000)
@@ -961,14 +961,14 @@ namespace MacMBoxExport
 
         public void PortError()
         {
-            var alertl = new NSAlert()
+            var alert = new NSAlert()
             {
                 AlertStyle = NSAlertStyle.Warning,
                 Icon = NSImage.ImageNamed(NSImageName.StatusAvailable),
                 InformativeText = "Invalid port number- " + IMAPPort,
                 MessageText = "Error"
             };
-            alertl.RunModal();
+            alert.RunModal();
         }
     }
 }

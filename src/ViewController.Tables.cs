@@ -28,14 +28,14 @@ namespace MacMBoxExport
 
                 if (Selectedrows.Count == 0)
                 {
-                    var alert3 = new NSAlert()
+                    var alert = new NSAlert()
                     {
                         AlertStyle = NSAlertStyle.Warning,
                         MessageText = "Details Missing",
                         InformativeText = "You have not selected any files or folders.",
                         Icon = NSImage.ImageNamed(NSImageName.Caution)
                     };
-                    alert3.RunModal();
+                    alert.RunModal();
                     return;
                 }
                 else 
@@ -60,13 +60,13 @@ namespace MacMBoxExport
                 string error_message = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + error_message + " in VC.Tab1RemoveClick func");
 
-                var alert3 = new NSAlert()
+                var alert = new NSAlert()
                 {
                     AlertStyle = NSAlertStyle.Warning,
                     MessageText = error_message,
                     Icon = NSImage.ImageNamed(NSImageName.Caution)
                 };
-                alert3.RunModal();
+                alert.RunModal();
             }
         }
 
@@ -77,16 +77,16 @@ namespace MacMBoxExport
         [Action("Tab2StopButtonClick:")]
         private void Tab2StopButtonClick(NSObject sender)
         {
-            var alert3 = new NSAlert()
+            var alert = new NSAlert()
             {
                 AlertStyle = NSAlertStyle.Informational,
                 InformativeText = "Are you sure, you want to stop ?",
                 Icon = NSImage.ImageNamed(NSImageName.Caution),
                 MessageText = "Aborted"     
             };
-            alert3.AddButton("Ok");
-            alert3.AddButton("Cancel");
-            if (alert3.RunModal() == 1000)
+            alert.AddButton("Ok");
+            alert.AddButton("Cancel");
+            if (alert.RunModal() == 1000)
             {
                 Tab2StopFlag = 1;
             }
