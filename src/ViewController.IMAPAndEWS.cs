@@ -32,22 +32,22 @@ namespace MacMBoxExport
                 }
                 try
                 {
-                    if (iExportType == (int)Constants.MailServerType.GSUITE)
+                    if (iExportType == (int)IMAPExportType.Gmail)
                     {
                         iPort = 993;
                         IMAPHost = Constants.GMAIL_HOST;
                     }
-                    if (iExportType == (int)Constants.MailServerType.OUTLOOK)
+                    if (iExportType == (int)IMAPExportType.Outlook)
                     {
                         iPort = 993;
                         IMAPHost = Constants.OUTLOOK_HOST;
                     }
-                    if (iExportType == (int)Constants.MailServerType.YANDEX)
+                    if (iExportType == (int)IMAPExportType.Yahoo)
                     {
                         iPort = 993;
                         IMAPHost = Constants.YAHOO_HOST;
                     }
-                    if (iExportType == (int)Constants.MailServerType.OFFICE365)
+                    if (iExportType == (int)IMAPExportType.Office365)
                     {
                         iPort = 993;
                         IMAPHost = Constants.OUTLOOK_HOST;
@@ -103,19 +103,19 @@ namespace MacMBoxExport
             try
             {
                 string strErr = "Email or password is wrong. Please enter valid IMAP Email Address or Password.";
-                if (iExportType == (int)Constants.MailServerType.GSUITE)
+                if (iExportType == (int)IMAPExportType.Gmail)
                 {
                     strErr = "Email or password is wrong. Please enter valid Gmail Address or Password.";
                 }
-                if (iExportType == (int)Constants.MailServerType.OUTLOOK)
+                if (iExportType == (int)IMAPExportType.Outlook)
                 {
                     strErr = "Email or password is wrong. Please enter valid Outlook.com Address or Password.";
                 }
-                if (iExportType == (int)Constants.MailServerType.YANDEX)
+                if (iExportType == (int)IMAPExportType.Yahoo)
                 {
                     strErr = "Email or password is wrong. Please enter valid Yahoo mail Address or Password.";
                 }
-                if (iExportType == (int)Constants.MailServerType.OFFICE365)
+                if (iExportType == (int)IMAPExportType.Office365)
                 {
                     strErr = "Email or password is wrong. Please enter valid Office 365 Address or Password.";
                 }
@@ -139,19 +139,19 @@ namespace MacMBoxExport
             try
             {
                 string strErr = "Please enter valid IMAP host address.";
-                if (iExportType == (int)Constants.MailServerType.GSUITE)
+                if (iExportType == (int)IMAPExportType.Gmail)
                 {
                     strErr = "Please enter valid Gmail host address.";
                 }
-                if (iExportType == (int)Constants.MailServerType.OUTLOOK)
+                if (iExportType == (int)IMAPExportType.Outlook)
                 {
                     strErr = "Please enter valid Outlook.com host address.";
                 }
-                if (iExportType == (int)Constants.MailServerType.YANDEX)
+                if (iExportType == (int)IMAPExportType.Yahoo)
                 {
                     strErr = "Please enter valid Yahoo mail host address.";
                 }
-                if (iExportType == (int)Constants.MailServerType.OFFICE365)
+                if (iExportType == (int)IMAPExportType.Office365)
                 {
                     strErr = "Please enter valid Office 365 address.";
                 }
@@ -175,19 +175,19 @@ namespace MacMBoxExport
             try
             {
                 string strErr = "Please check your internet connection or IMAP host address.";
-                if (iExportType == (int)Constants.MailServerType.GSUITE)
+                if (iExportType == (int)IMAPExportType.Gmail)
                 {
                     strErr = "Please check your internet connection or Gmail host address.";
                 }
-                if (iExportType == (int)Constants.MailServerType.OUTLOOK)
+                if (iExportType == (int)IMAPExportType.Outlook)
                 {
                     strErr = "Please check your internet connection or outlook.com host address.";
                 }
-                if (iExportType == (int)Constants.MailServerType.YANDEX)
+                if (iExportType == (int)IMAPExportType.Yahoo)
                 {
                     strErr = "Please check your internet connection or Yahoo mail host address.";
                 }
-                if (iExportType == (int)Constants.MailServerType.OFFICE365)
+                if (iExportType == (int)IMAPExportType.Office365)
                 {
                     strErr = "Please check your internet connection or Office 365 host address.";
                 }
