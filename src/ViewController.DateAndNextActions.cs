@@ -717,8 +717,6 @@ namespace MacMBoxExport
                         objMultiFileBackgroundWorker.DoWork += new DoWorkEventHandler(bkThreadTab4Next_DoWork);
                     }
 
-                    objMultiFileBackgroundWorker.RunWorkerAsync();
-
                     if (Tab3SingleVCF.State == NSCellStateValue.On)
                     {
                         singleVCFFlag = true;
@@ -736,6 +734,8 @@ namespace MacMBoxExport
                     {
                         singleICSFlag = false;
                     }
+
+                    objMultiFileBackgroundWorker.RunWorkerAsync();
                 }
             }
             catch (Exception ex)
