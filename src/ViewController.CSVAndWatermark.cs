@@ -40,6 +40,7 @@ namespace MacMBoxExport
                     alert.MessageText = "Error";
                     alert.RunModal();
                     IMAPAppendAlertReturnFlag = 1;
+                    return;
                 }
                 try
                 {

@@ -29,6 +29,7 @@ namespace MacMBoxExport
                         PortError();
                         return;
                     });
+                    return;
                 }
                 try
                 {
