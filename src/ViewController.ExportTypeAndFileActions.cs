@@ -555,7 +555,7 @@ namespace MacMBoxExport
                         string fileName = cc.Path;
 
                         MboxLoadOptions loadOptions = new MboxLoadOptions();
-                        MboxrdStorageReader mboxStorageReader = new MboxrdStorageReader(fileName, loadOptions);
+                        using MboxrdStorageReader mboxStorageReader = new MboxrdStorageReader(fileName, loadOptions);
 
                         if (!FindFileInInputList(fileName))
                         {

@@ -632,7 +632,7 @@ namespace MacMBoxExport
 			try
 			{
 				string strFileName = System.IO.Path.GetFileName(strFilePath);
-				ZipInputStream s = new ZipInputStream(File.OpenRead(strFilePath));
+				using ZipInputStream s = new ZipInputStream(File.OpenRead(strFilePath));
 
 				ZipEntry theEntry = s.GetNextEntry();
 

@@ -771,7 +771,7 @@ namespace MacMBoxExport
             }
             _reader.Close();
 
-            MailMessage mailMessage = new MailMessage();
+            using MailMessage mailMessage = new MailMessage();
             try
             {
                 if (strFrom.Length > 0)

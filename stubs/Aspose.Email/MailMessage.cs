@@ -69,7 +69,7 @@ namespace Aspose.Email
 		public static SaveOptions DefaultMsgUnicode => new SaveOptions("msg");
 	}
 
-	public class MailMessage
+	public class MailMessage : IDisposable
 	{
 		string body;
 
@@ -109,6 +109,9 @@ namespace Aspose.Email
 			}
 			return text.ToString().Trim();
 		}
+
+		// The attachments are read into memory: no file stays open to be released.
+		public void Dispose() { }
 
 		public static MailMessage Load(string fileName)
 		{

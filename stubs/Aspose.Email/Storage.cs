@@ -105,9 +105,11 @@ namespace Aspose.Email.Storage.Mbox
 	public class MboxLoadOptions { }
 
 	// Opening a reader fails for a file that cannot be read; the file is not held open.
-	public class MboxrdStorageReader
+	public class MboxrdStorageReader : IDisposable
 	{
 		public MboxrdStorageReader(string fileName, MboxLoadOptions options) { File.OpenRead(fileName).Dispose(); }
+
+		public void Dispose() { }
 	}
 
 	public class MboxrdStorageWriter : IDisposable
