@@ -255,13 +255,13 @@ namespace MacMBoxExport
 											min = min * (-1);
 											TimeSpan ts = new TimeSpan(hours, min, 0);
 											st = dt1.Add(ts);
-											et = dt2.Add(ts);
+											et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(tempTimeZone).GetUtcOffset(dt2));
 										}
 										else
 										{
 											TimeSpan ts = new TimeSpan(hours, min, 0);
 											st = dt1.Subtract(ts);
-											et = dt2.Subtract(ts);
+											et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(tempTimeZone).GetUtcOffset(dt2));
 										}
 										bOffsetAvailable = true;
 									}
@@ -293,13 +293,13 @@ namespace MacMBoxExport
 															min = min * (-1);
 															TimeSpan ts = new TimeSpan(hours, min, 0);
 															st = dt1.Add(ts);
-															et = dt2.Add(ts);
+															et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(sSubstring).GetUtcOffset(dt2));
 														}
 														else
 														{
 															TimeSpan ts = new TimeSpan(hours, min, 0);
 															st = dt1.Subtract(ts);
-															et = dt2.Subtract(ts);
+															et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(sSubstring).GetUtcOffset(dt2));
 														}
 														bOffsetAvailable = true;
 													}
@@ -322,13 +322,13 @@ namespace MacMBoxExport
 															min = min * (-1);
 															TimeSpan ts = new TimeSpan(hours, min, 0);
 															st = dt1.Add(ts);
-															et = dt2.Add(ts);
+															et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(tempOSTimeZone).GetUtcOffset(dt2));
 														}
 														else
 														{
 															TimeSpan ts = new TimeSpan(hours, min, 0);
 															st = dt1.Subtract(ts);
-															et = dt2.Subtract(ts);
+															et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(tempOSTimeZone).GetUtcOffset(dt2));
 														}
 														bOffsetAvailable = true;
 													}
@@ -355,13 +355,13 @@ namespace MacMBoxExport
 														min = min * (-1);
 														TimeSpan ts = new TimeSpan(hours, min, 0);
 														st = dt1.Add(ts);
-														et = dt2.Add(ts);
+														et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(tempOSTimeZone).GetUtcOffset(dt2));
 													}
 													else
 													{
 														TimeSpan ts = new TimeSpan(hours, min, 0);
 														st = dt1.Subtract(ts);
-														et = dt2.Subtract(ts);
+														et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(tempOSTimeZone).GetUtcOffset(dt2));
 													}
 													bOffsetAvailable = true;
 												}
@@ -391,13 +391,13 @@ namespace MacMBoxExport
 							min = min * (-1);
 							TimeSpan ts = new TimeSpan(hours, min, 0);
 							st = dt1.Add(ts);
-							et = dt2.Add(ts);
+							et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(tempTimeZone).GetUtcOffset(dt2));
 						}
 						else
 						{
 							TimeSpan ts = new TimeSpan(hours, min, 0);
 							st = dt1.Subtract(ts);
-							et = dt2.Subtract(ts);
+							et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(tempTimeZone).GetUtcOffset(dt2));
 						}
 						bOffsetAvailable = true;
 					}
@@ -428,13 +428,13 @@ namespace MacMBoxExport
 											min = min * (-1);
 											TimeSpan ts = new TimeSpan(hours, min, 0);
 											st = dt1.Add(ts);
-											et = dt2.Add(ts);
+											et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(sSubstring).GetUtcOffset(dt2));
 										}
 										else
 										{
 											TimeSpan ts = new TimeSpan(hours, min, 0);
 											st = dt1.Subtract(ts);
-											et = dt2.Subtract(ts);
+											et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(sSubstring).GetUtcOffset(dt2));
 										}
 										bOffsetAvailable = true;
 									}
@@ -457,13 +457,13 @@ namespace MacMBoxExport
 											min = min * (-1);
 											TimeSpan ts = new TimeSpan(hours, min, 0);
 											st = dt1.Add(ts);
-											et = dt2.Add(ts);
+											et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(tempOSTimeZone).GetUtcOffset(dt2));
 										}
 										else
 										{
 											TimeSpan ts = new TimeSpan(hours, min, 0);
 											st = dt1.Subtract(ts);
-											et = dt2.Subtract(ts);
+											et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(tempOSTimeZone).GetUtcOffset(dt2));
 										}
 										bOffsetAvailable = true;
 									}
@@ -490,13 +490,13 @@ namespace MacMBoxExport
 										min = min * (-1);
 										TimeSpan ts = new TimeSpan(hours, min, 0);
 										st = dt1.Add(ts);
-										et = dt2.Add(ts);
+										et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(tempOSTimeZone).GetUtcOffset(dt2));
 									}
 									else
 									{
 										TimeSpan ts = new TimeSpan(hours, min, 0);
 										st = dt1.Subtract(ts);
-										et = dt2.Subtract(ts);
+										et = dt2.Subtract(TimeZoneInfo.FindSystemTimeZoneById(tempOSTimeZone).GetUtcOffset(dt2));
 									}
 									bOffsetAvailable = true;
 								}
