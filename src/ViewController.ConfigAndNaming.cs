@@ -111,7 +111,7 @@ namespace MacMBoxExport
 
                         if (attachmentName.Length > 0)
                         {
-                            strAttachmentNames+= attachmentName;
+                            strAttachmentNames+= attachmentName.Replace("\"", "");
                             strAttachmentNames+= "; ";
                             attachmentName = attachmentName.Replace(':', '_');
                             attachmentName = attachmentName.Replace('*', '_');

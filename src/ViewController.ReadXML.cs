@@ -191,8 +191,6 @@ namespace MacMBoxExport
                                                                 if (strAddr[strAddr.Length - 1] == '\"')
                                                                     strAddr = strAddr.Remove(strAddr.Length - 1, 1);
 
-                                                                strName = "";
-
                                                                 if (strTo.Length > 0)
                                                                     strTo += "; ";
 
