@@ -1490,7 +1490,7 @@ namespace MacMBoxExport
                             }
                             else
                             {
-                                strDestFilePath = strDestFilePath + imapClient.Delimiter + folderName;
+                                strDestFilePath = strDestFilePath + "/" + folderName;
                                 string newDelemiter = string.Empty;
                                 if (imapClient.Delimiter != "/")
                                 {
